@@ -1,0 +1,24 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace TELTANOR.Components
+{
+    /// <summary>
+    /// Numbered 1 to 12 to match DateTime.Month, so a cast between them needs no offset.
+    /// </summary>
+    [SuppressMessage("ReSharper", "InconsistentNaming")]
+    public enum Month
+    {
+        January = 1,
+        February = 2,
+        March = 3,
+        April = 4,
+        May = 5,
+        June = 6,
+        July = 7,
+        August = 8,
+        September = 9,
+        October = 10,
+        November = 11,
+        December = 12
+    }
+}

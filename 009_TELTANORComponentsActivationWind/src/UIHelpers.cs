@@ -1,0 +1,32 @@
+using System.Diagnostics;      // for Process object
+
+namespace TELTANOR.Components.Activation.Windows.Forms
+{
+	/// <summary>
+	/// The class exists to provide all shared utilitarian methods related
+	/// to the UI. Helper methods from the middle tier as well as few
+	/// simple utility routines must appear in this class.
+	/// </summary>
+	internal sealed class UIHelpers
+	{
+        /// <summary>
+        /// This is a private constructor to ensure the class cannot be instantiated by the user.
+        /// </summary>
+        private UIHelpers()
+        {
+        }
+
+        /// <summary>
+        /// Launch the user's default internet explorer and navigate to the specified URL.
+        /// </summary>
+        /// <param name="url"></param>
+        public static void LaunchInternetExplorer(
+            string url)
+        {
+		    // On .NET Framework this goes through the shell, so the URL opens in whatever browser
+		    // is registered as default. If no handler exists, the Win32Exception is not caught
+		    // here and reaches the caller.
+		    Process.Start(url);
+        }
+    }
+}

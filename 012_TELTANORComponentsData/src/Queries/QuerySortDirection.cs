@@ -1,0 +1,12 @@
+namespace TELTANOR.Components.Data.Queries {
+
+    /// <summary>
+    /// Order direction for a sort column.
+    /// </summary>
+    public enum QuerySortDirection {
+
+        Ascending,
+
+        Descending
+    }
+}

@@ -1,0 +1,16 @@
+using System.Collections;
+using System.Linq;
+
+namespace TELTANOR.Components.Exchange.Ldap {
+    /// <summary>
+    /// A queryable that carries the filter built so far, the naming context, and whether hidden
+    /// entries are included.
+    /// </summary>
+    public interface IDirectoryObjectQueryable : IQueryable, IEnumerable {
+        string NamingContext { get; }
+
+        DirectoryFilter DirectoryFilter { get; }
+
+        bool IncludeHidden { get; set; }
+    }
+}

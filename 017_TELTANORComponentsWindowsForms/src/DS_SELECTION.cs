@@ -1,0 +1,19 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace TELTANOR.Components.Windows.Forms
+{
+	[StructLayout(LayoutKind.Sequential, Pack = 1), Serializable]
+	internal struct DS_SELECTION
+	{
+		#region Member Variables
+
+		[MarshalAs(UnmanagedType.LPWStr)] public string pwzName;
+		[MarshalAs(UnmanagedType.LPWStr)] public string pwzADsPath;
+		[MarshalAs(UnmanagedType.LPWStr)] public string pwzClass;
+		[MarshalAs(UnmanagedType.LPWStr)] public string pwzUPN;
+		public object pvarFetchedAttributes;
+		public uint flScopeType;
+		#endregion
+	}
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace TELTANOR.Components.Windows.Forms
+{
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	internal struct INFO
+	{
+		#region Member Variables
+
+		public int cbSize;
+		public IntPtr hwndParent;
+		[MarshalAs(UnmanagedType.LPWStr)] public string pszMessageText;
+		[MarshalAs(UnmanagedType.LPWStr)] public string pszCaptionText;
+		public IntPtr hbmBanner;
+
+		#endregion
+	}
+}

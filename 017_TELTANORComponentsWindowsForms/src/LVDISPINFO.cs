@@ -1,0 +1,15 @@
+using System.Runtime.InteropServices;
+
+namespace TELTANOR.Components.Windows.Forms
+{
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	internal struct LVDISPINFO
+	{
+		#region Member Variables
+
+		public NMHDR hdr;
+		public LVITEM item;
+
+		#endregion
+	}
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Threading;
+
+namespace TELTANOR.ExchangeConnector.BusinessLogic
+{
+    public class MailRelayScheduler : IDisposable
+    {
+        private readonly DynamicThreadPool dynamicThreadPool = new DynamicThreadPool();
+
+        private readonly MailboxQueue mailboxQueue = new MailboxQueue();
+
+        private readonly CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+
+        public void Start()
+        {
+            var pipeInstanceCount = Math.Max(Settings.AppSettings.Current.Download.Mailboxes.Count, Settings.AppSettings.Current.Download.MaximumOutboundConnections);
+            this.dynamicThreadPool.StartWorkerThreads(pipeInstanceCount);
+        }
+
+        public void QueueMailbox(Pop3Mailbox mailbox)
+        {
+            if (this.mailboxQueue.Enqueue(mailbox))
+            {
+                this.dynamicThreadPool.QueueTask(this.ProcessQueue);
+            }
+        }
+
+        private void ProcessQueue()
+        {
+            if (!this.cancellationTokenSource.IsCancellationRequested)
+            {
+                Pop3Mailbox mailbox = mailboxQueue.Dequeue();
+                if (mailbox != null)
+                {
+                    MailboxRelayAgent agent = new MailboxRelayAgent(mailbox);
+                    agent.RelayMessages(this.cancellationTokenSource.Token);
+                }
+            }
+        }
+
+        public void Stop()
+        {
+            this.cancellationTokenSource.Cancel();
+            this.mailboxQueue.Clear();
+            this.dynamicThreadPool.StopWorkerThreads();
+        }
+
+        public void Dispose()
+        {
+            this.dynamicThreadPool?.Dispose();
+            this.cancellationTokenSource?.Dispose();
+        }
+    }
+}
