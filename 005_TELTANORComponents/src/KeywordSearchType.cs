@@ -7,6 +7,7 @@ namespace TELTANOR.Components
     {
         Exact = 1,
         StartsWith = 2,
-        Contains = 3
+        Contains = 3,
+        All = 4
     }
 }

@@ -13,6 +13,14 @@ namespace TELTANOR.Components.Text
         }
 
         /// <summary>
+        /// Parses the name or number of a member of the enum T.
+        /// </summary>
+        public static T Parse<T>(this string input, bool ignoreCase = false) where T : struct
+        {
+            return (T)System.Enum.Parse(typeof(T), input, ignoreCase);
+        }
+
+        /// <summary>
         /// Checks whether a match found at indexOfValue runs to the end. For example, input length
         /// 10, index 7 and length 3 give true.
         /// </summary>
