@@ -30,8 +30,8 @@ namespace TELTANOR.Components.Windows
             Bitmap tmp = Image.FromHbitmap(iconInfo.hbmColor);
 
             // Now clean up.
-            NativeMethods.DestroyIcon(iconInfo.hbmColor);
-            NativeMethods.DestroyIcon(iconInfo.hbmMask);
+            NativeMethods.DeleteObject(iconInfo.hbmColor);
+            NativeMethods.DeleteObject(iconInfo.hbmMask);
 
             // If this doesn't have an alpha channel, skip it since PixelFormat.Format32bppArgb
             // might add one.
@@ -77,10 +77,11 @@ namespace TELTANOR.Components.Windows
                     break;
             }
 
-            // The pixel memory behind bmp is released here, so bmp must not be returned directly.
+            // The pixel memory behind bmp is released by UnlockBits, so the copy is made first.
+            Bitmap result = hasAlpha ? new Bitmap(bmp) : null;
             tmp.UnlockBits(bits);
             if (hasAlpha) 
-                return new Bitmap(bmp);
+                return result;
 
             // Overlay icon onto a suitable bitmap that support alpha blending.
             return new Bitmap(icon.ToBitmap());
