@@ -63,7 +63,8 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
                     return normalizedNumber;
                 }
 
-                if (this.homeAreaCodes != null)
+                // Without a home country code no number is national, so it is dialed as international.
+                if (this.homeAreaCodes != null && !string.IsNullOrEmpty(this.homeCountryCode))
                 {
                     foreach (var areaCode in this.homeAreaCodes)
                     {
@@ -100,7 +101,7 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
                     }
                 }
 
-                if (normalizedNumber.StartsWith("+" + this.homeCountryCode))
+                if (!string.IsNullOrEmpty(this.homeCountryCode) && normalizedNumber.StartsWith("+" + this.homeCountryCode))
                 {
                     // For example, country "1" turns "+15035550100" into "5035550100".
                     var strippedPhoneNumber = normalizedNumber.Substring(1 + this.homeCountryCode.Length, normalizedNumber.Length - 1 - this.homeCountryCode.Length);
@@ -116,7 +117,7 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
                         {
                             // A number that starts with the special prefix is dialed without the
                             // trunk prefix.
-                            if (strippedPhoneNumber.StartsWith(this.nationalSpecialNumberPrefix))
+                            if (!string.IsNullOrEmpty(this.nationalSpecialNumberPrefix) && strippedPhoneNumber.StartsWith(this.nationalSpecialNumberPrefix))
                             {
                                 strippedNormalizedNumber = this.outboundDialPrefix + strippedPhoneNumber;
                             }
@@ -133,7 +134,7 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
                     }
                     else if (!string.IsNullOrEmpty(this.trunkPrefix))
                     {
-                        if (strippedPhoneNumber.StartsWith(this.nationalSpecialNumberPrefix))
+                        if (!string.IsNullOrEmpty(this.nationalSpecialNumberPrefix) && strippedPhoneNumber.StartsWith(this.nationalSpecialNumberPrefix))
                         {
                             strippedNormalizedNumber = strippedPhoneNumber;
                         }
