@@ -7,12 +7,13 @@ namespace TELTANOR.Components.Activation.BusinessLogic
   using System.Security.Principal;
   using System.Threading;
   using System.Xml;
-  using TELTANOR.Providers.Cryptography.Rijndael;
+  using Encryption = TELTANOR.Components.Activation.BusinessLogic.EncryptionHelpers;
 
   internal sealed class ActivationStore : IDisposable
   {
     #region FieldsCtorsAndFinalizer
-    private static readonly byte[] encryptionKey = new byte[] { 0, 0, 0, 0, 0, 0, 0, 0 };
+    // DES refuses weak keys such as all zeros, so the key must not be one.
+    private static readonly byte[] encryptionKey = new byte[] { 0x5b, 0x2e, 0xc4, 0x91, 0x3d, 0xa7, 0x68, 0xf2 };
 
     [NonSerialized]
     private readonly object syncRoot = new object();

@@ -21,7 +21,7 @@ namespace TELTANOR.Components.Activation.BusinessLogic
                 if (productID == null)
                 {
                     // Get all ProductID attributes on this assembly.
-                    object[] attributes = AppInformation.EntryAssembly.GetCustomAttributes(typeof(AssemblyProductIDAttribute), false);
+                    object[] attributes = AppInformation.Assembly.GetCustomAttributes(typeof(AssemblyProductIDAttribute), false);
                     
                     if (attributes.Length > 0)
                     {
@@ -46,7 +46,7 @@ namespace TELTANOR.Components.Activation.BusinessLogic
                 if (productName == null)
                 {
                     // Get all Product attributes on this assembly.
-                    object[] attributes = AppInformation.EntryAssembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false);
+                    object[] attributes = AppInformation.Assembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false);
 
                     if (attributes.Length > 0)
                     {

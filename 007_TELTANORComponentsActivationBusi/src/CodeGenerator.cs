@@ -366,7 +366,7 @@ namespace TELTANOR.Components.Activation.BusinessLogic
       byte[] stringToHash = Encoding.UTF8.GetBytes(challengeCode);
       SHA1 sha = SHA1.Create();
       byte[] hashBytes = sha.ComputeHash(stringToHash);
-      string shaHashString = TELTANOR.Providers.Cryptography.Hash.HexConverter.ToHexString(hashBytes);
+      string shaHashString = TELTANOR.Components.Text.HexConverter.ToHexString(hashBytes);
       string challengeRequest = shaHashString.ToUpper().Substring(2, shaHashString.Length - 2);
       return challengeRequest;
     }
