@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Threading;
 using System.Xml;
+using TELTANOR.Components.Activation.BusinessLogic;
 
 namespace TELTANOR.Components.Activation
 {
@@ -250,7 +251,7 @@ namespace TELTANOR.Components.Activation
 
                     if (!activationProduct.IsValid)
                     {
-                        activationProduct.TrialStartDate = DateTime.Now.AddDays(-31);
+                        activationProduct.TrialStartDate = DateTime.UtcNow.AddDays(-(trialPeriodDays + 1));
                     }
 
                     SaveXml(activationProduct);
@@ -660,6 +661,6 @@ namespace TELTANOR.Components.Activation
         private string commonAppDataPath;
         private string vendorDataPath;
         private string activationFilePath;
-        private static readonly byte[] encryptionKey = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+        private static readonly byte[] encryptionKey = { 0x5A, 0x3C, 0x71, 0x0E, 0x94, 0x2B, 0xD6, 0x48 };
     }
 }

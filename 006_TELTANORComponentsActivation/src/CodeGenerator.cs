@@ -78,7 +78,7 @@ namespace TELTANOR.Components.Activation
                     else 
                         clearBytes = Encoding.Default.GetBytes(temp);
 
-                    AesCng aes = new AesCng();
+                    Aes aes = Aes.Create();
                     ICryptoTransform cryptoTransform = aes.CreateEncryptor(EncryptionKey, iv);
                     MemoryStream memoryStream = new MemoryStream();
                     CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptoTransform, CryptoStreamMode.Write);
@@ -158,7 +158,7 @@ namespace TELTANOR.Components.Activation
                     long evens = group2Number + group3Number + group4Number + group5Number;
                     string encryptThis = evens.ToString() + odds.ToString();
                     byte[] clearBytes = Encoding.UTF8.GetBytes(encryptThis);
-                    AesCng aes = new AesCng();
+                    Aes aes = Aes.Create();
                     ICryptoTransform cryptoTransform = aes.CreateEncryptor(EncryptionKey, iv);
                     MemoryStream memoryStream = new MemoryStream();
                     CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptoTransform, CryptoStreamMode.Write);
@@ -205,10 +205,10 @@ namespace TELTANOR.Components.Activation
                     string alteredString = Encoding.UTF8.GetString(encryptionBytes);
                     extenderCode.Append(alteredString);
                     extenderCode.Append("-");
-                    string group2 = requestCode.Substring(6, 5);
-                    string group3 = requestCode.Substring(12, 5);
-                    string group4 = requestCode.Substring(18, 5);
-                    string group5 = requestCode.Substring(24, 5);
+                    string group2 = RequestCode.Substring(6, 5);
+                    string group3 = RequestCode.Substring(12, 5);
+                    string group4 = RequestCode.Substring(18, 5);
+                    string group5 = RequestCode.Substring(24, 5);
                     int group2Number = Convert.ToInt32(group2);
                     int group3Number = Convert.ToInt32(group3);
                     int group4Number = Convert.ToInt32(group4);
@@ -225,7 +225,7 @@ namespace TELTANOR.Components.Activation
                     long evens = group2Number + group3Number + group4Number + group5Number;
                     string encryptThis = evens.ToString() + odds.ToString();
                     byte[] clearBytes = Encoding.UTF8.GetBytes(encryptThis);
-                    AesCng aes = new AesCng();
+                    Aes aes = Aes.Create();
                     ICryptoTransform cryptoTransform = aes.CreateEncryptor(EncryptionKey, iv);
                     MemoryStream memoryStream = new MemoryStream();
                     CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptoTransform, CryptoStreamMode.Write);
