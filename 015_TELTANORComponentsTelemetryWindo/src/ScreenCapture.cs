@@ -112,9 +112,9 @@ namespace TELTANOR.Components.Telemetry.Windows
 
             bmp.UnlockBits(bmpData);
 
-            // Compares the byte index within a row against the width in pixels, so for formats
-            // with more than one byte per pixel only the leftmost part of each row is checked.
-            var result = pixels.Where((v, i) => i % bmpData.Stride < bmp.Width && v != pixels[0]).Any();
+            // Only the bytes of each row's pixels are compared, not the row's padding.
+            var rowBytes = bmp.Width * Image.GetPixelFormatSize(bmp.PixelFormat) / 8;
+            var result = pixels.Where((v, i) => i % stride < rowBytes && v != pixels[0]).Any();
             return !result;
         }
     }

@@ -70,7 +70,7 @@ namespace TELTANOR.Components.Telemetry.Windows
                         foreach (var screenshot in screenshots) {
                             var att = new TelemetryAttachment();
                             att.ContentType = "image/png";
-                            att.FileName = string.Format("Screenshot-{0:yyyy-MM-dd}.png", DateTime.Now);
+                            att.FileName = string.Format("Screenshot-{0:yyyy-MM-dd}-{1}.png", DateTime.Now, attachments.Count + 1);
                             att.Data = screenshot;
                             attachments.Add(att);
                         }
