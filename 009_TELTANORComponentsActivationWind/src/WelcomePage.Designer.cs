@@ -180,7 +180,7 @@ namespace TELTANOR.Components.Activation.Windows.Forms
             this.expiredTipLabel.BackColor = System.Drawing.Color.LightYellow;
             this.controlMnemonicProvider.SetExcludeAutoMnemonics(this.expiredTipLabel, true);
             this.expiredTipLabel.Font = new System.Drawing.Font("Segoe UI", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.expiredTipLabel.ImageType = TELTANOR.Components.Windows.Forms.TipLabelImageType.Info;
+            this.expiredTipLabel.ImageType = TELTANOR.Components.Windows.Forms.TipLabelImageType.Information;
             this.expiredTipLabel.Location = new System.Drawing.Point(16, 368);
             this.expiredTipLabel.Name = "expiredTipLabel";
             this.expiredTipLabel.Size = new System.Drawing.Size(624, 32);

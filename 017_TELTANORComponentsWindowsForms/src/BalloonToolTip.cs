@@ -752,7 +752,7 @@ namespace TELTANOR.Components.Windows.Forms
                     ClassName = "tooltips_class32",
                     Style = unchecked((int)0x80000040),
                     ExStyle = 0,
-                    Caption = null
+                    Caption = string.Empty
                 };
             }
         }

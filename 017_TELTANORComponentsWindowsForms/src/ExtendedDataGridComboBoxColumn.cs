@@ -374,12 +374,12 @@ namespace TELTANOR.Components.Windows.Forms
 				CurrencyManager comboManager = (CurrencyManager) comboBox.BindingContext[comboBox.DataSource];
 				foreach (object o in comboBox.Items)
 				{
-                    object obj = DataBindingHelpers.GetItemProperty(o, comboBox.ValueMember, comboManager);
+                    object obj = DataBindingHelpers.GetItemPropertyValue(o, comboBox.ValueMember, comboManager);
 					// Every item is checked and the last match wins; with no match the cell shows
 					// DBNull, so NullText.
 					if (obj.Equals(textBoxValue))
 					{
-						returnValue = DataBindingHelpers.GetItemProperty(o, comboBox.DisplayMember, comboManager);
+						returnValue = DataBindingHelpers.GetItemPropertyValue(o, comboBox.DisplayMember, comboManager);
 					}
 				}
 			}			

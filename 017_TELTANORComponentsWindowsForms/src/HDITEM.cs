@@ -8,7 +8,7 @@ namespace TELTANOR.Components.Windows.Forms
 	{
 		#region Member Variables
 
-		public int mask;
+		public uint mask;
 		public int cxy;
 		[MarshalAs(UnmanagedType.LPTStr)]public string pszText;
 		public IntPtr hbm;

@@ -537,6 +537,11 @@ namespace TELTANOR.Components.Windows.Forms
                     textTrimmed = textTrimmed.TrimEnd(afterChars);
                 }
 
+                if (ContainsOtherAllowedChars(textTrimmed))
+                {
+                    textTrimmed = Regex.Replace(textTrimmed, "[^0-9]", String.Empty);
+                }
+
                 decimal decimalValue;
                 try
                 {
@@ -662,6 +667,35 @@ namespace TELTANOR.Components.Windows.Forms
         {
             get { return preserveLeadingZeros; }
             set { preserveLeadingZeros = value; }
+        }
+
+        #endregion
+
+        #region OtherAllowedChars Property
+
+        private string otherAllowedChars;
+
+        /// <summary>
+        /// Characters that may be typed besides the number, such as "*#" in a dial prefix. A text
+        /// that holds any of them is kept as typed.
+        /// </summary>
+        [Category("Behavior")]
+        [DefaultValue(null)]
+        [Description("Characters that may be typed besides the number.")]
+        public string OtherAllowedChars
+        {
+            get { return otherAllowedChars; }
+            set { otherAllowedChars = value; }
+        }
+
+        private bool IsOtherAllowedChar(char value)
+        {
+            return !String.IsNullOrEmpty(otherAllowedChars) && otherAllowedChars.IndexOf(value) > -1;
+        }
+
+        private bool ContainsOtherAllowedChars(string text)
+        {
+            return !String.IsNullOrEmpty(otherAllowedChars) && text != null && text.IndexOfAny(otherAllowedChars.ToCharArray()) > -1;
         }
 
         #endregion
@@ -831,6 +865,10 @@ namespace TELTANOR.Components.Windows.Forms
             {
                 return ValidateGroupSeparatorKey(textToCheck);
             }
+            else if (IsOtherAllowedChar(keyChar))
+            {
+                return true;
+            }
 
             return false;
         }
@@ -952,6 +990,18 @@ namespace TELTANOR.Components.Windows.Forms
                 {
                     return false;
                 }
+            }
+
+            // A text with other allowed characters is valid when it holds only those and digits.
+            if (ContainsOtherAllowedChars(text))
+            {
+                foreach (char c in text)
+                {
+                    if (!Char.IsDigit(c) && !IsOtherAllowedChar(c))
+                        return false;
+                }
+                lengthExceeded = maxSignificantFigures != -1 && GetNumeralCount(text) > maxSignificantFigures;
+                return !lengthExceeded;
             }
 
             // Text made only of symbols, such as "-" or "$", is rejected before parsing.
@@ -1186,7 +1236,7 @@ namespace TELTANOR.Components.Windows.Forms
         {
             // A box left empty with AllowEmpty set keeps its empty state. Every other state is
             // normalized when focus leaves.
-            if (!allowEmpty || !IsEmpty)
+            if ((!allowEmpty || !IsEmpty) && !(ContainsOtherAllowedChars(Text) && IsValid(Text)))
             {
                 // The string ",." turns into ".".
                 if (base.Text.IndexOf(",.") > -1)
@@ -1236,12 +1286,13 @@ namespace TELTANOR.Components.Windows.Forms
                 else
                 {
                     // Leading zeros are captured before Value is reformatted, since formatting
-                    // drops them. They are put back in front of the formatted value below.
+                    // drops them. They are put back in front of the formatted value below. A zero
+                    // followed by no further digit is the formatted value's own, so "00" stays "00".
                     if (preserveLeadingZeros && Text.StartsWith("0"))
                     {
-                        for (int i = 0; i < Text.Length; i++)
+                        for (int i = 0; i < Text.Length - 1; i++)
                         {
-                            if (Text[i] != '0')
+                            if (Text[i] != '0' || !Char.IsDigit(Text[i + 1]))
                             {
                                 break;
                             }

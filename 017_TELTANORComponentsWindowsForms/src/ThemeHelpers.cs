@@ -13,9 +13,10 @@ namespace TELTANOR.Components.Windows.Forms
         /// </summary>
         public static bool IsCompatibleOS()
         {
-            // 5.1.2600 is the Windows XP version number.
+            // 5.1.2600 is the Windows XP version number. Other systems report their own kernel
+            // version here, so the platform is checked first.
             Version version = new Version("5.1.2600");
-            return Environment.OSVersion.Version >= version;
+            return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= version;
         }
 
         /// <summary>

@@ -1,0 +1,22 @@
+using System;
+
+namespace TELTANOR.Components.Windows.Forms
+{
+	/// <summary>
+	/// Specifies the format of the ADsPaths and the starting scope of the object picker dialog.
+	/// </summary>
+	[Flags]
+	public enum ActiveDirectoryObjectPickerDialogScopeFormats
+	{
+		DSOP_SCOPE_FLAG_STARTING_SCOPE = 0x0001,
+		DSOP_SCOPE_FLAG_WANT_PROVIDER_WINNT = 0x0002,
+		DSOP_SCOPE_FLAG_WANT_PROVIDER_LDAP = 0x0004,
+		DSOP_SCOPE_FLAG_WANT_PROVIDER_GC = 0x0008,
+		DSOP_SCOPE_FLAG_WANT_SID_PATH = 0x0010,
+		DSOP_SCOPE_FLAG_WANT_DOWNLEVEL_BUILTIN_PATH = 0x0020,
+		DSOP_SCOPE_FLAG_DEFAULT_FILTER_USERS = 0x0040,
+		DSOP_SCOPE_FLAG_DEFAULT_FILTER_GROUPS = 0x0080,
+		DSOP_SCOPE_FLAG_DEFAULT_FILTER_COMPUTERS = 0x0100,
+		DSOP_SCOPE_FLAG_DEFAULT_FILTER_CONTACTS = 0x0200
+	}
+}

@@ -1,0 +1,1 @@
+global using TELTANOR.Components.Data;
