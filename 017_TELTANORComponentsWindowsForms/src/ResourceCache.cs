@@ -53,12 +53,12 @@ namespace TELTANOR.Components.Windows.Forms
                         systemWindowsFormsAssembly = GetSystemWindowsFormsAssembly();
                     }
 
-                    // GetManifestResourceStream returns null if no resource has this name. The
-                    // Bitmap constructor then throws.
+                    // GetManifestResourceStream returns null if no resource has this name; the
+                    // glyph is then drawn.
                     Stream stream = systemWindowsFormsAssembly.GetManifestResourceStream(DataGridRowPencilBitmap);
                     // The stream is left open. GDI+ needs the source stream alive for as long as
                     // the bitmap exists.
-                    dataGridRowPencil = new Bitmap(stream);
+                    dataGridRowPencil = stream != null ? new Bitmap(stream) : DrawGlyph("\u270E");
                 }
 
                 return dataGridRowPencil;
@@ -76,7 +76,7 @@ namespace TELTANOR.Components.Windows.Forms
                         systemWindowsFormsAssembly = GetSystemWindowsFormsAssembly();
                     }
                     Stream stream = systemWindowsFormsAssembly.GetManifestResourceStream(DataGridRowErrorBitmap);
-                    dataGridRowError = new Bitmap(stream);
+                    dataGridRowError = stream != null ? new Bitmap(stream) : DrawGlyph("!");
                 }
 
                 return dataGridRowError;
@@ -94,7 +94,7 @@ namespace TELTANOR.Components.Windows.Forms
                         systemWindowsFormsAssembly = GetSystemWindowsFormsAssembly();
                     }
                     Stream stream = systemWindowsFormsAssembly.GetManifestResourceStream(DataGridRowRightBitmap);
-                    dataGridRowRight = new Bitmap(stream);
+                    dataGridRowRight = stream != null ? new Bitmap(stream) : DrawGlyph("\u25B6");
                 }
 
                 return dataGridRowRight;
@@ -112,11 +112,27 @@ namespace TELTANOR.Components.Windows.Forms
                         systemWindowsFormsAssembly = GetSystemWindowsFormsAssembly();
                     }
                     Stream stream = systemWindowsFormsAssembly.GetManifestResourceStream(DataGridRowStarBitmap);
-                    dataGridRowStar = new Bitmap(stream);
+                    dataGridRowStar = stream != null ? new Bitmap(stream) : DrawGlyph("*");
                 }
 
                 return dataGridRowStar;
             }
+        }
+
+        /// <summary>
+        /// Draws a row glyph as text, for a System.Windows.Forms (Mono's) that carries no DataGrid
+        /// row bitmaps.
+        /// </summary>
+        private static Bitmap DrawGlyph(string glyph)
+        {
+            var bitmap = new Bitmap(16, 16);
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            using (var font = new Font(FontFamily.GenericSansSerif, 8f, FontStyle.Bold))
+            {
+                System.Windows.Forms.TextRenderer.DrawText(graphics, glyph, font, new Rectangle(0, 0, 16, 16), Color.Black,
+                    TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+            }
+            return bitmap;
         }
 
         /// <summary>
