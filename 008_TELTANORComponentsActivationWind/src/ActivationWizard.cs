@@ -166,6 +166,12 @@ public sealed class ActivationWizard : IDisposable
 
     public bool ShowEnterActivationCode()
     {
+        // The pages' view models read the product, which only Initialize loads.
+        if (ActivationService.ActivationProduct == null)
+        {
+            ActivationService.Initialize(AppInformation.EntryAssembly);
+        }
+
         // Show the activation wizard window
         var window = new ActivationWizardWindow();
         window.ViewModel.IsAboutVisible = false;
@@ -198,6 +204,11 @@ public sealed class ActivationWizard : IDisposable
 
     public bool ShowTransferActivation()
     {
+        if (ActivationService.ActivationProduct == null)
+        {
+            ActivationService.Initialize(AppInformation.EntryAssembly);
+        }
+
         // Show the activation wizard window
         var window = new ActivationWizardWindow();
         window.ViewModel.IsAboutVisible = false;

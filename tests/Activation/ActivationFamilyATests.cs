@@ -12,6 +12,7 @@ namespace TELTANOR.Tests.Activation
     /// <summary>
     /// Family A (006) through its ActivationService, on the computer's store; the licence server is unreachable.
     /// </summary>
+    [Collection("Activation store")]
     public class ActivationFamilyATests : IDisposable
     {
         static readonly string storePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Example Vendor", "Activation.xml");
@@ -37,7 +38,7 @@ namespace TELTANOR.Tests.Activation
             }
         }
 
-        static void EditStore(Action<XmlElement> edit)
+        internal static void EditStore(Action<XmlElement> edit)
         {
             if (!File.Exists(storePath))
                 return;

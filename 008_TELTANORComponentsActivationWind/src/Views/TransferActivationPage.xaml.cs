@@ -36,6 +36,8 @@ public partial class TransferActivationPage
         {
             Owner.Cursor = Cursors.Wait;
 
+            // A PasswordBox cannot be bound, so its password is handed over here.
+            ViewModel.Password = passwordTextBox.Password;
             var message = await ViewModel.TransferActivation();
             if (message != null)
             {
