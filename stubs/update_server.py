@@ -7,8 +7,8 @@ Answers from its own data file (JSON, read again on every request):
                  "latestVersion": "9.0.0.0", "forceDowngrade": false, "file": "Setup.msi"}]}
 "file" is relative to the data file's folder.
 
-  GET <any path ending in LatestVersion>?ApplicationComponentId=<guid>   (TELTANOR.Components.AutoUpdate)
-  GET <any path ending in LatestVersion>?ProductName=<name>&Platform=x64 (TELTANOR.AutoUpdate.Core)
+  GET /api/v2/AutoUpdate/LatestVersion?ApplicationComponentId=<guid>   (TELTANOR.Components.AutoUpdate)
+  GET /api/v2/AutoUpdate/LatestVersion?ProductName=<name>&Platform=x64 (TELTANOR.AutoUpdate.Core)
       -> 200 {"latestVersion", "forceDowngrade", "downloadUrl", "fileSizeBytes", "sha1Hash"}, the size and
          SHA-1 computed from the file as it is now; 404 when no product matches.
   GET /downloads/<n>/<file name> -> the bytes of product n's file.
@@ -70,7 +70,7 @@ class Handler(BaseHTTPRequestHandler):
     def do_GET(self):
         url = urlsplit(self.path)
         parts = url.path.strip("/").split("/")
-        if url.path.endswith("LatestVersion"):
+        if url.path == "/api/v2/AutoUpdate/LatestVersion":
             return self.latest_version(parse_qs(url.query))
         if len(parts) == 3 and parts[0] == "downloads" and parts[1].isdigit():
             items = products()

@@ -25,10 +25,11 @@ namespace TELTANOR.Components.AutoUpdate
             {
                 if (AutoUpdateConfiguration.Current is { ApplicationComponentId: not null })
                 {
-                    var url = AutoUpdateConfiguration.Current.Url;
+                    // The client's base address is already the service URL: only the query is added.
+                    var url = string.Empty;
                     if (AutoUpdateConfiguration.Current?.ApplicationComponentId != null)
                     {
-                        url = $"{AutoUpdateConfiguration.Current.Url}?ApplicationComponentId={AutoUpdateConfiguration.Current?.ApplicationComponentId}";
+                        url = $"?ApplicationComponentId={AutoUpdateConfiguration.Current?.ApplicationComponentId}";
                     }
                     return await RestClient.Get<AutoUpdateResponse>(url).ConfigureAwait(false);
                 }
