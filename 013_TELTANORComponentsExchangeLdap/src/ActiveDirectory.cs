@@ -75,7 +75,8 @@ namespace TELTANOR.Components.Exchange.Ldap
                                 domainName = null;
                             }
 
-                            if (string.IsNullOrEmpty(domainName))
+                            // Linux reports a machine outside a domain as "(none)".
+                            if (string.IsNullOrEmpty(domainName) || domainName == "(none)")
                             {
                                 try
                                 {
@@ -126,6 +127,21 @@ namespace TELTANOR.Components.Exchange.Ldap
                                 using (var rootDirectoryEntry = new DirectoryEntry("GC://RootDSE"))
                                 {
                                     var namingContext = (string) rootDirectoryEntry.Properties["defaultNamingContext"].Value;
+
+                                    Thread.MemoryBarrier();
+                                    defaultNamingContext = namingContext;
+                                }
+                            }
+                            catch (UriFormatException)
+                            {
+                                // Mono has no "GC:" provider and reads a naming context without a
+                                // host as a host name; its serverless entry is the default naming
+                                // context of the default LDAP server (mainsoft.directoryservices
+                                // settings), so the context is kept with that host and port.
+                                using (var rootDirectoryEntry = new DirectoryEntry())
+                                using (var directorySearcher = new DirectorySearcher(rootDirectoryEntry) { SearchScope = SearchScope.Base })
+                                {
+                                    var namingContext = directorySearcher.FindOne().Path.Substring("ldap://".Length);
 
                                     Thread.MemoryBarrier();
                                     defaultNamingContext = namingContext;
@@ -209,7 +225,9 @@ namespace TELTANOR.Components.Exchange.Ldap
 
                             for (int i = 0; i < count; i++)
                             {
-                                using (var results = searchResults[i].GetDirectoryEntry())
+                                // Bound by path: under Mono the entries GetDirectoryEntry gives share
+                                // the search's connection, and disposing one closes it for the rest.
+                                using (var results = new DirectoryEntry(searchResults[i].Path))
                                 {
                                     using (var wrapper = new DirectoryEntryWrapper(results))
                                     {

@@ -44,8 +44,8 @@ namespace TELTANOR.Components.Exchange.Ldap
                 // specific class in the returned list.
                 string clazz = directoryEntryWrapper.ObjectClass[directoryEntryWrapper.ObjectClass.Length - 1];
                 // Parses ignoring case; a class missing from the enumeration depends on the Parse
-                // helper's handling.
-                ObjectClass = clazz.Parse<DirectoryObjectClass>(true);
+                // helper's handling. A dynamic distribution list's class is its tag, not its name.
+                ObjectClass = clazz == DirectoryObjectClass.DynamicDistributionList.GetDirectoryAttributeTag() ? DirectoryObjectClass.DynamicDistributionList : clazz.Parse<DirectoryObjectClass>(true);
             }
             ObjectCategory = directoryEntryWrapper.ObjectCategory;
         }

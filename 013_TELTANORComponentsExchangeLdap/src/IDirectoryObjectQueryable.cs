@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace TELTANOR.Components.Exchange.Ldap {
@@ -12,5 +13,11 @@ namespace TELTANOR.Components.Exchange.Ldap {
         DirectoryFilter DirectoryFilter { get; }
 
         bool IncludeHidden { get; set; }
+    }
+
+    /// <summary>
+    /// The typed form of a directory queryable, yielding objects of type T.
+    /// </summary>
+    public interface IDirectoryObjectQueryable<T> : IDirectoryObjectQueryable, IQueryable<T>, IEnumerable<T> {
     }
 }

@@ -51,6 +51,9 @@ namespace TELTANOR.Components.Exchange.Ldap {
         ResourceDisplay,
 
         [DirectoryAttributeTag("msExchHideFromAddressLists")]
-        HideFromAddressLists
+        HideFromAddressLists,
+
+        [DirectoryAttributeTag("anr")]
+        AmbiguousName
     }
 }
