@@ -109,6 +109,9 @@ namespace TELTANOR.Components.Windows.Forms
 		/// </summary>
 		public void DataBind()
 		{
+			// Reading the binding context can create it and so raise BindingContextChanged, which
+			// binds again; it is read before the rows are rebuilt.
+			BindingContext bindingContext = BindingContext;
 			if (currencyManager != null)
 			{
 				currencyManager.ListChanged -= currencyManager_ListChanged;
@@ -125,9 +128,9 @@ namespace TELTANOR.Components.Windows.Forms
 			}
 			AutoScrollPosition = Point.Empty;
 
-			if (dataSource != null && templateRow != null && BindingContext != null && !IsInDesignMode)
+			if (dataSource != null && templateRow != null && bindingContext != null && !IsInDesignMode)
 			{
-				currencyManager = (CurrencyManager)BindingContext[dataSource, dataMember];
+				currencyManager = (CurrencyManager)bindingContext[dataSource, dataMember];
 				currencyManager.ListChanged += currencyManager_ListChanged;
 				currencyManager.PositionChanged += currencyManager_PositionChanged;
 

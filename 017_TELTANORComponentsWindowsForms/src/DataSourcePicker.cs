@@ -306,8 +306,10 @@ namespace TELTANOR.Components.Windows.Forms
                 databaseComboBox.Enabled = true;
                 return true;
             }
-            catch (OleDbException ex)
+            catch (Exception ex) when (ex is OleDbException || ex is NotImplementedException)
             {
+                // Mono has no OLE DB and throws NotImplementedException; it is shown like a failed
+                // connection.
                 if (showErrorMessage)
                 {
                     MessageBox.Show(ex.Message, "Connect to Data Source", MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -140,6 +140,16 @@ namespace TELTANOR.Components.Windows.Forms
 		/// </summary>
 		private void SetSelectionStyle(uint mask, uint effect)
 		{
+			// Off Windows the rich text box has no link effect: a link is shown blue and
+			// underlined, and OnMouseUp raises LinkClicked.
+			if (!NativeMethods.IsWindows)
+			{
+				bool isLink = (effect & CFE_LINK) != 0;
+				SelectionColor = isLink ? Color.Blue : ForeColor;
+				SelectionFont = new Font(Font, isLink ? Font.Style | FontStyle.Underline : Font.Style);
+				return;
+			}
+
 			// modify the current selection
 			CHARFORMAT2_STRUCT cf;
 			cf = new CHARFORMAT2_STRUCT();
@@ -392,6 +402,34 @@ namespace TELTANOR.Components.Windows.Forms
 		}
 
 		#endregion
+
+		/// <summary>
+		/// Off Windows a click on a link range (or anywhere when Links is empty) raises LinkClicked
+		/// with the link's text, as the native control does.
+		/// </summary>
+		protected override void OnMouseUp(MouseEventArgs e)
+		{
+			base.OnMouseUp(e);
+			if (NativeMethods.IsWindows || e.Button != MouseButtons.Left || Text.Length == 0)
+				return;
+
+			if (linkCollection.Count == 0)
+			{
+				OnLinkClicked(new LinkClickedEventArgs(Text));
+				return;
+			}
+			int index = GetCharIndexFromPosition(e.Location);
+			foreach (Link link in linkCollection)
+			{
+				LinkArea linkArea = link.LinkArea;
+				if (linkArea.Length > 0 && index >= linkArea.Start && index < linkArea.Start + linkArea.Length
+					&& Text.Length >= linkArea.Start + linkArea.Length)
+				{
+					OnLinkClicked(new LinkClickedEventArgs(Text.Substring(linkArea.Start, linkArea.Length)));
+					return;
+				}
+			}
+		}
 
 		/// <summary>
 		/// Link styling cannot be applied before the handle exists, so it is applied once the

@@ -15,7 +15,7 @@ namespace TELTANOR.Tests.WindowsForms
         string name;
         public int Id { get; set; }
         public string Name { get { return name; } set { name = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Name")); } }
-        public int Age { get; set; }
+        public decimal Age { get; set; }
         public bool Active { get; set; }
         public event PropertyChangedEventHandler PropertyChanged;
 
