@@ -37,7 +37,7 @@ namespace TELTANOR.Components.Activation.Windows.Forms
 		private void clientServicesExtendedLinkLabel_LinkClicked(object sender, LinkClickedEventArgs e)
 		{
 			var url = "https://www.vendor.example/ClientServices";
-			Process.Start(url);
+			UIHelpers.LaunchInternetExplorer(url);
 		}
 
 		#region Dispose method

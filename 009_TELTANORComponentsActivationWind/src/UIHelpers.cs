@@ -25,8 +25,12 @@ namespace TELTANOR.Components.Activation.Windows.Forms
         {
 		    // On .NET Framework this goes through the shell, so the URL opens in whatever browser
 		    // is registered as default. If no handler exists, the Win32Exception is not caught
-		    // here and reaches the caller.
-		    Process.Start(url);
+		    // here and reaches the caller. Mono's shell cannot open a URL, so elsewhere the
+		    // desktop's opener is run instead.
+		    if (System.Environment.OSVersion.Platform == System.PlatformID.Unix)
+		        Process.Start("xdg-open", "\"" + url + "\"");
+		    else
+		        Process.Start(url);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace TELTANOR.Components.Activation.Windows.Forms
 
             daysRemainingLabel.Text = string.Format(daysRemainingLabel.Text, daysRemaining);
             // ProgressBar throws ArgumentOutOfRangeException outside Minimum..Maximum, which the
-            // designer sets to 0..30, so daysRemaining must be in that range.
+            // designer sets to 0..30, so daysRemaining must be in that range (DaysRemaining keeps it there).
             daysRemainingProgressBar.Value = daysRemaining;
 
             if (daysRemaining > 0)
@@ -78,13 +78,13 @@ namespace TELTANOR.Components.Activation.Windows.Forms
             // The product ID goes into the query string without escaping.
             var url = string.Format("http://www.northwind.example/Shop/ViewCart.aspx?AddProductID={0}", productId);
 
-            System.Diagnostics.Process.Start(url);
+            UIHelpers.LaunchInternetExplorer(url);
         }
 
         private void activationFaqExtendedLinkLabel_LinkClicked(object sender, LinkClickedEventArgs e)
         {
             var url = "http://www.northwind.example/Support/KB/Article.aspx?KBArticleID=165";
-            System.Diagnostics.Process.Start(url);
+            UIHelpers.LaunchInternetExplorer(url);
         }
 
         private void reviewLicenseAgreementPrivacyPolicyExtendedLinkLabel_LinkClicked(object sender, LinkClickedEventArgs e)
@@ -99,14 +99,14 @@ namespace TELTANOR.Components.Activation.Windows.Forms
             else if (e.LinkText == "Privacy Policy")
             {
                 var url = "http://www.northwind.example/AboutUs/PrivacyPolicy.aspx";
-                System.Diagnostics.Process.Start(url);
+                UIHelpers.LaunchInternetExplorer(url);
             }
         }
 
         private void contactUsExtendedLinkLabel_LinkClicked(object sender, LinkClickedEventArgs e)
         {
             var url = "http://www.northwind.example/AboutUs/ContactUs.aspx";
-            System.Diagnostics.Process.Start(url);
+            UIHelpers.LaunchInternetExplorer(url);
         }
     }
 }
