@@ -27,6 +27,11 @@ namespace TELTANOR.Tests.Licence
 
         private void EditStore(Action<XmlElement> edit)
         {
+            EditStore(productID, edit);
+        }
+
+        internal static void EditStore(string productID, Action<XmlElement> edit)
+        {
             var doc = new XmlDocument();
             File.SetAttributes(StorePath, FileAttributes.Normal);
             doc.Load(StorePath);

@@ -95,6 +95,8 @@ namespace TELTANOR.Tests.Licence
                 }
             }
 
+            ActivationBTests.EditStore(productID, node => node.ParentNode.RemoveChild(node));
+
             using (var licenseAgreement = new LicenseAgreementForm())
             {
                 licenseAgreement.Show();
