@@ -2,6 +2,7 @@
 // saves are the user's Click to Dial settings, read by every dial.
 using System;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using TELTANOR.Components.Activation.BusinessLogic;
 using TELTANOR.OutlookClickToDial.Windows.Forms;
 
@@ -15,6 +16,9 @@ namespace ClickToDialOptions
 		private static int Main()
 		{
 			Application.EnableVisualStyles();
+			// Windows always has the per-user Run key that "start at logon" writes to; Mono's own registry starts
+			// without it.
+			Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run").Dispose();
 			using (var optionsForm = new OptionsForm())
 			{
 				return (int)optionsForm.ShowDialog();

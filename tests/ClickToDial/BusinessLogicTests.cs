@@ -23,7 +23,14 @@ namespace TELTANOR.Tests.ClickToDial
         public void Dispose() => Phone.Dispose();
     }
 
-    public class BusinessLogicTests : IClassFixture<PhoneFixture>
+    /// <summary>The Click to Dial tests share the user's settings store and the stand-in phone, so they run one at a time.</summary>
+    [CollectionDefinition("ClickToDial")]
+    public class ClickToDialCollection : ICollectionFixture<PhoneFixture>
+    {
+    }
+
+    [Collection("ClickToDial")]
+    public class BusinessLogicTests
     {
         readonly PhoneFixture fixture;
 

@@ -24,7 +24,7 @@ namespace TELTANOR.Tests.ClickToDial
         }
     }
 
-    [Collection("ClickToDial settings")]
+    [Collection("ClickToDial")]
     public class SettingsTests
     {
         public SettingsTests()
