@@ -850,9 +850,11 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
 						}
 					}
 
-					// Close and the Dispose in finally both release the same handle; the mutex is
-					// never explicitly released after WaitOne. An AbandonedMutexException from
-					// WaitOne is caught below and the settings fall back to defaults.
+					// Released before its handle is closed, so that another thread or process waiting
+					// in WaitOne gets the mutex instead of blocking until this thread ends. An
+					// AbandonedMutexException from WaitOne is caught below and the settings fall
+					// back to defaults.
+					configMutex.ReleaseMutex();
 					configMutex.Close();
 				}
 				finally
@@ -956,6 +958,7 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
 							}
 						}
 
+						configMutex.ReleaseMutex();
 						configMutex.Close();
 					}
 					finally

@@ -5,8 +5,6 @@
 // address this stand-in listens on) and records every command it received in Received.
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -148,7 +146,7 @@ namespace Stubs.CiscoPhone
 			else if (path.Equals("/CGI/Screenshot", StringComparison.OrdinalIgnoreCase))
 			{
 				Record("Screenshot");
-				Reply(context, 200, "image/png", Screenshot());
+				Reply(context, 200, "image/bmp", Screenshot());
 			}
 			else
 			{
@@ -288,19 +286,34 @@ namespace Stubs.CiscoPhone
 			       $"<systemFreeMemory>{GC.GetTotalMemory(false)}</systemFreeMemory></DeviceInformation>";
 		}
 
-		/// <summary>The phone's display as a picture: the line and the last thing shown.</summary>
+		/// <summary>
+		///   The phone's display as a 24-bit bitmap, coloured by what it shows: white when idle,
+		///   green while calling, yellow while ringing, blue with a text or display command.
+		///   (Drawn without System.Drawing, whose text drawing is not safe beside a test's windows.)
+		/// </summary>
 		private byte[] Screenshot()
 		{
-			using (var bitmap = new Bitmap(320, 240))
-			using (var graphics = Graphics.FromImage(bitmap))
-			using (var font = new Font(FontFamily.GenericSansSerif, 10))
-			using (var stream = new MemoryStream())
+			const int width = 320, height = 240, size = 54 + width * height * 3;
+			var rgb = display.Contains("calling") ? new byte[] { 0x90, 0xEE, 0x90 } : display.StartsWith("Ringing") ? new byte[] { 0xFF, 0xFF, 0x99 } : display == "Ready" ? new byte[] { 0xFF, 0xFF, 0xFF } : new byte[] { 0xAD, 0xD8, 0xE6 };
+			var bitmap = new byte[size];
+			var header = new int[] { size, 0, 54, 40, width, height };
+			bitmap[0] = (byte)'B';
+			bitmap[1] = (byte)'M';
+			for (var i = 0; i < header.Length; i++)
 			{
-				graphics.Clear(Color.White);
-				graphics.DrawString($"SEP{macAddress}  ext. {extension}\n{display}", font, Brushes.Black, new RectangleF(8, 8, 304, 224));
-				bitmap.Save(stream, ImageFormat.Png);
-				return stream.ToArray();
+				BitConverter.GetBytes(header[i]).CopyTo(bitmap, 2 + i * 4);
 			}
+
+			BitConverter.GetBytes((short)1).CopyTo(bitmap, 26);
+			BitConverter.GetBytes((short)24).CopyTo(bitmap, 28);
+			for (var offset = 54; offset < size; offset += 3)
+			{
+				bitmap[offset] = rgb[2];
+				bitmap[offset + 1] = rgb[1];
+				bitmap[offset + 2] = rgb[0];
+			}
+
+			return bitmap;
 		}
 
 		#endregion

@@ -113,7 +113,7 @@ namespace TELTANOR.Tests.ClickToDial
             Assert.Equal(2001, phone.GetDeviceInformation().PhoneDN);
             Assert.Equal(320, phone.GetDeviceCapabilities().DisplayWidth);
             using (var screenshot = phone.GetScreenshot())
-                Assert.Equal(0x89, screenshot.ReadByte()); // PNG
+                Assert.Equal((int)'B', screenshot.ReadByte()); // BMP
 
             var cme = new CallServer("127.0.0.1:" + fixture.Port, "cme", "cmesecret");
             Assert.Contains("<ISNumber>2001</ISNumber>", cme.GetExtensionNumber(null));

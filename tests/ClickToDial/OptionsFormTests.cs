@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using TELTANOR.OutlookClickToDial.BusinessLogic;
 using TELTANOR.OutlookClickToDial.Windows.Forms;
+using TELTANOR.Tests.WindowsForms;
 using Xunit;
 
 namespace TELTANOR.Tests.ClickToDial
@@ -32,7 +33,7 @@ namespace TELTANOR.Tests.ClickToDial
             {
                 timer.Tick += (sender, e) =>
                 {
-                    foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && !f.InvokeRequired).ToList())
                     {
                         messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
                         box.Close();
@@ -57,50 +58,55 @@ namespace TELTANOR.Tests.ClickToDial
             File.WriteAllText(skype, "");
             using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Skype"))
                 key.SetValue("Phone", skype);
-            using (var run = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
-            using (var form = new OptionsForm())
+            // On the one thread that shows the tests' windows.
+            Ui.Run(() =>
             {
-                form.Show();
-                Assert.Equal("127.0.0.1:" + fixture.Port, Get<TextBox>(form, "ipPhoneHostnameTextBox").Text);
-
-                Assert.Contains("connected to the phone successfully", Click(form, "testIPPhoneConnectionButton").Single());
-                Assert.Contains("Ring:Classic1.raw", fixture.Phone.Received);
-
-                Get<RadioButton>(form, "lookupIPAddressRadioButton").Checked = true;
-                Get<TextBox>(form, "ipPhoneMacAddressTextBox").Text = "0011AABBCCDD";
-                Get<TextBox>(form, "cmeHostnameTextBox").Text = "127.0.0.1:" + fixture.Port;
-                Get<TextBox>(form, "cmeXmlUsernameTextBox").Text = "cme";
-                Get<TextBox>(form, "cmeXmlPasswordTextBox").Text = "cmesecret";
-                Assert.EndsWith("from CME: 127.0.0.1", Click(form, "testCmeConnectionButton").Single());
-
-                foreach (var (box, digits) in new[] { ("outboundDialPrefixNumberBox", "9"), ("internationalDialPrefixNumberBox", "011"), ("homeCountryCodeNumberBox", "1"), ("trunkPrefixNumberBox", "1"), ("homeAreaCodeNumberBox", "646") })
-                    Get<Control>(form, box).Text = digits;
-                Click(form, "addHomeAreaCodeButton");
-                Get<Control>(form, "homeAreaCodeNumberBox").Text = "212";
-                Click(form, "addHomeAreaCodeButton");
-                var areaCodes = Get<ListBox>(form, "homeAreaCodesListBox");
-                areaCodes.SelectedItem = "646";
-                Click(form, "removeHomeAreaCodeButton");
-                Assert.Equal(new[] { "212" }, areaCodes.Items.Cast<string>());
-                foreach (var (number, dialled) in new[] { ("212-555-0100", "95550100"), ("+1 503 555 0100", "915035550100"), ("+44 20 7123 4567", "9011442071234567") })
+                using (var run = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
+                using (var form = new OptionsForm())
                 {
-                    Get<TextBox>(form, "testTextBox").Text = number;
-                    Click(form, "testButton");
-                    Assert.Equal(dialled, Get<Label>(form, "testResultLabel").Text);
-                }
+                    form.Show();
+                    Application.DoEvents();
+                    Assert.Equal("127.0.0.1:" + fixture.Port, Get<TextBox>(form, "ipPhoneHostnameTextBox").Text);
 
-                Get<RadioButton>(form, "connectDirectlyToIPPhoneRadioButton").Checked = true;
-                Get<TextBox>(form, "ipPhoneHostnameTextBox").Text = "";
-                Assert.Equal("The IP Phone Hostname / IP Address cannot be empty if using a direct connection to the phone.", Click(form, "okButton").Single());
-                Get<TextBox>(form, "ipPhoneHostnameTextBox").Text = "127.0.0.1";
-                Get<CheckBox>(form, "automaticallyLaunchCheckBox").Checked = true;
-                Get<ComboBox>(form, "telProtocolComboBox").SelectedValue = TelephoneApp.Skype;
-                Get<ComboBox>(form, "calltoProtocolComboBox").SelectedValue = TelephoneApp.Skype;
-                Assert.Empty(Click(form, "okButton"));
-                Assert.Equal(DialogResult.OK, form.DialogResult);
-                Assert.NotNull(run.GetValue("ClickToDial"));
-                run.DeleteValue("ClickToDial");
-            }
+                    Assert.Contains("connected to the phone successfully", Click(form, "testIPPhoneConnectionButton").Single());
+                    Assert.Contains("Ring:Classic1.raw", fixture.Phone.Received);
+
+                    Get<RadioButton>(form, "lookupIPAddressRadioButton").Checked = true;
+                    Get<TextBox>(form, "ipPhoneMacAddressTextBox").Text = "0011AABBCCDD";
+                    Get<TextBox>(form, "cmeHostnameTextBox").Text = "127.0.0.1:" + fixture.Port;
+                    Get<TextBox>(form, "cmeXmlUsernameTextBox").Text = "cme";
+                    Get<TextBox>(form, "cmeXmlPasswordTextBox").Text = "cmesecret";
+                    Assert.EndsWith("from CME: 127.0.0.1", Click(form, "testCmeConnectionButton").Single());
+
+                    foreach (var (box, digits) in new[] { ("outboundDialPrefixNumberBox", "9"), ("internationalDialPrefixNumberBox", "011"), ("homeCountryCodeNumberBox", "1"), ("trunkPrefixNumberBox", "1"), ("homeAreaCodeNumberBox", "646") })
+                        Get<Control>(form, box).Text = digits;
+                    Click(form, "addHomeAreaCodeButton");
+                    Get<Control>(form, "homeAreaCodeNumberBox").Text = "212";
+                    Click(form, "addHomeAreaCodeButton");
+                    var areaCodes = Get<ListBox>(form, "homeAreaCodesListBox");
+                    areaCodes.SelectedItem = "646";
+                    Click(form, "removeHomeAreaCodeButton");
+                    Assert.Equal(new[] { "212" }, areaCodes.Items.Cast<string>());
+                    foreach (var (number, dialled) in new[] { ("212-555-0100", "95550100"), ("+1 503 555 0100", "915035550100"), ("+44 20 7123 4567", "9011442071234567") })
+                    {
+                        Get<TextBox>(form, "testTextBox").Text = number;
+                        Click(form, "testButton");
+                        Assert.Equal(dialled, Get<Label>(form, "testResultLabel").Text);
+                    }
+
+                    Get<RadioButton>(form, "connectDirectlyToIPPhoneRadioButton").Checked = true;
+                    Get<TextBox>(form, "ipPhoneHostnameTextBox").Text = "";
+                    Assert.Equal("The IP Phone Hostname / IP Address cannot be empty if using a direct connection to the phone.", Click(form, "okButton").Single());
+                    Get<TextBox>(form, "ipPhoneHostnameTextBox").Text = "127.0.0.1";
+                    Get<CheckBox>(form, "automaticallyLaunchCheckBox").Checked = true;
+                    Get<ComboBox>(form, "telProtocolComboBox").SelectedValue = TelephoneApp.Skype;
+                    Get<ComboBox>(form, "calltoProtocolComboBox").SelectedValue = TelephoneApp.Skype;
+                    Assert.Empty(Click(form, "okButton"));
+                    Assert.Equal(DialogResult.OK, form.DialogResult);
+                    Assert.NotNull(run.GetValue("ClickToDial"));
+                    run.DeleteValue("ClickToDial");
+                }
+            });
 
             AppSettings.RefreshSettings();
             Assert.Equal("127.0.0.1", AppSettings.Current.IPPhoneHostname);
