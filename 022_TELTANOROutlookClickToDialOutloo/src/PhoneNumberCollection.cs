@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using TELTANOR.OutlookClickToDial.BusinessLogic;
 
 namespace TELTANOR.OutlookClickToDial.OutlookAddIn
 {

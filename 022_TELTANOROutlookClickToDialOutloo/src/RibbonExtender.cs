@@ -10,6 +10,7 @@ using TELTANOR.OutlookClickToDial.BusinessLogic;
 using System.Text;
 using TELTANOR.OutlookClickToDial.Windows.Forms;
 using TELTANOR.Components.Activation.BusinessLogic;
+using AppInformation = TELTANOR.Components.Activation.BusinessLogic.AppInformation;
 
 #endregion
 
