@@ -117,23 +117,23 @@ namespace TELTANOR.AutoUpdate.Windows.Forms
             // messageLabel
             //
             messageLabel.Location = new Point(12, 12);
-            messageLabel.Size = new Size(376, 40);
+            messageLabel.Size = new Size(376, 56);
             //
             // progressBar
             //
-            progressBar.Location = new Point(12, 58);
+            progressBar.Location = new Point(12, 74);
             progressBar.Size = new Size(376, 18);
             //
             // installButton
             //
-            installButton.Location = new Point(232, 88);
+            installButton.Location = new Point(232, 104);
             installButton.Size = new Size(75, 23);
             installButton.Text = "Install";
             installButton.Click += installButton_Click;
             //
             // cancelButton
             //
-            cancelButton.Location = new Point(313, 88);
+            cancelButton.Location = new Point(313, 104);
             cancelButton.Size = new Size(75, 23);
             cancelButton.Text = "Cancel";
             cancelButton.DialogResult = DialogResult.Cancel;
@@ -142,7 +142,7 @@ namespace TELTANOR.AutoUpdate.Windows.Forms
             //
             AcceptButton = installButton;
             CancelButton = cancelButton;
-            ClientSize = new Size(400, 123);
+            ClientSize = new Size(400, 139);
             Controls.Add(messageLabel);
             Controls.Add(progressBar);
             Controls.Add(installButton);

@@ -166,6 +166,7 @@ namespace TELTANOR.Tests.AutoUpdate
             Assert.Equal("started", server.Runner.LaunchInstaller());
             for (int i = 0; i < 50 && !File.Exists(server.MsiexecLog); i++) Thread.Sleep(100);
             Assert.Equal($"/i {path} /qb sha1={hash}", File.ReadAllText(server.MsiexecLog).Trim());
+            File.Delete(path);
         }
 
         [Fact]
