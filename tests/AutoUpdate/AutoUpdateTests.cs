@@ -5,6 +5,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Threading;
 using TELTANOR.AutoUpdate.Core;
+using TELTANOR.AutoUpdate.Windows.Forms;
 using TELTANOR.Components.AutoUpdate;
 using Xunit;
 using CoreService = TELTANOR.AutoUpdate.Core.AutoUpdateService;
@@ -130,6 +131,26 @@ namespace TELTANOR.Tests.AutoUpdate
             });
         }
 
+        /// <summary>
+        /// The About dialog's update form: Install downloads, verifies and starts the installer,
+        /// then the form closes with OK.
+        /// </summary>
+        public string InstallFromUpdateForm(string url, string productName)
+        {
+            AutoUpdateConfiguration.Current.Url = url;
+            using (var form = new UpdateAvailableForm { UpdateDetails = CoreService.GetUpdateDetails(productName, Platform.x64) })
+            {
+                form.Show();
+                ((System.Windows.Forms.IButtonControl)form.AcceptButton).PerformClick();
+                for (int i = 0; i < 100 && form.Visible; i++)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    Thread.Sleep(50);
+                }
+                return form.DialogResult.ToString();
+            }
+        }
+
         public string CoreGetUpdateDetails(string url, string productName)
         {
             AutoUpdateConfiguration.Current.Url = url;
@@ -156,6 +177,7 @@ namespace TELTANOR.Tests.AutoUpdate
         [Fact]
         public void ComponentsClientChecksDownloadsVerifiesAndStartsTheInstaller()
         {
+            File.Delete(server.MsiexecLog);
             string hash = UpdateServerFixture.Sha1(Path.Combine(server.Folder, "Setup.msi"));
             Assert.Equal($"9.0.0.0 True 150000 {hash}", server.Runner.GetLatestVersion(server.Url, UpdateServerFixture.ComponentId));
 
@@ -187,6 +209,18 @@ namespace TELTANOR.Tests.AutoUpdate
             Assert.Equal($"9.0.0.0 {downloadUrl} 150000 {hash} True", server.Runner.CoreGetUpdateDetails(server.Url, "Update Test"));
             Assert.Equal($"0.5.0.0 {downloadUrl.Replace("/0/", "/2/")} 150000 {hash} False", server.Runner.CoreGetUpdateDetails(server.Url, "Old Product"));
             Assert.Equal("none False", server.Runner.CoreGetUpdateDetails(server.Url, "Unknown Product"));
+        }
+
+        [Fact]
+        public void UpdateFormDownloadsVerifiesAndStartsTheInstaller()
+        {
+            File.Delete(server.MsiexecLog);
+            Assert.Equal("OK", server.Runner.InstallFromUpdateForm(server.Url, "Update Test"));
+            string hash = UpdateServerFixture.Sha1(Path.Combine(server.Folder, "Setup.msi"));
+            for (int i = 0; i < 50 && !File.Exists(server.MsiexecLog); i++) Thread.Sleep(100);
+            string path = File.ReadAllText(server.MsiexecLog).Split(' ')[1];
+            Assert.Equal($"/i {path} sha1={hash}", File.ReadAllText(server.MsiexecLog).Trim());
+            File.Delete(path);
         }
 
         [Fact]
