@@ -11,7 +11,7 @@ namespace TELTANOR.ExchangeCustomSender.OutlookAddIn
   /// Base for Outlook item wrappers. It holds the shared logic for choosing a reply/forward sender
   /// and for finding a parent message by conversation index.
   /// </summary>
-  public abstract class ItemWrapper : IDisposable
+  public abstract partial class ItemWrapper : IDisposable
   {
     /// <summary>
     /// Captures the recipient address from the "for &lt;address&gt;" clause of a Received header field.

@@ -298,7 +298,7 @@ namespace TELTANOR.ExchangeCustomSender.OutlookAddIn
 
 		private void aboutButton_Click(object sender, EventArgs e)
 		{
-			TELTANOR.Components.Activation.Windows.Forms.AboutDialog dialog = new TELTANOR.Components.Activation.Windows.Forms.AboutDialog();
+			TELTANOR.Components.Activation.Windows.Forms.AboutDialog dialog = new TELTANOR.Components.Activation.Windows.Forms.AboutDialog(null);
 			dialog.ShowCheckForUpdate = true;
 			dialog.ShowDialog();
 		}

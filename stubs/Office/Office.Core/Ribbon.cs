@@ -11,13 +11,17 @@ namespace Microsoft.Office.Core
 	/// <summary>The loaded ribbon, handed to the onLoad callback.</summary>
 	public interface IRibbonUI
 	{
+		/// <summary>Has Office call the callbacks of every control again.</summary>
+		void Invalidate();
+
 		void InvalidateControl(string ControlID);
 	}
 
 	/// <summary>The control a callback is made for.</summary>
 	public interface IRibbonControl
 	{
-		object Context { get; }
+		/// <summary>The window; dynamic, as the interop type embedded in an add-in has it.</summary>
+		dynamic Context { get; }
 
 		string Tag { get; }
 	}

@@ -1,10 +1,15 @@
 // In-memory Outlook objects that a program playing Outlook (an example or a test) creates and hands to an add-in, in
 // place of the COM objects Outlook hands out: a session with a Contacts folder and address entries, inspector and
-// explorer windows, contacts that raise PropertyChange when a property is set, and mail items.
+// explorer windows, contacts that raise PropertyChange when a property is set, mail items, appointments and meeting
+// items, with their MAPI properties.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using Microsoft.Office.Core;
+using Microsoft.Office.Core.InMemory;
 
 namespace Microsoft.Office.Interop.Outlook.InMemory
 {
@@ -16,11 +21,22 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
 		public InMemoryApplication()
 		{
 			Session = new InMemoryNameSpace();
+			Inspectors = new InMemoryInspectors();
 		}
 
 		public InMemoryNameSpace InMemorySession { get { return (InMemoryNameSpace)Session; } }
 
 		public NameSpace Session { get; }
+
+		public InMemoryInspectors InMemoryInspectors { get { return (InMemoryInspectors)Inspectors; } }
+
+		public Inspectors Inspectors { get; }
+
+		/// <summary>A new mail message of this Outlook's session; Display opens it in a window.</summary>
+		public object CreateItem(OlItemType ItemType)
+		{
+			return new InMemoryMailItem { Application = this, Session = Session };
+		}
 	}
 
 	/// <summary>A session whose address book has the "Contacts" list (the Contacts folder) and entries by ID.</summary>
@@ -36,6 +52,8 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
 		}
 
 		public InMemoryFolder ContactsFolder { get; }
+
+		public Recipient CurrentUser { get; set; }
 
 		public AddressLists AddressLists { get { return addressLists; } }
 
@@ -119,8 +137,23 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
 		}
 	}
 
+	public class InMemoryRecipient : Recipient
+	{
+		public InMemoryRecipient(AddressEntry addressEntry, string address)
+		{
+			AddressEntry = addressEntry;
+			Address = address;
+		}
+
+		public AddressEntry AddressEntry { get; }
+
+		public string Address { get; }
+	}
+
 	public class InMemoryExchangeUser : ExchangeUser
 	{
+		public PropertyAccessor PropertyAccessor { get; } = new InMemoryPropertyAccessor();
+
 		public string PrimarySmtpAddress { get; set; }
 
 		public string BusinessTelephoneNumber { get; set; }
@@ -150,6 +183,13 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
 			return this.FirstOrDefault(item => Matches(item, Filter));
 		}
 
+		public Items Restrict(string Filter)
+		{
+			var items = new InMemoryItems();
+			items.AddRange(this.Where(item => Matches(item, Filter)));
+			return items;
+		}
+
 		private static bool Matches(object item, string filter)
 		{
 			// Or binds looser than And, as in Outlook's filters.
@@ -171,9 +211,58 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
 		}
 	}
 
+	/// <summary>MAPI properties by schema name.</summary>
+	public class InMemoryPropertyAccessor : PropertyAccessor
+	{
+		/// <summary>MAPI_E_NOT_FOUND: what GetProperties gives, and GetProperty throws, for a property the object lacks.</summary>
+		public const int NotFound = unchecked((int)0x8004010F);
+
+		public Dictionary<string, object> Properties { get; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+		public object GetProperty(string SchemaName)
+		{
+			object value;
+			if (!Properties.TryGetValue(SchemaName, out value))
+			{
+				throw new COMException("The property \"" + SchemaName + "\" is unknown or cannot be found.", NotFound);
+			}
+			return value;
+		}
+
+		public object GetProperties(object SchemaNames)
+		{
+			object value;
+			return ((IEnumerable)SchemaNames).Cast<string>().Select(name => Properties.TryGetValue(name, out value) ? value : NotFound).ToArray();
+		}
+
+		public void SetProperty(string SchemaName, object Value)
+		{
+			Properties[SchemaName] = Value;
+		}
+	}
+
 	#endregion
 
 	#region Windows
+
+	/// <summary>The open item windows.</summary>
+	public class InMemoryInspectors : List<Inspector>, Inspectors
+	{
+		public event InspectorsEvents_NewInspectorEventHandler NewInspector;
+
+		/// <summary>
+		/// Opens a window on an item, with the given menus (none by default), as Outlook does when the user opens or
+		/// creates an item: raises NewInspector, then shows the window until it closes.
+		/// </summary>
+		public InMemoryInspector Open(object item, CommandBars commandBars = null)
+		{
+			var inspector = new InMemoryInspector(item) { CommandBars = commandBars ?? new InMemoryCommandBars() };
+			inspector.Close += () => Remove(inspector);
+			NewInspector?.Invoke(inspector);
+			Add(inspector);
+			return inspector;
+		}
+	}
 
 	/// <summary>A window showing one item.</summary>
 	public class InMemoryInspector : Inspector
@@ -184,6 +273,8 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
 		}
 
 		public object CurrentItem { get; }
+
+		public CommandBars CommandBars { get; set; } = new InMemoryCommandBars();
 
 		public event InspectorEvents_10_CloseEventHandler Close;
 
@@ -244,10 +335,24 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
 			return !cancel;
 		}
 
-		/// <summary>Stores a property's value and raises PropertyChange when the value changed.</summary>
-		protected void Set(ref string field, string value, string name)
+		public NameSpace Session { get; set; }
+
+		public PropertyAccessor PropertyAccessor { get; } = new InMemoryPropertyAccessor();
+
+		public string ConversationIndex { get; set; }
+
+		/// <summary>True once Save was called.</summary>
+		public bool Saved { get; private set; }
+
+		public void Save()
 		{
-			if (field != value)
+			Saved = true;
+		}
+
+		/// <summary>Stores a property's value and raises PropertyChange when the value changed.</summary>
+		protected void Set<T>(ref T field, T value, string name)
+		{
+			if (!EqualityComparer<T>.Default.Equals(field, value))
 			{
 				field = value;
 				PropertyChange?.Invoke(name);
@@ -291,6 +396,81 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
 		public string MessageClass { get { return messageClass; } set { Set(ref messageClass, value, nameof(MessageClass)); } }
 
 		public string Body { get { return body; } set { Set(ref body, value, nameof(Body)); } }
+
+		private string subject;
+
+		public string Subject { get { return subject; } set { Set(ref subject, value, nameof(Subject)); } }
+
+		/// <summary>The subject without its "RE: " and "FW: " prefixes.</summary>
+		public string ConversationTopic { get { return Regex.Replace(Subject ?? string.Empty, @"^(\s*\w{2,3}:)+\s*", string.Empty); } }
+
+		public bool Sent { get; set; }
+
+		/// <summary>The Outlook that made the item (CreateItem); Display opens its window there.</summary>
+		public InMemoryApplication Application { get; set; }
+
+		public Attachments Attachments { get; } = new InMemoryAttachments();
+
+		public void Display(object Modal)
+		{
+			if (Application == null)
+			{
+				throw new InvalidOperationException("The item was not made by an Outlook (CreateItem), so it has no window to open in.");
+			}
+			Application.InMemoryInspectors.Open(this);
+		}
+	}
+
+	public class InMemoryAttachments : List<Attachment>, Attachments
+	{
+		/// <summary>Attaches the source (an item or a file path), named by DisplayName, else by the item's subject or the path.</summary>
+		public Attachment Add(object Source, object Type, object Position, object DisplayName)
+		{
+			string name = DisplayName as string ?? (Source is MailItem ? ((MailItem)Source).Subject : Source.ToString());
+			var attachment = new InMemoryAttachment(Source, name);
+			Add(attachment);
+			return attachment;
+		}
+	}
+
+	public class InMemoryAttachment : Attachment
+	{
+		public InMemoryAttachment(object source, string displayName)
+		{
+			Source = source;
+			DisplayName = displayName;
+		}
+
+		public object Source { get; }
+
+		public string DisplayName { get; }
+	}
+
+	/// <summary>An appointment; raises PropertyChange when its meeting status changes.</summary>
+	public class InMemoryAppointmentItem : InMemoryItem, AppointmentItem
+	{
+		private OlMeetingStatus meetingStatus;
+
+		public OlMeetingStatus MeetingStatus { get { return meetingStatus; } set { Set(ref meetingStatus, value, nameof(MeetingStatus)); } }
+
+		public object Parent { get; set; }
+
+		public string ConversationTopic { get; set; }
+	}
+
+	/// <summary>A meeting request, response or cancellation about an appointment.</summary>
+	public class InMemoryMeetingItem : InMemoryItem, MeetingItem
+	{
+		public AppointmentItem AssociatedAppointment { get; set; }
+
+		public AppointmentItem GetAssociatedAppointment(bool AddToCalendar)
+		{
+			return AssociatedAppointment;
+		}
+
+		public string ConversationTopic { get; set; }
+
+		public bool Sent { get; set; }
 	}
 
 	#endregion

@@ -2,13 +2,28 @@
 // objects that add-ins are handed (application, session, address book, folders, windows, selection, items), with
 // the members add-ins call. As in the real assembly, an item's or window's events are on its *Events_10_Event
 // interface.
+using System.Collections;
+using Microsoft.Office.Core;
+
 namespace Microsoft.Office.Interop.Outlook
 {
 	#region Application and session
 
+	/// <summary>The kinds of item CreateItem makes.</summary>
+	public enum OlItemType
+	{
+		olMailItem = 0
+	}
+
 	public interface _Application
 	{
 		NameSpace Session { get; }
+
+		/// <summary>The open item windows; raises NewInspector when one opens.</summary>
+		Inspectors Inspectors { get; }
+
+		/// <summary>A new, unsaved item of that kind.</summary>
+		object CreateItem(OlItemType ItemType);
 	}
 
 	/// <summary>Outlook itself.</summary>
@@ -19,6 +34,9 @@ namespace Microsoft.Office.Interop.Outlook
 	/// <summary>The MAPI session: the address book and its entries.</summary>
 	public interface NameSpace
 	{
+		/// <summary>The user who is logged on.</summary>
+		Recipient CurrentUser { get; }
+
 		AddressLists AddressLists { get; }
 
 		AddressEntry GetAddressEntryFromID(string ID);
@@ -47,9 +65,21 @@ namespace Microsoft.Office.Interop.Outlook
 		ExchangeUser GetExchangeUser();
 	}
 
+	/// <summary>A user or an addressee, with the address book entry it resolves to.</summary>
+	public interface Recipient
+	{
+		AddressEntry AddressEntry { get; }
+
+		/// <summary>The address (for an Exchange user, its X.500 address).</summary>
+		string Address { get; }
+	}
+
 	/// <summary>A directory (Exchange) user.</summary>
 	public interface ExchangeUser
 	{
+		/// <summary>The user's MAPI properties, such as its proxy addresses.</summary>
+		PropertyAccessor PropertyAccessor { get; }
+
 		string PrimarySmtpAddress { get; }
 
 		string BusinessTelephoneNumber { get; }
@@ -64,10 +94,28 @@ namespace Microsoft.Office.Interop.Outlook
 	}
 
 	/// <summary>The items of a folder.</summary>
-	public interface Items
+	public interface Items : IEnumerable
 	{
 		/// <summary>The first item matching a filter such as <c>[Email1Address] = "a@b" Or [Email2Address] = "a@b"</c>, or null.</summary>
 		object Find(string Filter);
+
+		/// <summary>The items matching such a filter.</summary>
+		Items Restrict(string Filter);
+	}
+
+	/// <summary>
+	/// An object's MAPI properties, named by schema name (<c>http://schemas.microsoft.com/mapi/proptag/0x...</c>,
+	/// <c>http://schemas.microsoft.com/mapi/string/{GUID}/Name</c>).
+	/// </summary>
+	public interface PropertyAccessor
+	{
+		/// <summary>The property's value; throws when the object has no such property.</summary>
+		object GetProperty(string SchemaName);
+
+		/// <summary>An array with each named property's value, or an error code (an int) where it has none.</summary>
+		object GetProperties(object SchemaNames);
+
+		void SetProperty(string SchemaName, object Value);
 	}
 
 	#endregion
@@ -78,10 +126,26 @@ namespace Microsoft.Office.Interop.Outlook
 
 	public delegate void ExplorerEvents_10_CloseEventHandler();
 
+	public delegate void InspectorsEvents_NewInspectorEventHandler(Inspector Inspector);
+
+	public interface InspectorsEvents_Event
+	{
+		/// <summary>Raised when an item window opens, before it shows.</summary>
+		event InspectorsEvents_NewInspectorEventHandler NewInspector;
+	}
+
+	/// <summary>The open item windows.</summary>
+	public interface Inspectors : InspectorsEvents_Event
+	{
+	}
+
 	public interface _Inspector
 	{
 		/// <summary>The item the window shows.</summary>
 		object CurrentItem { get; }
+
+		/// <summary>The window's menus.</summary>
+		CommandBars CommandBars { get; }
 	}
 
 	public interface InspectorEvents_10_Event
@@ -171,10 +235,100 @@ namespace Microsoft.Office.Interop.Outlook
 		string MessageClass { get; set; }
 
 		string Body { get; set; }
+
+		string Subject { get; set; }
+
+		/// <summary>The subject without prefixes such as "RE: ".</summary>
+		string ConversationTopic { get; }
+
+		/// <summary>Hex digits; each reply adds 10 to the parent's.</summary>
+		string ConversationIndex { get; }
+
+		/// <summary>True for a sent or received message, false while it is composed.</summary>
+		bool Sent { get; }
+
+		NameSpace Session { get; }
+
+		PropertyAccessor PropertyAccessor { get; }
+
+		Attachments Attachments { get; }
+
+		void Save();
+
+		/// <summary>Opens the item in a window.</summary>
+		void Display(object Modal);
 	}
 
 	/// <summary>A mail message (also a voicemail, by its message class).</summary>
 	public interface MailItem : _MailItem, ItemEvents_10_Event
+	{
+	}
+
+	/// <summary>A message's attachments.</summary>
+	public interface Attachments
+	{
+		/// <summary>Attaches a file (by path) or an item.</summary>
+		Attachment Add(object Source, object Type, object Position, object DisplayName);
+	}
+
+	public interface Attachment
+	{
+		string DisplayName { get; }
+	}
+
+	public enum OlMeetingStatus
+	{
+		olNonMeeting = 0,
+		olMeeting = 1,
+		olMeetingReceived = 3,
+		olMeetingCanceled = 5,
+		olMeetingReceivedAndCanceled = 7
+	}
+
+	public interface _AppointmentItem
+	{
+		/// <summary>Whether the appointment is a meeting, and whether it is the organizer's or an attendee's.</summary>
+		OlMeetingStatus MeetingStatus { get; set; }
+
+		/// <summary>For an occurrence of a recurring appointment, the series' appointment; else the folder.</summary>
+		object Parent { get; }
+
+		string ConversationTopic { get; }
+
+		string ConversationIndex { get; }
+
+		NameSpace Session { get; }
+
+		PropertyAccessor PropertyAccessor { get; }
+
+		void Save();
+	}
+
+	/// <summary>An appointment or meeting in a calendar.</summary>
+	public interface AppointmentItem : _AppointmentItem, ItemEvents_10_Event
+	{
+	}
+
+	public interface _MeetingItem
+	{
+		/// <summary>The calendar appointment the meeting request, response or cancellation is about.</summary>
+		AppointmentItem GetAssociatedAppointment(bool AddToCalendar);
+
+		string ConversationTopic { get; }
+
+		string ConversationIndex { get; }
+
+		bool Sent { get; }
+
+		NameSpace Session { get; }
+
+		PropertyAccessor PropertyAccessor { get; }
+
+		void Save();
+	}
+
+	/// <summary>A meeting request, response or cancellation.</summary>
+	public interface MeetingItem : _MeetingItem, ItemEvents_10_Event
 	{
 	}
 
