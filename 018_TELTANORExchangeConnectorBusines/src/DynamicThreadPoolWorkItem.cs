@@ -25,12 +25,19 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 
         internal void DoWork()
         {
-            // Cancellation is checked only between tasks. A task that throws ends this thread,
-            // because nothing here catches the exception.
+            // Cancellation is checked only between tasks. A task that throws is logged, and the
+            // thread goes on with the next task.
             while ( !cancellationTokenSource.IsCancellationRequested )
             {
                 var queuedTask = dynamicThreadPool.DequeueAction() ;
-                queuedTask.Invoke() ;
+                try
+                {
+                    queuedTask.Invoke() ;
+                }
+                catch ( Exception ex )
+                {
+                    Logging.Logger.LogException( ex.Message , ex ) ;
+                }
             }
         }
 

@@ -23,7 +23,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 
 			if (ChannelServices.GetChannel(ipcClientChannel.ChannelName) == null)
 			{
-				ChannelServices.RegisterChannel(ipcClientChannel, true);
+				ChannelServices.RegisterChannel(ipcClientChannel, false);
 			}
 		}
 
@@ -49,6 +49,25 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 			}
 		}
 
+		/// <summary>
+		/// Where no service manager answers (Mono's ServiceController.Status throws
+		/// NotImplementedException), the IPC call itself finds out whether the service runs.
+		/// </summary>
+		private bool IsRunning
+		{
+			get
+			{
+				try
+				{
+					return Status == ServiceControllerStatus.Running;
+				}
+				catch (NotImplementedException)
+				{
+					return true;
+				}
+			}
+		}
+
 		public bool DownloadNow()
 		{
 			var retryCount = 0;
@@ -64,7 +83,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 		{
 			using (var controller = new ExchangeConnectorServiceController())
 			{
-				if (controller.Status == ServiceControllerStatus.Running)
+				if (controller.IsRunning)
 				{
 					try
 					{
@@ -105,7 +124,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 			{
 				using (var controller = new ExchangeConnectorServiceController())
 				{
-					if (controller.Status == ServiceControllerStatus.Running)
+					if (controller.IsRunning)
 					{
 						try
 						{

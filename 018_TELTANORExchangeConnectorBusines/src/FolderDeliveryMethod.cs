@@ -104,6 +104,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                             EmailNotification.Send(Resources.DeliveryFailureEmailSubject, reason, ex, false);
                         }
                         FailureHistory.Current.Mailboxes[this.mailbox.Name, this.mailbox.ServerName].Messages.Add(message.MessageId, FailureMethod.Folder, DateTime.Now);
+                        return false;
                     }
                     catch (UnauthorizedAccessException ex)
                     {
@@ -114,6 +115,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                             EmailNotification.Send(Resources.DeliveryFailureEmailSubject, reason, ex, false);
                         }
                         FailureHistory.Current.Mailboxes[this.mailbox.Name, this.mailbox.ServerName].Messages.Add(message.MessageId, FailureMethod.Folder, DateTime.Now);
+                        return false;
                     }
                 }
                 catch (ArgumentException ex)
@@ -125,8 +127,8 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                         EmailNotification.Send(Resources.DeliveryFailureEmailSubject, reason, ex, false);
                     }
                     FailureHistory.Current.Mailboxes[this.mailbox.Name, this.mailbox.ServerName].Messages.Add(message.MessageId, FailureMethod.Folder, DateTime.Now);
+                    return false;
                 }
-                FailureHistory.Current.Mailboxes[this.mailbox.Name, this.mailbox.ServerName].Messages.Add(message.MessageId, FailureMethod.Folder, DateTime.Now);
                 return true;
             }
             catch (InvalidOperationException ex)
@@ -139,7 +141,6 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                 }
                 FailureHistory.Current.Mailboxes[this.mailbox.Name, this.mailbox.ServerName].Messages.Add(message.MessageId, FailureMethod.Folder, DateTime.Now);
             }
-            FailureHistory.Current.Mailboxes[this.mailbox.Name, this.mailbox.ServerName].Messages.Add(message.MessageId, FailureMethod.Folder, DateTime.Now);
             return false;
         }
     }

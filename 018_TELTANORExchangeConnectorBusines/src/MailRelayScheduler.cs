@@ -13,7 +13,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 
         public void Start()
         {
-            var pipeInstanceCount = Math.Max(Settings.AppSettings.Current.Download.Mailboxes.Count, Settings.AppSettings.Current.Download.MaximumOutboundConnections);
+            var pipeInstanceCount = Math.Min(Settings.AppSettings.Current.Download.Mailboxes.Count, Settings.AppSettings.Current.Download.MaximumOutboundConnections);
             this.dynamicThreadPool.StartWorkerThreads(pipeInstanceCount);
         }
 

@@ -231,7 +231,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
             catch (NotSupportedException exception)
             {
                 // SSL error.
-                throw new Pop3Exception("Unable to connect to the specified POP3 server. The SSL connection could not be established. " + exception.Message, exception);
+                throw new SmtpException("Unable to connect to the specified SMTP server. The SSL connection could not be established. " + exception.Message, exception);
             }
             catch (System.ComponentModel.Win32Exception exception)
             {

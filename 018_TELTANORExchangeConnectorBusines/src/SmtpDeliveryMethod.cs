@@ -302,6 +302,8 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                     // This notification is sent without checking the EmailAdministrator setting.
                     EmailNotification.Send(Resources.DeliveryFailureEmailSubject, Resources.SmtpErrorMessage, ex, false);
                 }
+
+                return false;
             }
             finally
             {
@@ -312,7 +314,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
             // Add this failure to the Failure Log file.
             FailureHistory.Current.Mailboxes[this.Mailbox.Name, this.Mailbox.ServerName].Messages.Add(message.MessageId, FailureMethod.Smtp, DateTime.Now);
             // Every path that reaches here counts as a failure: sender rejected, no recipients
-            // accepted, queueing failed, or an SMTP error.
+            // accepted, or queueing failed.
             return false;
         }
 

@@ -213,13 +213,13 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 			{
 				string msg = Resources.CorruptFileErrorMessageFormat("download history", DownloadHistoryFilePath);
 				Logger.LogException(msg, ex);
-				EmailNotification.Send(Resources.CriticalErrorEmailSubject, msg, ex, sendToAdmin: true);
+				EmailNotification.Send(Resources.CriticalErrorEmailSubject, msg, ex, isHighPriority: true);
 			}
 			catch (Exception ex) when (ex is AbandonedMutexException || ex is IOException || ex is UnauthorizedAccessException || ex is WaitHandleCannotBeOpenedException)
 			{
 				string msg = Resources.IOFileReadErrorMessageFormat("download history", DownloadHistoryFilePath);
 				Logger.LogException(msg, ex);
-				EmailNotification.Send(Resources.CriticalErrorEmailSubject, msg, ex, sendToAdmin: true);
+				EmailNotification.Send(Resources.CriticalErrorEmailSubject, msg, ex, isHighPriority: true);
 			}
 			if (downloadHistory == null)
 				downloadHistory = new DownloadHistory();
@@ -464,13 +464,13 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 				{
 					string msg = Resources.CorruptFileSavingErrorMessageFormat("download history", DownloadHistoryFilePath);
 					Logger.LogException(msg, ex);
-					EmailNotification.Send(Resources.CriticalErrorEmailSubject, msg, ex, sendToAdmin: true);
+					EmailNotification.Send(Resources.CriticalErrorEmailSubject, msg, ex, isHighPriority: true);
 				}
 				catch (Exception ex) when (ex is AbandonedMutexException || ex is IOException || ex is UnauthorizedAccessException || ex is InvalidOperationException || ex is WaitHandleCannotBeOpenedException)
 				{
 					string msg = Resources.IOFileWriteErrorMessageFormat("download history", DownloadHistoryFilePath);
 					Logger.LogException(msg, ex);
-					EmailNotification.Send(Resources.CriticalErrorEmailSubject, msg, ex, sendToAdmin: true);
+					EmailNotification.Send(Resources.CriticalErrorEmailSubject, msg, ex, isHighPriority: true);
 				}
 			}
 

@@ -502,9 +502,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 				return ++historyFailure.FailureCount;
 			}
 
-			historyMessage.Failures.Add(new FailureHistoryFailure(failureMethod, lastFailureDateTime));
-			// The new failure starts with FailureCount 0 while 1 is returned, so a saved count is
-			// one less than the returned value.
+			historyMessage.Failures.Add(new FailureHistoryFailure(failureMethod, lastFailureDateTime) { FailureCount = 1 });
 			return 1;
 		}
 
@@ -760,8 +758,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 				var failure = failures[failureMethod];
 				return ++failure.FailureCount;
 			}
-			// This also starts at count 0 while 1 is returned.
-			failures.TryAdd(failureMethod, new FailureHistoryFailure(failureMethod, lastFailureDateTime));
+			failures.TryAdd(failureMethod, new FailureHistoryFailure(failureMethod, lastFailureDateTime) { FailureCount = 1 });
 			return 1;
 		}
 
