@@ -48,7 +48,8 @@ namespace TELTANOR.ExchangeConnector.Service
                     try
                     {
                         AutoUpdateResponse response = await AutoUpdateService.Current.GetLatestVersion();
-                        if (response.IsUpdateAvailable)
+                        //no answer comes back when no update service is configured
+                        if (response != null && response.IsUpdateAvailable)
                         {
                             IsUpdateAvailable = true;
 

@@ -78,8 +78,7 @@ namespace TELTANOR.ExchangeConnector.Service
 
         private void licensingTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            //if the service is licensed at the timer time, validate it
-            if (activationService.ActivationProduct.IsActivated)
+            //check the trial, or validate the licence, at the timer time
             {
                 try
                 {
@@ -127,7 +126,7 @@ namespace TELTANOR.ExchangeConnector.Service
                                 EmailNotification.Send(Properties.Resources.LicenseValidationFailedEmailSubject, Properties.Resources.LicenseValidationFailedMessage, true);
                                 Logger.LogCriticalError(Properties.Resources.LicenseValidationFailedMessage);
                                 
-                                LicenseValidationFailedEventArgs ea = new LicenseValidationFailedEventArgs(LicenseValidationFailureMode.ConnectionFailure, 0);
+                                LicenseValidationFailedEventArgs ea = new LicenseValidationFailedEventArgs(LicenseValidationFailureMode.ConnectionFailure, connectionFailures);
                                 OnLicenseValidationFailed(ea);
                             }
                         }
