@@ -101,14 +101,16 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 
         public void StopWorkerThreads()
         {
-            // Stopping is asynchronous for the same reason as shrinking: each worker exits only
-            // after its next dequeued task finishes.
+            // Each worker exits after the task it is running; completing the queue wakes the idle
+            // ones, so that none is left waiting on a queue that is disposed later.
             while ( !workerThreads.IsEmpty )
             {
                 workerThreads.TryPop( out var workItem ) ;
                 workItem?.Cancel() ;
                 workItem?.Dispose() ;
             }
+
+            queuedTasks.CompleteAdding() ;
 
             hasStarted = false ;
         }

@@ -29,14 +29,18 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
             // thread goes on with the next task.
             while ( !cancellationTokenSource.IsCancellationRequested )
             {
-                var queuedTask = dynamicThreadPool.DequeueAction() ;
                 try
                 {
+                    var queuedTask = dynamicThreadPool.DequeueAction() ;
                     queuedTask.Invoke() ;
                 }
                 catch ( Exception ex )
                 {
-                    Logging.Logger.LogException( ex.Message , ex ) ;
+                    // A stopped pool that is disposed throws in the workers still waiting for a task.
+                    if ( !cancellationTokenSource.IsCancellationRequested )
+                    {
+                        Logging.Logger.LogException( ex.Message , ex ) ;
+                    }
                 }
             }
         }

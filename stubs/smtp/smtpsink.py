@@ -1,9 +1,11 @@
 #!/usr/bin/python3
 # Stand-in for: the Exchange server's SMTP service that the Exchange Connector (002, 018) relays downloaded mail
 # to, and that its administrator notices are sent through. Listens on 127.0.0.1:PORT (Debian python3-aiosmtpd),
-# accepts every sender and recipient, and stores each message as OUTDIR/NNNN.eml: two lines
-# "X-Envelope-From: <sender>" and "X-Envelope-To: <rcpt>, <rcpt>" followed by the message data as received.
-#   usage: /usr/bin/python3 stubs/smtp/smtpsink.py PORT OUTDIR      (runs until killed; prints "listening" once ready)
+# accepts every sender, and every recipient unless DOMAINS (comma-separated) is given: then, like an Exchange server
+# that does not relay, it refuses recipients outside those domains with "550 5.7.1 Unable to relay". Each message
+# is stored as OUTDIR/NNNN.eml: two lines "X-Envelope-From: <sender>" and "X-Envelope-To: <rcpt>, <rcpt>" followed
+# by the message data as received.
+#   usage: /usr/bin/python3 stubs/smtp/smtpsink.py PORT OUTDIR [DOMAINS]   (runs until killed; prints "listening")
 import os
 import sys
 import threading
@@ -12,9 +14,16 @@ from aiosmtpd.controller import Controller
 
 
 class Sink:
-    def __init__(self, outdir):
+    def __init__(self, outdir, domains):
         self.outdir = outdir
+        self.domains = domains
         self.lock = threading.Lock()
+
+    async def handle_RCPT(self, server, session, envelope, address, rcpt_options):
+        if self.domains and address.rpartition('@')[2].lower() not in self.domains:
+            return '550 5.7.1 Unable to relay'
+        envelope.rcpt_tos.append(address)
+        return '250 OK'
 
     async def handle_DATA(self, server, session, envelope):
         with self.lock:
@@ -30,8 +39,9 @@ class Sink:
 
 def main():
     port, outdir = int(sys.argv[1]), sys.argv[2]
+    domains = [d.strip().lower() for d in sys.argv[3].split(',')] if len(sys.argv) > 3 else []
     os.makedirs(outdir, exist_ok=True)
-    controller = Controller(Sink(outdir), hostname='127.0.0.1', port=port)
+    controller = Controller(Sink(outdir, domains), hostname='127.0.0.1', port=port)
     controller.start()
     print('listening', flush=True)
     threading.Event().wait()

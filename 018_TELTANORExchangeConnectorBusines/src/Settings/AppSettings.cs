@@ -207,6 +207,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 						}
 					}
 
+					mutex.ReleaseMutex();
 					mutex.Close();
 				}
 			}
@@ -548,6 +549,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 						}
 
 						// release the mutex and we are done
+						mutex.ReleaseMutex();
 						mutex.Close();
 					}
 				}

@@ -174,6 +174,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 						}
 					}
 
+					failureHistoryMutex.ReleaseMutex();
 					failureHistoryMutex.Close();
 				}
 			}
@@ -417,6 +418,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 							throw;
 						}
 
+						failureHistoryMutex.ReleaseMutex();
 						failureHistoryMutex.Close();
 					}
 				}
