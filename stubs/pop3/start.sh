@@ -49,7 +49,7 @@ passdb {
 }
 userdb {
   driver = static
-  args = uid=$(id -u "$mailuser") gid=$(id -g "$mailuser") home=$state/mail/%u
+  args = uid=$(id -u "$mailuser") gid=$(id -g "$mailuser") home=$state/mail/%u allow_all_users=yes
 }
 service pop3-login {
   inet_listener pop3 {
@@ -64,7 +64,8 @@ service imap-login {
 }
 CONF
 
-"$dovecot" -c "$state/dovecot.conf"
+# detached from the caller's output, which would otherwise stay open while dovecot runs
+"$dovecot" -c "$state/dovecot.conf" </dev/null >>"$state/dovecot.log" 2>&1
 for _ in $(seq 1 50); do
 	if answers; then
 		echo "started $(cat "$state/run/master.pid")"

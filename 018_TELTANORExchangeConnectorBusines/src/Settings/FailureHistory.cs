@@ -601,13 +601,13 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 		}
 
 		/// <summary>
-		/// Mailboxes with no messages are dropped even if they hold mailbox-level failures.
+		/// Mailboxes with neither messages nor mailbox-level failures are dropped.
 		/// </summary>
 		public void RemoveEmptyMailboxes()
 		{
 			// The query is lazy and reads the dictionary while entries are removed;
 			// ConcurrentDictionary allows this.
-			var keys = mailboxes.Where(m => m.Value.Messages.Count == 0).Select(m => m.Key);
+			var keys = mailboxes.Where(m => m.Value.Messages.Count == 0 && m.Value.Failures.Count == 0).Select(m => m.Key);
 			foreach (var key in keys)
 			{
 				mailboxes.TryRemove(key, out _);
