@@ -174,6 +174,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 						}
 					}
 
+					failureHistoryMutex.ReleaseMutex();
 					failureHistoryMutex.Close();
 				}
 			}
@@ -417,6 +418,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 							throw;
 						}
 
+						failureHistoryMutex.ReleaseMutex();
 						failureHistoryMutex.Close();
 					}
 				}
@@ -502,9 +504,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 				return ++historyFailure.FailureCount;
 			}
 
-			historyMessage.Failures.Add(new FailureHistoryFailure(failureMethod, lastFailureDateTime));
-			// The new failure starts with FailureCount 0 while 1 is returned, so a saved count is
-			// one less than the returned value.
+			historyMessage.Failures.Add(new FailureHistoryFailure(failureMethod, lastFailureDateTime) { FailureCount = 1 });
 			return 1;
 		}
 
@@ -601,13 +601,13 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 		}
 
 		/// <summary>
-		/// Mailboxes with no messages are dropped even if they hold mailbox-level failures.
+		/// Mailboxes with neither messages nor mailbox-level failures are dropped.
 		/// </summary>
 		public void RemoveEmptyMailboxes()
 		{
 			// The query is lazy and reads the dictionary while entries are removed;
 			// ConcurrentDictionary allows this.
-			var keys = mailboxes.Where(m => m.Value.Messages.Count == 0).Select(m => m.Key);
+			var keys = mailboxes.Where(m => m.Value.Messages.Count == 0 && m.Value.Failures.Count == 0).Select(m => m.Key);
 			foreach (var key in keys)
 			{
 				mailboxes.TryRemove(key, out _);
@@ -760,8 +760,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 				var failure = failures[failureMethod];
 				return ++failure.FailureCount;
 			}
-			// This also starts at count 0 while 1 is returned.
-			failures.TryAdd(failureMethod, new FailureHistoryFailure(failureMethod, lastFailureDateTime));
+			failures.TryAdd(failureMethod, new FailureHistoryFailure(failureMethod, lastFailureDateTime) { FailureCount = 1 });
 			return 1;
 		}
 
