@@ -103,18 +103,21 @@ namespace TELTANOR.Tests.ExchangeConnector
             + "</recipients></mailbox>";
 
         /// <summary>
-        /// Writes the settings file with these mailboxes (server port 0 means dovecot's) and reloads it.
+        /// Writes the settings file with these mailboxes and reloads it.
         /// </summary>
         public void Configure(string mailboxes, string downloadElements = "")
         {
-            File.WriteAllText(SettingsPath, SettingsXml(mailboxes.Replace("serverPort=\"0\"", $"serverPort=\"{Pop3Port}\""), downloadElements));
+            File.WriteAllText(SettingsPath, SettingsXml(mailboxes, downloadElements));
             AppSettings.RefreshSettings();
         }
 
+        /// <summary>
+        /// The settings with these mailboxes (server port 0 means dovecot's) and the servers of this fixture.
+        /// </summary>
         public string SettingsXml(string mailboxes, string downloadElements = "") =>
             "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration version=\"4.2.9.36791\">"
             + $"<deliveryFailures emailAdministrator=\"true\" includeMessageData=\"false\" />"
-            + $"<download interval=\"1\" maxConnections=\"2\"><mailboxes>{mailboxes}</mailboxes>{downloadElements}</download>"
+            + $"<download interval=\"1\" maxConnections=\"2\"><mailboxes>{mailboxes.Replace("serverPort=\"0\"", $"serverPort=\"{Pop3Port}\"")}</mailboxes>{downloadElements}</download>"
             + $"<delivery exchangeServer=\"127.0.0.1\" smtpPort=\"{SmtpPort}\"><customRecipientHeaders><header>X-Original-To</header></customRecipientHeaders>"
             + $"<folderDelivery enabled=\"true\" folderPath=\"{DropFolder}\" /></delivery>"
             + $"<logging sendFatalErrorReports=\"false\"><textFile enabled=\"true\" folderPath=\"{LogFolder}\" loggingLevel=\"Verbose\" /></logging>"
@@ -186,7 +189,7 @@ namespace TELTANOR.Tests.ExchangeConnector
             sink.WaitForExit();
             var pidFile = Path.Combine(pop3State, "run", "master.pid");
             if (File.Exists(pidFile))
-                Run("/bin/kill", File.ReadAllText(pidFile).Trim());
+                Process.Start("kill", File.ReadAllText(pidFile).Trim()).WaitForExit();
             foreach (var name in settingsFiles)
             {
                 var path = Path.Combine(AppData.ApplicationSettingsFolder, name);

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using TELTANOR.ExchangeConnector.BusinessLogic;
 using TELTANOR.ExchangeConnector.BusinessLogic.Settings;
+using TELTANOR.Tests.Ldap;
 using Xunit;
 
 namespace TELTANOR.Tests.ExchangeConnector
@@ -66,6 +67,28 @@ namespace TELTANOR.Tests.ExchangeConnector
             Assert.Equal(2, Directory.GetFiles(Path.Combine(servers.DropFolder, "127.0.0.1", alice), "*.eml").Length);
             Assert.Contains("Folder delivery succeeded writing message to " + servers.DropFolder, servers.Log);
             Assert.Empty(FailureHistory.Current.Mailboxes[bob, "127.0.0.1"].Messages.Cast<FailureHistoryMessage>());
+        }
+
+        [Fact]
+        public void AutoDetection_RelaysToTheDirectoryRecipientsInTheHeaders_OrElseToTheMarkedFallback()
+        {
+            LdapStandIn.Ensure();
+            var user = servers.NewUser();
+            servers.Deliver(user, user + " direct", "To: alice@example.com\r\nCc: someone@outside.example");
+            servers.Deliver(user, user + " proxy", "To: a.archer@example.com");
+            servers.Deliver(user, user + " unknown", "To: nobody@outside.example");
+            servers.Configure(ConnectorServers.Mailbox(user, attributes: "autoDetectRecipients=\"true\" useFallbackRecipients=\"true\" appendDeliveryFailureSubject=\"true\" appendDeliveryFailureHeader=\"true\"")
+                .Replace("</mailbox>", "<fallbackRecipients><recipient name=\"Sales\" emailAddress=\"sales@example.com\" /></fallbackRecipients></mailbox>"));
+
+            Relay(user);
+
+            Assert.Contains("X-Envelope-To: alice@example.com\r\n", servers.Sunk("Subject: " + user + " direct").Single());
+            Assert.Contains("X-Envelope-To: alice@example.com\r\n", servers.Sunk("Subject: " + user + " proxy").Single());
+            var fallback = servers.Sunk("Subject: " + user + " unknown").Single();
+            Assert.Contains("X-Envelope-To: sales@example.com\r\n", fallback);
+            Assert.Contains("Subject: " + user + " unknown [Exchange Connector Delivery Failure]\r\n", fallback);
+            Assert.Contains("\r\nExchange-Connector-Status: Delivery Failure\r\n\r\nBody of " + user + " unknown", fallback);
+            Assert.Equal(0, servers.MessagesOnServer(user));
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading;
 using TELTANOR.ExchangeConnector.BusinessLogic;
 using TELTANOR.ExchangeConnector.BusinessLogic.Settings;
+using TELTANOR.Tests.Ldap;
 using Xunit;
 
 namespace TELTANOR.Tests.ExchangeConnector
@@ -100,11 +101,30 @@ namespace TELTANOR.Tests.ExchangeConnector
         }
 
         [Fact]
-        public void Importer_RefusesAFileWithoutAllColumns()
+        public void Importer_ResolvesRecipientsInTheDirectory_AndReportsRowsItCannotTake()
         {
+            LdapStandIn.Ensure();
             var file = Path.Combine(servers.Work, "mailboxes.csv");
-            File.WriteAllText(file, "Username,Password,Server\r\nann,secret,127.0.0.1\r\n");
+            const string header = "Username,Password,Server,Port,Secure,IgnoreSslTrust,DisableAPop,LeaveMessagesOnServer,DaysToLeaveOnServer,AutoDetectRecipients,AppendDeliveryFailureHeader,AppendDeliveryFailureSubject,Timeout,SearchReceivedField,SearchCustomHeaders,Recipients,FallbackRecipients";
+            File.WriteAllText(file, header + "\r\n"
+                + "ann,secret,pop.outside.example,995,Implicit,false,true,true,3,false,false,false,30,false,true,a.archer@example.com,\r\n"
+                + "ben,secret,pop.outside.example,x,true,false,false,false,0,false,false,false,30,true,true,nobody@example.com,\r\n");
 
+            var importer = new Pop3MailboxImporter();
+            importer.Import(file);
+
+            var ann = importer.Mailboxes.Single();
+            Assert.Equal("ann", ann.Name);
+            Assert.Equal(SslMode.Implicit, ann.SslMode);
+            Assert.Equal(995, ann.ServerPort);
+            Assert.True(ann.LeaveMessagesOnServer);
+            Assert.Equal(3, ann.DaysToLeaveOnServer);
+            Assert.Equal("alice@example.com", ann.Recipients.Single().EmailAddress);
+            Assert.Equal("Alice Archer", ann.Recipients.Single().Name);
+            Assert.Contains("The email address nobody@example.com did not match any Exchange recipients. The mailbox ben will be disabled.", importer.ImportErrors);
+            Assert.Contains(importer.ImportErrors, e => e.Contains("mailbox ben") && e.Contains("At least one Recipient must be specified"));
+
+            File.WriteAllText(file, "Username,Password,Server\r\nann,secret,127.0.0.1\r\n");
             var missing = Assert.Throws<ImportException>(() => new Pop3MailboxImporter().Import(file));
             Assert.Contains("The column Port could not be found", missing.Message);
             Assert.Throws<ImportException>(() => new Pop3MailboxImporter().Import(file + ".none"));
