@@ -133,14 +133,13 @@ namespace TELTANOR.Tests.ExchangeConnector
             File.WriteAllText(ConnectorServers.SettingsPath, servers.SettingsXml(string.Empty)
                 .Replace("<autoUpdate enabled=\"false\" />", "<autoUpdate enabled=\"true\" interval=\"7\" nextCheckTime=\"2020-01-01T00:00:00Z\" />"));
             var server = Process.Start(new ProcessStartInfo("python3", $"\"{ConnectorServers.Root}/stubs/update_server.py\" \"{folder}/data.json\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            AppDomain domain = null;
             try
             {
                 var url = server.StandardOutput.ReadLine().Replace("listening on ", "") + "/api/v2/AutoUpdate/LatestVersion";
                 var config = Path.Combine(folder, "service.config");
                 File.WriteAllText(config, "<configuration><configSections><section name=\"autoUpdate\" type=\"TELTANOR.Components.AutoUpdate.AutoUpdateConfiguration, TELTANOR.Components.AutoUpdate\" /></configSections>"
                     + $"<autoUpdate url=\"{url}\" applicationComponentId=\"{component}\" /></configuration>");
-                domain = AppDomain.CreateDomain("service", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+                var domain = AppDomain.CreateDomain("service", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
                 var check = (UpdateCheck)domain.CreateInstanceAndUnwrap(typeof(UpdateCheck).Assembly.FullName, typeof(UpdateCheck).FullName);
 
                 Assert.True(check.Run());
@@ -151,8 +150,7 @@ namespace TELTANOR.Tests.ExchangeConnector
             }
             finally
             {
-                if (domain != null)
-                    AppDomain.Unload(domain);
+                // the domain is left loaded: unloading it under Mono while its mail and log threads wind down can bring the process down
                 server.Kill();
                 server.WaitForExit();
             }
