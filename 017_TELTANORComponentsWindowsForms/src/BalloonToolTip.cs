@@ -22,6 +22,7 @@ namespace TELTANOR.Components.Windows.Forms
         private bool useExactPositioning;
         private Point balloonPosition;
         private bool active = true;
+        private ToolTip managedToolTip;
 
         
         public BalloonToolTip()
@@ -274,6 +275,31 @@ namespace TELTANOR.Components.Windows.Forms
             {
                 throw new ArgumentNullException("control");
             }
+            // Off Windows there is no native balloon control: the tip is a balloon ToolTip that
+            // shows on hover, or at once when ShowAlways is set.
+            if (!NativeMethods.IsWindows)
+            {
+                if (this.managedToolTip == null)
+                {
+                    this.managedToolTip = new ToolTip(this.components) { IsBalloon = true };
+                }
+                this.managedToolTip.ToolTipTitle = this.Title ?? string.Empty;
+                this.managedToolTip.ToolTipIcon = this.Icon;
+                if (string.IsNullOrEmpty(caption))
+                {
+                    this.tools.Remove(control);
+                }
+                else
+                {
+                    this.tools[control] = caption;
+                }
+                this.managedToolTip.SetToolTip(control, caption);
+                if (this.showAlways && !string.IsNullOrEmpty(caption) && control.IsHandleCreated && control.Visible)
+                {
+                    this.managedToolTip.Show(caption, control, 0, control.Height);
+                }
+                return;
+            }
             bool inHash = false, toolTipNull = false;
 
             if (this.tools.ContainsKey(control))
@@ -501,6 +527,10 @@ namespace TELTANOR.Components.Windows.Forms
 
         public void RemoveAll()
         {
+            if (this.managedToolTip != null)
+            {
+                this.managedToolTip.RemoveAll();
+            }
             foreach (Control control in this.tools.Keys)
             {
                 TOOLINFO lParam = this.GetTOOLINFO(control, null);
@@ -623,6 +653,10 @@ namespace TELTANOR.Components.Windows.Forms
 
         public void Hide(Control control)
         {
+            if (this.managedToolTip != null)
+            {
+                this.managedToolTip.Hide(control);
+            }
             var handleRef = new HandleRef(this, this.Handle);
             TOOLINFO structure = this.GetTOOLINFO(control, (string)this.tools[control]);
             NativeMethods.SendMessage(handleRef, 0x411, new IntPtr(Convert.ToInt32(false)), ref structure);

@@ -477,6 +477,8 @@ namespace TELTANOR.Components.Windows.Forms {
             Items.Clear();
             if (autoGenerateColumns)
                 base.Columns.Clear();
+            if (!NativeMethods.IsWindows)
+                WmEraseBackground();
         }
 
         private void LoadHeaderImages() {
@@ -751,6 +753,11 @@ namespace TELTANOR.Components.Windows.Forms {
                         SetColumnWidths();
                     EndUpdate();
                 }
+
+                // Off Windows no WM_ERASEBKGND reaches WndProc, so the empty text is shown or
+                // hidden here.
+                if (!NativeMethods.IsWindows)
+                    WmEraseBackground();
             }
         }
 

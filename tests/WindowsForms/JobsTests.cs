@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
@@ -9,6 +10,17 @@ using Xunit;
 
 namespace TELTANOR.Tests.WindowsForms
 {
+    public class Order : Person, TELTANOR.Components.Data.IValidatableObject
+    {
+        public IDictionary<string, string> Errors { get; } = new Dictionary<string, string>();
+        public IDictionary<string, string> Warnings { get; } = new Dictionary<string, string>();
+        public bool HasErrors { get { return Errors.Count > 0; } }
+        public bool HasWarnings { get { return Warnings.Count > 0; } }
+        public string Error { get { return null; } }
+        public string Warning { get { return null; } }
+        public string this[string propertyName] { get { return Errors.TryGetValue(propertyName, out var e) ? e : null; } }
+    }
+
     public enum Shade { [Description("Light shade")] Light, [Description("Dark shade"), Browsable(false)] Dark, Plain }
 
     [Collection("Windows Forms")]
@@ -52,6 +64,7 @@ namespace TELTANOR.Tests.WindowsForms
                 Assert.Equal(new[] { "Name", "Age", "Active" }, view.Columns.Select(c => c.MappingName));
                 Assert.Equal(3, view.Items.Count);
                 Assert.Equal("10", view.Items[0].SubItems[1].Text);
+                Assert.False(view.Controls.OfType<Label>().Single().Visible);
 
                 people.Add(new Person { Id = 4, Name = "Di", Age = 4 });
                 people[0].Name = "Anne";
@@ -171,6 +184,45 @@ namespace TELTANOR.Tests.WindowsForms
                 Assert.Equal(3, person.Id);
                 Assert.Equal("Bo", DataBindingHelpers.GetItemText(person, "Name", TypeDescriptor.GetProperties(person)));
                 Assert.Equal(new[] { "All", "Light" }, DataBindingHelpers.EnumToList(typeof(Shade), true).Select(p => p.Key));
+            });
+        }
+
+        [Fact]
+        public void FirstErrorInTabOrderGetsTheBalloonOnItsTabPage()
+        {
+            var order = new Order { Name = "" };
+            order.Errors["Name"] = "Name is required.";
+            order.Errors["Active"] = "Tick to confirm.";
+            var tabs = new TabControl { Dock = DockStyle.Fill };
+            var first = new TabPage("First");
+            var second = new TabPage("Second");
+            var name = new TextBox { TabIndex = 1 };
+            var active = new CheckBox { TabIndex = 0 };
+            Ui.OnForm(() => tabs, (t, form) =>
+            {
+                tabs.TabPages.AddRange(new[] { first, second });
+                first.Controls.Add(name);
+                second.Controls.Add(active);
+                DataBindingHelpers.BindTextBoxText(name, order, "Name");
+                DataBindingHelpers.BindCheckBoxChecked(active, order, "Active");
+                RemoveBalloonEventArgs raised = null;
+                EventHandler<RemoveBalloonEventArgs> handler = (s, e) => raised = e;
+                DataBindingHelpers.RemoveBalloonHandlersRequired += handler;
+                try
+                {
+                    DataBindingHelpers.ShowBalloonForFirstError(order, form.BindingContext[order]);
+                }
+                finally
+                {
+                    DataBindingHelpers.RemoveBalloonHandlersRequired -= handler;
+                }
+                Assert.Same(second, tabs.SelectedTab);
+                Assert.Same(active, raised.Control);
+
+                order.Errors.Remove("Active");
+                DataBindingHelpers.ShowBalloonForFirstError(order, form.BindingContext[order]);
+                Assert.Same(first, tabs.SelectedTab);
+                Assert.True(name.Focused);
             });
         }
 
