@@ -8,6 +8,14 @@ using System.Windows.Forms;
 namespace TELTANOR.Tests.WindowsForms
 {
     /// <summary>
+    /// Mono's Windows Forms does not take two UI threads at once: these tests run while no other test does.
+    /// </summary>
+    [Xunit.CollectionDefinition("Windows Forms", DisableParallelization = true)]
+    public class WindowsFormsCollection
+    {
+    }
+
+    /// <summary>
     /// Runs Windows Forms code on one UI thread for all tests, and types into controls as the
     /// keyboard does (WM_CHAR through the control's own message handling).
     /// </summary>
