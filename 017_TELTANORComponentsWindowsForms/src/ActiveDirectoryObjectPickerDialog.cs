@@ -252,9 +252,7 @@ namespace TELTANOR.Components.Windows.Forms {
 
 									ActiveDirectoryObject activeDirectoryObject = new ActiveDirectoryObject();
 									activeDirectoryObject.Name = selection.pwzName;
-									// This holds the path from the selection entry, not a user
-									// principal name.
-									activeDirectoryObject.UserPrincipalName = selection.pwzADsPath;
+									activeDirectoryObject.UserPrincipalName = selection.pwzUPN;
 									activeDirectoryObject.ClassName = selection.pwzClass;
 
 									selectedObjects.Add(activeDirectoryObject);
@@ -273,8 +271,8 @@ namespace TELTANOR.Components.Windows.Forms {
 					NativeMethods.ReleaseStgMedium(ref stgmedium);
 				}
 			}
-			// True is returned even when the dialog was cancelled.
-			return true;
+			// A cancelled dialog returns no data object.
+			return dataObject != null;
 		}
 
 		/// <summary>

@@ -31,10 +31,9 @@ namespace TELTANOR.Components.Windows.Forms
                 {
                     var kc = value.ToKnownColor(); // Get color
                     // Items start at KnownColor 27, so item index = enum value - 27, e.g. value 30
-                    // selects item 3. The check iPos > 0 means the color at index 0 cannot be
-                    // selected through this setter.
+                    // selects item 3.
                     int iPos = (int) kc - 27; // 27 first known ordinal (Values>27 and <169)
-                    if (iPos > 0 && iPos < Items.Count)
+                    if (iPos >= 0 && iPos < Items.Count)
                         SelectedIndex = iPos;
                 }
             }

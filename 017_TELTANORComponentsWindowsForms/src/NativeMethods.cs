@@ -396,6 +396,9 @@ namespace TELTANOR.Components.Windows.Forms
 			if (count >= 0 && count < text.Length)
 				text = text.Substring(0, count);
 			TextFormatFlags flags = (TextFormatFlags)(format & ~(uint)DT_CALCRECT);
+			// DrawText breaks lines only at line breaks unless asked to wrap; Mono's TextRenderer wraps.
+			if ((flags & TextFormatFlags.WordBreak) == 0 && text.IndexOf('\n') < 0)
+				flags |= TextFormatFlags.SingleLine;
 			if ((format & DT_CALCRECT) != 0)
 			{
 				Size size = System.Windows.Forms.TextRenderer.MeasureText(text, state.Font, new Size(bounds.Width, int.MaxValue), flags);

@@ -251,6 +251,8 @@ namespace TELTANOR.Tests.WindowsForms
             {
                 picker.SelectedColor = Color.Red;
                 Assert.Equal(Color.Red, picker.SelectedColor);
+                picker.SelectedColor = Color.Transparent;
+                Assert.Equal(Color.Transparent, picker.SelectedColor);
                 picker.DroppedDown = true;
                 Application.DoEvents();
                 picker.DroppedDown = false;
