@@ -13,7 +13,8 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 
         public void Start()
         {
-            var pipeInstanceCount = Math.Min(Settings.AppSettings.Current.Download.Mailboxes.Count, Settings.AppSettings.Current.Download.MaximumOutboundConnections);
+            // one worker per mailbox, at most the maximum outbound connections, and one even without mailboxes yet
+            var pipeInstanceCount = Math.Min(Math.Max(Settings.AppSettings.Current.Download.Mailboxes.Count, 1), Settings.AppSettings.Current.Download.MaximumOutboundConnections);
             this.dynamicThreadPool.StartWorkerThreads(pipeInstanceCount);
         }
 
