@@ -32,6 +32,22 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
             return Regex.Replace(filteredSb.ToString(), @"([^\w\s-\._+@])|([\.\s]+?$)", string.Empty).Trim();
         }
 
+        /// <summary>
+        /// Writes message data as received from the POP3 server without the dot that the server adds to every line
+        /// that starts with a dot.
+        /// </summary>
+        private static void WriteUnstuffed(StreamWriter writer, string text, ref bool atLineStart)
+        {
+            foreach (char c in text)
+            {
+                if (!(atLineStart && c == '.'))
+                {
+                    writer.Write(c);
+                }
+                atLineStart = c == '\n';
+            }
+        }
+
         public bool DeliverMessage(Pop3MailMessage message, CancellationToken cancellationToken)
         {
             try
@@ -59,6 +75,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                                 using (StreamWriter sw = new StreamWriter(path))
                                 {
                                     bool shouldFilter = true;
+                                    bool atLineStart = true;
                                     while (!sr.EndOfStream)
                                     {
                                         char[] buffer = new char[256];
@@ -72,16 +89,16 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                                             Match m = Regex.Match(bufferString, pattern, RegexOptions.Singleline);
                                             if (m.Success)
                                             {
-                                                sw.Write(m.Groups[1].Value);
+                                                WriteUnstuffed(sw, m.Groups[1].Value, ref atLineStart);
                                             }
                                             else
                                             {
-                                                sw.Write(buffer, 0, charsRead);
+                                                WriteUnstuffed(sw, new string(buffer, 0, charsRead), ref atLineStart);
                                             }
                                         }
                                         else
                                         {
-                                            sw.Write(buffer, 0, charsRead);
+                                            WriteUnstuffed(sw, new string(buffer, 0, charsRead), ref atLineStart);
                                         }
                                     }
                                     sw.Flush();

@@ -30,10 +30,19 @@ namespace TELTANOR.Tests.ExchangeConnector
         readonly Dictionary<string, byte[]> savedSettings = new Dictionary<string, byte[]>();
         readonly string pop3State;
         readonly Process sink;
+        readonly Process machineLock;
         int userCount;
 
         public ConnectorServers()
         {
+            // The settings folder, the activation store and the service's IPC name are the machine's: test runs that
+            // share a machine take turns, each holding the lock while its test process lives.
+            machineLock = Process.Start(new ProcessStartInfo("flock", $"-o /tmp/teltanor-exchange-connector.lock -c \"echo locked; while kill -0 {Process.GetCurrentProcess().Id}; do sleep 1; done\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            Assert.Equal("locked", machineLock.StandardOutput.ReadLine());
             Work = Path.Combine(Path.GetTempPath(), "teltanor-ec-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(Work);
             pop3State = Path.Combine(Work, "pop3");
@@ -85,7 +94,7 @@ namespace TELTANOR.Tests.ExchangeConnector
         public void Deliver(string user, string subject, string headers = null)
         {
             headers = headers ?? "To: " + user + "@example.com";
-            var message = "From: Sender <sender@outside.example>\r\n" + headers + "\r\nSubject: " + subject + "\r\n\r\nBody of " + subject + "\r\n";
+            var message = "From: Sender <sender@outside.example>\r\n" + headers + "\r\nSubject: " + subject + "\r\n\r\nBody of " + subject + "\r\n.signature\r\n";
             Run("doveadm", $"-c \"{pop3State}/dovecot.conf\" save -u {user}", message);
         }
 
@@ -198,6 +207,7 @@ namespace TELTANOR.Tests.ExchangeConnector
                 else if (File.Exists(path))
                     File.Delete(path);
             }
+            machineLock.Kill();
         }
     }
 }

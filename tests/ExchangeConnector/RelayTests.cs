@@ -64,6 +64,8 @@ namespace TELTANOR.Tests.ExchangeConnector
             var copies = Directory.GetFiles(Path.Combine(servers.DropFolder, "127.0.0.1", bob), "*.eml");
             Assert.Equal(2, copies.Length);
             Assert.StartsWith("From: Sender <sender@outside.example>\r\n", File.ReadAllText(copies[0]));
+            Assert.Contains("\r\n.signature", File.ReadAllText(copies[0]));
+            Assert.Contains("\r\n.signature\r\n", bobMessages[0]);
             Assert.Equal(2, Directory.GetFiles(Path.Combine(servers.DropFolder, "127.0.0.1", alice), "*.eml").Length);
             Assert.Contains("Folder delivery succeeded writing message to " + servers.DropFolder, servers.Log);
             Assert.Empty(FailureHistory.Current.Mailboxes[bob, "127.0.0.1"].Messages.Cast<FailureHistoryMessage>());
