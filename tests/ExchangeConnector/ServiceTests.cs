@@ -46,6 +46,18 @@ namespace TELTANOR.Tests.ExchangeConnector
         Process StartService(string lockFile) =>
             Process.Start(new ProcessStartInfo("mono-service", $"-d:\"{serviceFolder}\" -l:\"{lockFile}\" --no-daemon TELTANOR.ExchangeConnector.Service.exe") { UseShellExecute = false });
 
+        /// <summary>
+        /// Stops the service as the service manager would, and ends its host if it does not go.
+        /// </summary>
+        static bool Stop(Process service)
+        {
+            Process.Start("kill", "-TERM " + service.Id).WaitForExit();
+            if (service.WaitForExit(20000))
+                return true;
+            service.Kill();
+            return false;
+        }
+
         static bool Sent(Func<bool> call)
         {
             try
@@ -71,16 +83,20 @@ namespace TELTANOR.Tests.ExchangeConnector
 
             using (var service = StartService(lockFile))
             {
-                ConnectorServers.WaitFor(() => Sent(controller.DownloadNow));
-                ConnectorServers.WaitFor(() => servers.Sunk("Subject: " + first).Count == 1);
+                try
+                {
+                    ConnectorServers.WaitFor(() => Sent(controller.DownloadNow));
+                    ConnectorServers.WaitFor(() => servers.Sunk("Subject: " + first).Count == 1);
 
-                File.WriteAllText(ConnectorServers.SettingsPath, servers.SettingsXml(ConnectorServers.Mailbox(first, "alice@example.com") + ConnectorServers.Mailbox(second, "bob@example.com")));
-                Assert.True(controller.RefreshConfiguration());
-                Assert.True(controller.DownloadNow());
-                ConnectorServers.WaitFor(() => servers.Sunk("Subject: " + second).Count == 1);
-
-                Process.Start("kill", "-TERM " + service.Id).WaitForExit();
-                Assert.True(service.WaitForExit(20000));
+                    File.WriteAllText(ConnectorServers.SettingsPath, servers.SettingsXml(ConnectorServers.Mailbox(first, "alice@example.com") + ConnectorServers.Mailbox(second, "bob@example.com")));
+                    Assert.True(controller.RefreshConfiguration());
+                    Assert.True(controller.DownloadNow());
+                    ConnectorServers.WaitFor(() => servers.Sunk("Subject: " + second).Count == 1);
+                }
+                finally
+                {
+                    Assert.True(Stop(service));
+                }
             }
 
             Assert.Single(servers.Sunk("Subject: " + first));
@@ -99,8 +115,7 @@ namespace TELTANOR.Tests.ExchangeConnector
                 }
                 finally
                 {
-                    Process.Start("kill", "-TERM " + service.Id).WaitForExit();
-                    service.WaitForExit(20000);
+                    Stop(service);
                     EditStore(product => product.ParentNode.RemoveChild(product));
                 }
             }
