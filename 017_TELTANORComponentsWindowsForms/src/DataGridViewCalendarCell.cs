@@ -28,9 +28,11 @@ namespace TELTANOR.Components.Windows.Forms {
 		public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle) {
 			// Set the value of the editing control to the current cell value.
 			base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
-			// The cast assumes EditType's control is the active editor. If it is not, ctl is null
-			// and the assignments below throw.
+			// The cast assumes EditType's control is the active editor. Mono's grid can keep the
+			// text box editor of another column; the date is then edited as text.
 			DataGridViewCalendarEditingControl ctl = DataGridView.EditingControl as DataGridViewCalendarEditingControl;
+			if(ctl == null)
+				return;
 			// Use the default row value when Value property is null.
 			if(Value == null)
 				ctl.Value = (DateTime) DefaultNewRowValue;

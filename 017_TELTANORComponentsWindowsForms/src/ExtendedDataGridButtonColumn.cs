@@ -361,6 +361,9 @@ namespace TELTANOR.Components.Windows.Forms
 		protected override void SetDataGridInColumn(DataGrid dataGrid)
 		{
 			base.SetDataGridInColumn (dataGrid);
+			// Mono also calls this while the table style has no grid yet.
+			if (dataGrid == null)
+				return;
 			// These handlers are added each time the column joins a grid and are never removed.
 			dataGrid.MouseMove += new MouseEventHandler(dataGrid_MouseMove);
 			dataGrid.MouseLeave += new EventHandler(dataGrid_MouseLeave);

@@ -267,6 +267,26 @@ namespace TELTANOR.Tests.WindowsForms
         }
 
         [Fact]
+        public void ExtendedDataGridShowsItsColumnStyles()
+        {
+            var people = Person.List();
+            Ui.OnForm(() => new ExtendedDataGrid { Dock = DockStyle.Fill }, (grid, form) =>
+            {
+                var style = new ExtendedDataGridTableStyle { MappingName = people.GetType().Name };
+                grid.TableStyles.Add(style);
+                style.GridColumnStyles.Add(new ExtendedDataGridTextBoxColumn { MappingName = "Name", HeaderText = "Name" });
+                style.GridColumnStyles.Add(new ExtendedDataGridComboBoxColumn { MappingName = "Id", HeaderText = "Kind",
+                    DataSource = new[] { new Person { Id = 1, Name = "First" }, new Person { Id = 2, Name = "Second" } }, DisplayMember = "Name", ValueMember = "Id" });
+                style.GridColumnStyles.Add(new ExtendedDataGridButtonColumn { MappingName = "Active", HeaderText = "Go" });
+                style.GridColumnStyles.Add(new ExtendedDataGridImageColumn { MappingName = "Age", HeaderText = "Image", ImageList = new ImageList() });
+                grid.DataSource = people;
+                form.Refresh();
+                Assert.Equal("Bob", grid[1, 0]);
+                Assert.Equal("Second", grid[1, 1]);
+            });
+        }
+
+        [Fact]
         public void DataSourcePickerReadsAndWritesConnectionStrings()
         {
             Ui.OnForm(() => new DataSourcePicker(), (picker, form) =>
