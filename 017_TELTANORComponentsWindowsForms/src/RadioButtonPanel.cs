@@ -266,7 +266,7 @@ namespace TELTANOR.Components.Windows.Forms
                 warningProvider.DataBinding -= warningProvider_DataBinding;
                 warningProvider.DataBinding += warningProvider_DataBinding;
 
-                var dataWarningInfo = bindingManager.Current as IDataWarningInfo;
+                var dataWarningInfo = bindingManager.Current as TELTANOR.Components.Data.IDataWarningInfo;
                 if (dataWarningInfo != null)
                 {
                     warningProvider.SetError(this, dataWarningInfo[valueMember]);

@@ -81,7 +81,8 @@ namespace TELTANOR.Components.Windows.Forms
 
             if (bindingManager.Position > -1)
             {
-                var currentInfo = bindingManager.Current as IDataWarningInfo;
+                // The interface that IValidatableObject extends; 005 declares one of the same name.
+                var currentInfo = bindingManager.Current as TELTANOR.Components.Data.IDataWarningInfo;
 
                 if (currentInfo != null && bindingManager.Count > 0)
                 {
@@ -122,7 +123,7 @@ namespace TELTANOR.Components.Windows.Forms
                 var bindingManager = ContainerControl.BindingContext[dataSource, dataMember];
                 if (bindingManager.Position > -1)
                 {
-                    var currentInfo = bindingManager.Current as IDataWarningInfo;
+                    var currentInfo = bindingManager.Current as TELTANOR.Components.Data.IDataWarningInfo;
                     var warning = currentInfo != null ? currentInfo[e.Binding.BindingMemberInfo.BindingField] : null;
                     // Null becomes an empty string, which clears the icon for that control.
                     SetError(e.Binding.Control, warning ?? string.Empty);

@@ -18,7 +18,7 @@ namespace TELTANOR.Tests.WindowsForms
         public bool HasWarnings { get { return Warnings.Count > 0; } }
         public string Error { get { return null; } }
         public string Warning { get { return null; } }
-        public string this[string propertyName] { get { return Errors.TryGetValue(propertyName, out var e) ? e : null; } }
+        public string this[string propertyName] { get { return Errors.TryGetValue(propertyName, out var e) ? e : Warnings.TryGetValue(propertyName, out var w) ? w : null; } }
     }
 
     public enum Shade { [Description("Light shade")] Light, [Description("Dark shade"), Browsable(false)] Dark, Plain }
@@ -151,6 +151,37 @@ namespace TELTANOR.Tests.WindowsForms
                     Assert.Equal(3, form.SelectedValue);
                     Assert.Equal("Cy", form.SelectedDisplayName);
                 }
+            });
+        }
+
+        [Fact]
+        public void LookupResolvesATypedPrefixToItsRecord()
+        {
+            var other = new TextBox();
+            Ui.OnForm(() => new LookupUserControl { DataSource = new PeopleLookup(), DisplayMember = "Name", ValueMember = "Id" }, (lookup, form) =>
+            {
+                form.Controls.Add(other);
+                var text = lookup.Controls.OfType<LookupTextBox>().Single();
+                Ui.Type(text, "Bo");
+                other.Focus();
+                Application.DoEvents();
+                Assert.Equal("Bob", lookup.Text);
+                Assert.Equal(2, lookup.SelectedValue);
+            });
+        }
+
+        [Fact]
+        public void WarningProviderMarksControlsOfTheFieldsWithWarnings()
+        {
+            var order = new Order { Name = "Al" };
+            order.Warnings["Name"] = "The name is short.";
+            var name = new TextBox();
+            Ui.OnForm(() => new Panel(), (panel, form) =>
+            {
+                form.Controls.Add(name);
+                DataBindingHelpers.BindTextBoxText(name, order, "Name");
+                var provider = new WarningProvider(form) { DataSource = order };
+                Assert.Equal("The name is short.", provider.GetError(name));
             });
         }
 
