@@ -136,7 +136,7 @@ namespace TELTANOR.ExchangeCustomSender.ExchangeAgent
                                     {
                                         foreach (string address in addresses)
                                         {
-                                            if (address.Length > 5)
+                                            if (address.StartsWith("smtp:", StringComparison.OrdinalIgnoreCase))
                                             {
                                                 string parsedAddress = address.Substring(5, address.Length - 5);
                                                 allEmailAddresses.Add(parsedAddress.ToLower());
