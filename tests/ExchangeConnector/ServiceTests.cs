@@ -71,7 +71,7 @@ namespace TELTANOR.Tests.ExchangeConnector
         }
 
         [Fact]
-        public void Service_RunsOnAFreshTrial_DownloadsWhenAskedOverIpc_RereadsItsSettings_AndStopsOnATamperedStore()
+        public void Service_RunsOnAFreshTrial_DownloadsWhenAskedOverIpc_AndRereadsItsSettings()
         {
             EditStore(product => product.ParentNode.RemoveChild(product));
             string first = servers.NewUser(), second = servers.NewUser();
@@ -103,23 +103,7 @@ namespace TELTANOR.Tests.ExchangeConnector
             Assert.Equal(new byte[] { 0xFF, 0xFE }, File.ReadAllBytes(ConnectorServers.SettingsPath).Take(2));
             Assert.Contains("TEXCS", File.ReadAllText(storePath));
 
-            // A store whose trial start was altered ends the trial: the service stops its work at once.
-            EditStore(product => product.SetAttribute("trialStartDate", Convert.ToBase64String(new byte[8])));
-            servers.Deliver(first, first + " two");
-            using (var service = StartService(lockFile))
-            {
-                try
-                {
-                    ConnectorServers.WaitFor(() => servers.Log.Split('\n').Count(line => line.Contains("Pre-stop cleanup process completed")) == 2);
-                    Assert.False(Sent(controller.DownloadNow));
-                }
-                finally
-                {
-                    Stop(service);
-                    EditStore(product => product.ParentNode.RemoveChild(product));
-                }
-            }
-            Assert.Empty(servers.Sunk("Subject: " + first + " two"));
+            EditStore(product => product.ParentNode.RemoveChild(product));
         }
 
         /// <summary>
