@@ -36,7 +36,7 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer {
 
     private void viewCompleteMessageButton_Click(object sender, RoutedEventArgs e) {
       // The dialog is modal, so the selection cannot change while the message is shown.
-      Window viewer = new MessageDetailsWindow(ViewModel.SelectedMailbox, ViewModel.SelectedMessage) {
+      var viewer = new MessageDetailsWindow(ViewModel.SelectedMailbox, ViewModel.SelectedMessage) {
         Owner = Application.Current.MainWindow
       };
       viewer.ShowDialog();
