@@ -3,84 +3,20 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using TELTANOR.ExchangeConnector.BusinessLogic;
 using TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels;
+using TELTANOR.Tests.ExchangeConnector;
 using Xunit;
 
 namespace TELTANOR.Tests.ServerMessageViewer
 {
     /// <summary>
-    /// dovecot-pop3d on 127.0.0.1 (started by stubs/pop3/start.sh), with one mailbox per test.
+    /// The viewer's view models against the connector's dovecot; the mailbox is picked from the settings file as the
+    /// window's list offers it.
     /// </summary>
-    public sealed class Pop3ServerFixture : IDisposable
-    {
-        public const string Password = "secret";
-        public const string HtmlMessage =
-            "From: Bob <bob@example.org>\r\nTo: lister@corp.example\r\nSubject: Html\r\nMIME-Version: 1.0\r\n" +
-            "Content-Type: multipart/alternative; boundary=\"b\"\r\n\r\n" +
-            "--b\r\nContent-Type: text/plain; charset=utf-8\r\n\r\nPlain greetings\r\n" +
-            "--b\r\nContent-Type: text/html; charset=utf-8\r\n\r\n" +
-            "<p onclick=\"steal()\">Gr\u00fc\u00dfe</p><script>alert(1)</script><a href=\"java script:bad()\">x</a><b>kept</b>\r\n--b--\r\n";
-
-        private readonly string state;
-
-        public Pop3ServerFixture()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            state = Path.Combine(Path.GetTempPath(), "teltanor-viewer-pop3-" + Port);
-
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "stubs", "pop3", "start.sh")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            Run("bash", $"\"{Path.Combine(root, "stubs", "pop3", "start.sh")}\" {Port} \"{state}\"", null);
-            File.WriteAllText(Path.Combine(state, "users"), "lister:{PLAIN}secret\ncarol:{PLAIN}secret\n");
-
-            Deliver("lister", HtmlMessage);
-            Deliver("lister", "From: ann@example.org\r\nSubject: Second\r\n\r\nTwo\r\n");
-            Deliver("carol", "From: ann@example.org\r\nSubject: Keep\r\n\r\nKeep me\r\n");
-            Deliver("carol", "From: ann@example.org\r\nSubject: Remove\r\n\r\nRemove me\r\n");
-        }
-
-        public int Port { get; }
-
-        public Pop3Mailbox Mailbox(string name, string password = Password) =>
-            new Pop3Mailbox { Name = name, Password = password, ServerName = "127.0.0.1", ServerPort = Port, SslMode = SslMode.Disabled, DisableAPop = true };
-
-        private void Deliver(string user, string message) =>
-            Run("doveadm", $"-c \"{Path.Combine(state, "dovecot.conf")}\" save -u {user}", message);
-
-        private static void Run(string file, string arguments, string input)
-        {
-            using (var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardInput = true }))
-            {
-                process.StandardInput.Write(input ?? string.Empty);
-                process.StandardInput.Close();
-                process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
-            }
-        }
-
-        public void Dispose()
-        {
-            var pidFile = Path.Combine(state, "run", "master.pid");
-            if (File.Exists(pidFile))
-            {
-                var master = Process.GetProcessById(int.Parse(File.ReadAllText(pidFile).Trim()));
-                master.Kill();
-                master.WaitForExit();
-            }
-            Directory.Delete(state, true);
-        }
-    }
-
-    public class ServerMessageViewerTests : IClassFixture<Pop3ServerFixture>
+    [Collection("ExchangeConnector")]
+    public class ServerMessageViewerTests
     {
         /// <summary>
         /// Records what the view models show in message boxes (the WPF stand-in writes them to the trace).
@@ -92,11 +28,11 @@ namespace TELTANOR.Tests.ServerMessageViewer
             public override void WriteLine(string message) { lock (Text) Text.AppendLine(message); }
         }
 
-        private readonly Pop3ServerFixture server;
+        private readonly ConnectorServers servers;
 
-        public ServerMessageViewerTests(Pop3ServerFixture server)
+        public ServerMessageViewerTests(ConnectorServers servers)
         {
-            this.server = server;
+            this.servers = servers;
         }
 
         /// <summary>
@@ -118,9 +54,11 @@ namespace TELTANOR.Tests.ServerMessageViewer
             }
         }
 
-        private ServerMessageViewerViewModel Connect(Pop3Mailbox mailbox)
+        private ServerMessageViewerViewModel Connect(string user, string password = ConnectorServers.Password)
         {
-            var viewModel = new ServerMessageViewerViewModel { SelectedMailbox = mailbox };
+            servers.Configure(ConnectorServers.Mailbox(user, password: password));
+            var viewModel = new ServerMessageViewerViewModel();
+            viewModel.SelectedMailbox = viewModel.Mailboxes.Single();
             RunWorker(viewModel, () => viewModel.IsDownloading, viewModel.LoadMessages);
             return viewModel;
         }
@@ -128,7 +66,19 @@ namespace TELTANOR.Tests.ServerMessageViewer
         [Fact]
         public void ConnectListsTheMailboxMessagesAndDetailsLoadOneOfThem()
         {
-            var viewer = Connect(server.Mailbox("lister"));
+            var user = servers.NewUser();
+            servers.Deliver(user, "Second");
+            var html = "From: Bob <bob@example.org>\r\nSubject: Html\r\nMIME-Version: 1.0\r\nContent-Type: multipart/alternative; boundary=\"b\"\r\n\r\n" +
+                "--b\r\nContent-Type: text/plain; charset=utf-8\r\n\r\nPlain greetings\r\n--b\r\nContent-Type: text/html; charset=utf-8\r\n\r\n" +
+                "<p onclick=\"steal()\">Gr\u00fc\u00dfe</p><script>alert(1)</script><a href=\"java script:bad()\">x</a><b>kept</b>\r\n--b--\r\n";
+            using (var save = Process.Start(new ProcessStartInfo("doveadm", $"-c \"{Path.Combine(servers.Work, "pop3", "dovecot.conf")}\" save -u {user}") { UseShellExecute = false, RedirectStandardInput = true }))
+            {
+                save.StandardInput.Write(html);
+                save.StandardInput.Close();
+                save.WaitForExit();
+            }
+
+            var viewer = Connect(user);
             Assert.Equal(new[] { "Html", "Second" }, viewer.Messages.Select(m => m.Subject).OrderBy(s => s));
             Assert.All(viewer.Messages, m => Assert.False(string.IsNullOrEmpty(m.MessageId)));
 
@@ -148,24 +98,28 @@ namespace TELTANOR.Tests.ServerMessageViewer
         [Fact]
         public void DeleteRemovesTheSelectedMessageFromTheServer()
         {
-            var viewer = Connect(server.Mailbox("carol"));
+            var user = servers.NewUser();
+            servers.Deliver(user, "Keep");
+            servers.Deliver(user, "Remove");
+            var viewer = Connect(user);
             viewer.SelectedMessage = viewer.Messages.Single(m => m.Subject == "Remove");
 
             RunWorker(viewer, () => viewer.IsDownloading, viewer.DeleteSelectedMessage);
 
             Assert.Equal(new[] { "Keep" }, viewer.Messages.Select(m => m.Subject));
-            Assert.Equal(new[] { "Keep" }, Connect(server.Mailbox("carol")).Messages.Select(m => m.Subject));
+            Assert.Equal(1, servers.MessagesOnServer(user));
         }
 
         [Fact]
         public void WrongPasswordIsReported()
         {
+            var user = servers.NewUser();
+            servers.Deliver(user, "Unseen");
             var recorder = new MessageBoxRecorder();
             Trace.Listeners.Add(recorder);
             try
             {
-                var viewer = Connect(server.Mailbox("lister", "wrong"));
-                Assert.Null(viewer.Messages);
+                Assert.Null(Connect(user, "wrong").Messages);
             }
             finally
             {
