@@ -39,7 +39,7 @@ namespace TELTANOR.Tests.ExchangeConnector
             pop3State = Path.Combine(Work, "pop3");
             // dovecot rereads its users file at most once a second, so all of them are there from the start
             Directory.CreateDirectory(pop3State);
-            File.WriteAllLines(Path.Combine(pop3State, "users"), Enumerable.Range(1, 40).Select(i => "user" + i + ":{PLAIN}" + Password));
+            File.WriteAllLines(Path.Combine(pop3State, "users"), Enumerable.Range(1, 40).Select(i => "user" + i.ToString("00") + ":{PLAIN}" + Password));
             Pop3Port = FreePort();
             SmtpPort = FreePort();
             Run("/bin/bash", $"\"{Root}/stubs/pop3/start.sh\" {Pop3Port} \"{pop3State}\"");
@@ -78,9 +78,9 @@ namespace TELTANOR.Tests.ExchangeConnector
         public string Log => string.Join("\n", Directory.GetFiles(LogFolder).Select(ReadShared));
 
         /// <summary>
-        /// A POP3 user of its own, with the password "secret".
+        /// A POP3 user of its own, with the password "secret". The names have one length, so none starts another.
         /// </summary>
-        public string NewUser() => "user" + Interlocked.Increment(ref userCount);
+        public string NewUser() => "user" + Interlocked.Increment(ref userCount).ToString("00");
 
         public void Deliver(string user, string subject, string headers = null)
         {
