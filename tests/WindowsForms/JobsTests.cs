@@ -18,7 +18,7 @@ namespace TELTANOR.Tests.WindowsForms
         public bool HasWarnings { get { return Warnings.Count > 0; } }
         public string Error { get { return null; } }
         public string Warning { get { return null; } }
-        public string this[string propertyName] { get { return Errors.TryGetValue(propertyName, out var e) ? e : null; } }
+        public string this[string propertyName] { get { return Errors.TryGetValue(propertyName, out var e) ? e : Warnings.TryGetValue(propertyName, out var w) ? w : null; } }
     }
 
     public enum Shade { [Description("Light shade")] Light, [Description("Dark shade"), Browsable(false)] Dark, Plain }
@@ -155,6 +155,37 @@ namespace TELTANOR.Tests.WindowsForms
         }
 
         [Fact]
+        public void LookupResolvesATypedPrefixToItsRecord()
+        {
+            var other = new TextBox();
+            Ui.OnForm(() => new LookupUserControl { DataSource = new PeopleLookup(), DisplayMember = "Name", ValueMember = "Id" }, (lookup, form) =>
+            {
+                form.Controls.Add(other);
+                var text = lookup.Controls.OfType<LookupTextBox>().Single();
+                Ui.Type(text, "Bo");
+                other.Focus();
+                Application.DoEvents();
+                Assert.Equal("Bob", lookup.Text);
+                Assert.Equal(2, lookup.SelectedValue);
+            });
+        }
+
+        [Fact]
+        public void WarningProviderMarksControlsOfTheFieldsWithWarnings()
+        {
+            var order = new Order { Name = "Al" };
+            order.Warnings["Name"] = "The name is short.";
+            var name = new TextBox();
+            Ui.OnForm(() => new Panel(), (panel, form) =>
+            {
+                form.Controls.Add(name);
+                DataBindingHelpers.BindTextBoxText(name, order, "Name");
+                var provider = new WarningProvider(form) { DataSource = order };
+                Assert.Equal("The name is short.", provider.GetError(name));
+            });
+        }
+
+        [Fact]
         public void BindersCarryValuesBothWays()
         {
             var person = new Person { Id = 2, Name = "Ann", Age = 41, Active = true };
@@ -263,6 +294,26 @@ namespace TELTANOR.Tests.WindowsForms
                 Assert.Equal("Two", combo.Text);
                 combo.ReadOnly = true;
                 Assert.False(combo.Enabled);
+            });
+        }
+
+        [Fact]
+        public void ExtendedDataGridShowsItsColumnStyles()
+        {
+            var people = Person.List();
+            Ui.OnForm(() => new ExtendedDataGrid { Dock = DockStyle.Fill }, (grid, form) =>
+            {
+                var style = new ExtendedDataGridTableStyle { MappingName = people.GetType().Name };
+                grid.TableStyles.Add(style);
+                style.GridColumnStyles.Add(new ExtendedDataGridTextBoxColumn { MappingName = "Name", HeaderText = "Name" });
+                style.GridColumnStyles.Add(new ExtendedDataGridComboBoxColumn { MappingName = "Id", HeaderText = "Kind",
+                    DataSource = new[] { new Person { Id = 1, Name = "First" }, new Person { Id = 2, Name = "Second" } }, DisplayMember = "Name", ValueMember = "Id" });
+                style.GridColumnStyles.Add(new ExtendedDataGridButtonColumn { MappingName = "Active", HeaderText = "Go" });
+                style.GridColumnStyles.Add(new ExtendedDataGridImageColumn { MappingName = "Age", HeaderText = "Image", ImageList = new ImageList() });
+                grid.DataSource = people;
+                form.Refresh();
+                Assert.Equal("Bob", grid[1, 0]);
+                Assert.Equal("Second", grid[1, 1]);
             });
         }
 
