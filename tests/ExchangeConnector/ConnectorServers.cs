@@ -30,16 +30,25 @@ namespace TELTANOR.Tests.ExchangeConnector
         readonly Dictionary<string, byte[]> savedSettings = new Dictionary<string, byte[]>();
         readonly string pop3State;
         readonly Process sink;
+        readonly Process machineLock;
         int userCount;
 
         public ConnectorServers()
         {
+            // The settings folder, the activation store and the service's IPC name are the machine's: test runs that
+            // share a machine take turns, each holding the lock while its test process lives.
+            machineLock = Process.Start(new ProcessStartInfo("flock", $"-o /tmp/teltanor-exchange-connector.lock -c \"echo locked; while kill -0 {Process.GetCurrentProcess().Id}; do sleep 1; done\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            Assert.Equal("locked", machineLock.StandardOutput.ReadLine());
             Work = Path.Combine(Path.GetTempPath(), "teltanor-ec-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(Work);
             pop3State = Path.Combine(Work, "pop3");
             // dovecot rereads its users file at most once a second, so all of them are there from the start
             Directory.CreateDirectory(pop3State);
-            File.WriteAllLines(Path.Combine(pop3State, "users"), Enumerable.Range(1, 40).Select(i => "user" + i + ":{PLAIN}" + Password));
+            File.WriteAllLines(Path.Combine(pop3State, "users"), Enumerable.Range(1, 40).Select(i => "user" + i.ToString("00") + ":{PLAIN}" + Password));
             Pop3Port = FreePort();
             SmtpPort = FreePort();
             Run("/bin/bash", $"\"{Root}/stubs/pop3/start.sh\" {Pop3Port} \"{pop3State}\"");
@@ -78,14 +87,14 @@ namespace TELTANOR.Tests.ExchangeConnector
         public string Log => string.Join("\n", Directory.GetFiles(LogFolder).Select(ReadShared));
 
         /// <summary>
-        /// A POP3 user of its own, with the password "secret".
+        /// A POP3 user of its own, with the password "secret". The names have one length, so none starts another.
         /// </summary>
-        public string NewUser() => "user" + Interlocked.Increment(ref userCount);
+        public string NewUser() => "user" + Interlocked.Increment(ref userCount).ToString("00");
 
         public void Deliver(string user, string subject, string headers = null)
         {
             headers = headers ?? "To: " + user + "@example.com";
-            var message = "From: Sender <sender@outside.example>\r\n" + headers + "\r\nSubject: " + subject + "\r\n\r\nBody of " + subject + "\r\n";
+            var message = "From: Sender <sender@outside.example>\r\n" + headers + "\r\nSubject: " + subject + "\r\n\r\nBody of " + subject + "\r\n.signature\r\n";
             Run("doveadm", $"-c \"{pop3State}/dovecot.conf\" save -u {user}", message);
         }
 
@@ -103,18 +112,21 @@ namespace TELTANOR.Tests.ExchangeConnector
             + "</recipients></mailbox>";
 
         /// <summary>
-        /// Writes the settings file with these mailboxes (server port 0 means dovecot's) and reloads it.
+        /// Writes the settings file with these mailboxes and reloads it.
         /// </summary>
         public void Configure(string mailboxes, string downloadElements = "")
         {
-            File.WriteAllText(SettingsPath, SettingsXml(mailboxes.Replace("serverPort=\"0\"", $"serverPort=\"{Pop3Port}\""), downloadElements));
+            File.WriteAllText(SettingsPath, SettingsXml(mailboxes, downloadElements));
             AppSettings.RefreshSettings();
         }
 
+        /// <summary>
+        /// The settings with these mailboxes (server port 0 means dovecot's) and the servers of this fixture.
+        /// </summary>
         public string SettingsXml(string mailboxes, string downloadElements = "") =>
             "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration version=\"4.2.9.36791\">"
             + $"<deliveryFailures emailAdministrator=\"true\" includeMessageData=\"false\" />"
-            + $"<download interval=\"1\" maxConnections=\"2\"><mailboxes>{mailboxes}</mailboxes>{downloadElements}</download>"
+            + $"<download interval=\"1\" maxConnections=\"2\"><mailboxes>{mailboxes.Replace("serverPort=\"0\"", $"serverPort=\"{Pop3Port}\"")}</mailboxes>{downloadElements}</download>"
             + $"<delivery exchangeServer=\"127.0.0.1\" smtpPort=\"{SmtpPort}\"><customRecipientHeaders><header>X-Original-To</header></customRecipientHeaders>"
             + $"<folderDelivery enabled=\"true\" folderPath=\"{DropFolder}\" /></delivery>"
             + $"<logging sendFatalErrorReports=\"false\"><textFile enabled=\"true\" folderPath=\"{LogFolder}\" loggingLevel=\"Verbose\" /></logging>"
@@ -186,7 +198,7 @@ namespace TELTANOR.Tests.ExchangeConnector
             sink.WaitForExit();
             var pidFile = Path.Combine(pop3State, "run", "master.pid");
             if (File.Exists(pidFile))
-                Run("/bin/kill", File.ReadAllText(pidFile).Trim());
+                Process.Start("kill", File.ReadAllText(pidFile).Trim()).WaitForExit();
             foreach (var name in settingsFiles)
             {
                 var path = Path.Combine(AppData.ApplicationSettingsFolder, name);
@@ -195,6 +207,7 @@ namespace TELTANOR.Tests.ExchangeConnector
                 else if (File.Exists(path))
                     File.Delete(path);
             }
+            machineLock.Kill();
         }
     }
 }
