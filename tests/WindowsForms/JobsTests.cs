@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
@@ -9,6 +10,17 @@ using Xunit;
 
 namespace TELTANOR.Tests.WindowsForms
 {
+    public class Order : Person, TELTANOR.Components.Data.IValidatableObject
+    {
+        public IDictionary<string, string> Errors { get; } = new Dictionary<string, string>();
+        public IDictionary<string, string> Warnings { get; } = new Dictionary<string, string>();
+        public bool HasErrors { get { return Errors.Count > 0; } }
+        public bool HasWarnings { get { return Warnings.Count > 0; } }
+        public string Error { get { return null; } }
+        public string Warning { get { return null; } }
+        public string this[string propertyName] { get { return Errors.TryGetValue(propertyName, out var e) ? e : Warnings.TryGetValue(propertyName, out var w) ? w : null; } }
+    }
+
     public enum Shade { [Description("Light shade")] Light, [Description("Dark shade"), Browsable(false)] Dark, Plain }
 
     [Collection("Windows Forms")]
@@ -52,6 +64,7 @@ namespace TELTANOR.Tests.WindowsForms
                 Assert.Equal(new[] { "Name", "Age", "Active" }, view.Columns.Select(c => c.MappingName));
                 Assert.Equal(3, view.Items.Count);
                 Assert.Equal("10", view.Items[0].SubItems[1].Text);
+                Assert.False(view.Controls.OfType<Label>().Single().Visible);
 
                 people.Add(new Person { Id = 4, Name = "Di", Age = 4 });
                 people[0].Name = "Anne";
@@ -142,6 +155,37 @@ namespace TELTANOR.Tests.WindowsForms
         }
 
         [Fact]
+        public void LookupResolvesATypedPrefixToItsRecord()
+        {
+            var other = new TextBox();
+            Ui.OnForm(() => new LookupUserControl { DataSource = new PeopleLookup(), DisplayMember = "Name", ValueMember = "Id" }, (lookup, form) =>
+            {
+                form.Controls.Add(other);
+                var text = lookup.Controls.OfType<LookupTextBox>().Single();
+                Ui.Type(text, "Bo");
+                other.Focus();
+                Application.DoEvents();
+                Assert.Equal("Bob", lookup.Text);
+                Assert.Equal(2, lookup.SelectedValue);
+            });
+        }
+
+        [Fact]
+        public void WarningProviderMarksControlsOfTheFieldsWithWarnings()
+        {
+            var order = new Order { Name = "Al" };
+            order.Warnings["Name"] = "The name is short.";
+            var name = new TextBox();
+            Ui.OnForm(() => new Panel(), (panel, form) =>
+            {
+                form.Controls.Add(name);
+                DataBindingHelpers.BindTextBoxText(name, order, "Name");
+                var provider = new WarningProvider(form) { DataSource = order };
+                Assert.Equal("The name is short.", provider.GetError(name));
+            });
+        }
+
+        [Fact]
         public void BindersCarryValuesBothWays()
         {
             var person = new Person { Id = 2, Name = "Ann", Age = 41, Active = true };
@@ -175,6 +219,45 @@ namespace TELTANOR.Tests.WindowsForms
         }
 
         [Fact]
+        public void FirstErrorInTabOrderGetsTheBalloonOnItsTabPage()
+        {
+            var order = new Order { Name = "" };
+            order.Errors["Name"] = "Name is required.";
+            order.Errors["Active"] = "Tick to confirm.";
+            var tabs = new TabControl { Dock = DockStyle.Fill };
+            var first = new TabPage("First");
+            var second = new TabPage("Second");
+            var name = new TextBox { TabIndex = 1 };
+            var active = new CheckBox { TabIndex = 0 };
+            Ui.OnForm(() => tabs, (t, form) =>
+            {
+                tabs.TabPages.AddRange(new[] { first, second });
+                first.Controls.Add(name);
+                second.Controls.Add(active);
+                DataBindingHelpers.BindTextBoxText(name, order, "Name");
+                DataBindingHelpers.BindCheckBoxChecked(active, order, "Active");
+                RemoveBalloonEventArgs raised = null;
+                EventHandler<RemoveBalloonEventArgs> handler = (s, e) => raised = e;
+                DataBindingHelpers.RemoveBalloonHandlersRequired += handler;
+                try
+                {
+                    DataBindingHelpers.ShowBalloonForFirstError(order, form.BindingContext[order]);
+                }
+                finally
+                {
+                    DataBindingHelpers.RemoveBalloonHandlersRequired -= handler;
+                }
+                Assert.Same(second, tabs.SelectedTab);
+                Assert.Same(active, raised.Control);
+
+                order.Errors.Remove("Active");
+                DataBindingHelpers.ShowBalloonForFirstError(order, form.BindingContext[order]);
+                Assert.Same(first, tabs.SelectedTab);
+                Assert.True(name.Focused);
+            });
+        }
+
+        [Fact]
         public void ExtendedLinkLabelRaisesLinkClickedWithTheLinkText()
         {
             Ui.OnForm(() => new ExtendedLinkLabel { Text = "Review the License Agreement and Privacy Policy", Width = 400 }, (label, form) =>
@@ -199,6 +282,8 @@ namespace TELTANOR.Tests.WindowsForms
             {
                 picker.SelectedColor = Color.Red;
                 Assert.Equal(Color.Red, picker.SelectedColor);
+                picker.SelectedColor = Color.Transparent;
+                Assert.Equal(Color.Transparent, picker.SelectedColor);
                 picker.DroppedDown = true;
                 Application.DoEvents();
                 picker.DroppedDown = false;
@@ -209,6 +294,26 @@ namespace TELTANOR.Tests.WindowsForms
                 Assert.Equal("Two", combo.Text);
                 combo.ReadOnly = true;
                 Assert.False(combo.Enabled);
+            });
+        }
+
+        [Fact]
+        public void ExtendedDataGridShowsItsColumnStyles()
+        {
+            var people = Person.List();
+            Ui.OnForm(() => new ExtendedDataGrid { Dock = DockStyle.Fill }, (grid, form) =>
+            {
+                var style = new ExtendedDataGridTableStyle { MappingName = people.GetType().Name };
+                grid.TableStyles.Add(style);
+                style.GridColumnStyles.Add(new ExtendedDataGridTextBoxColumn { MappingName = "Name", HeaderText = "Name" });
+                style.GridColumnStyles.Add(new ExtendedDataGridComboBoxColumn { MappingName = "Id", HeaderText = "Kind",
+                    DataSource = new[] { new Person { Id = 1, Name = "First" }, new Person { Id = 2, Name = "Second" } }, DisplayMember = "Name", ValueMember = "Id" });
+                style.GridColumnStyles.Add(new ExtendedDataGridButtonColumn { MappingName = "Active", HeaderText = "Go" });
+                style.GridColumnStyles.Add(new ExtendedDataGridImageColumn { MappingName = "Age", HeaderText = "Image", ImageList = new ImageList() });
+                grid.DataSource = people;
+                form.Refresh();
+                Assert.Equal("Bob", grid[1, 0]);
+                Assert.Equal("Second", grid[1, 1]);
             });
         }
 
