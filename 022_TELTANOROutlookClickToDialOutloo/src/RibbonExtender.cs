@@ -8,6 +8,7 @@ using OutlookInterop = Microsoft.Office.Interop.Outlook;
 using TELTANOR.Components;
 using TELTANOR.OutlookClickToDial.BusinessLogic;
 using System.Text;
+using TELTANOR.OutlookClickToDial.Windows.Forms;
 using TELTANOR.Components.Activation.BusinessLogic;
 using AppInformation = TELTANOR.Components.Activation.BusinessLogic.AppInformation;
 
