@@ -4,16 +4,18 @@ using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Office.Core.InMemory;
 using Microsoft.Office.Interop.Outlook.InMemory;
-using Stubs.CiscoPhone;
 using TELTANOR.OutlookClickToDial.BusinessLogic;
 using TELTANOR.OutlookClickToDial.OutlookAddIn;
+using TELTANOR.Tests.WindowsForms;
 using Xunit;
 
 namespace TELTANOR.Tests.ClickToDial
 {
-    [Collection("ClickToDial settings")]
+    [Collection("ClickToDial")]
     public class OutlookAddInTests
     {
+        readonly PhoneFixture fixture;
+
         sealed class Host : IServiceProvider
         {
             readonly InMemoryApplication outlook = new InMemoryApplication();
@@ -23,16 +25,17 @@ namespace TELTANOR.Tests.ClickToDial
 
         static T Get<T>(Form form, string name) => (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
 
-        public OutlookAddInTests()
+        public OutlookAddInTests(PhoneFixture fixture)
         {
+            this.fixture = fixture;
             ClickToDialStore.Use();
         }
 
         [Fact]
         public void AddInStartsSavesItsOptionsAndDialsAnOpenContact()
         {
-            int port = new Random().Next(40000, 50000);
-            using (var phone = new CiscoPhoneStandIn("phone", "secret", "0011AABBCCDD", "cme", "cmesecret", 2001, port))
+            // Windows Forms runs on the tests' one UI thread.
+            Ui.Run(() =>
             {
                 var addIn = new ThisAddIn(new Host());
                 addIn.Start();
@@ -43,7 +46,7 @@ namespace TELTANOR.Tests.ClickToDial
                 using (var form = new OptionsForm())
                 {
                     form.Show();
-                    foreach (var (box, text) in new[] { ("ipPhoneUsernameTextBox", "phone"), ("ipPhonePasswordTextBox", "secret"), ("ipPhoneHostnameTextBox", "127.0.0.1:" + port), ("outboundDialPrefixNumberBox", "9"), ("internationalDialPrefixNumberBox", "011"), ("homeCountryCodeNumberBox", "1"), ("trunkPrefixNumberBox", "1"), ("homeAreaCodeNumberBox", "212") })
+                    foreach (var (box, text) in new[] { ("ipPhoneUsernameTextBox", "phone"), ("ipPhonePasswordTextBox", "secret"), ("ipPhoneHostnameTextBox", "127.0.0.1:" + fixture.Port), ("outboundDialPrefixNumberBox", "9"), ("internationalDialPrefixNumberBox", "011"), ("homeCountryCodeNumberBox", "1"), ("trunkPrefixNumberBox", "1"), ("homeAreaCodeNumberBox", "212") })
                         Get<Control>(form, box).Text = text;
                     Get<Button>(form, "addHomeAreaCodeButton").PerformClick();
                     Get<Button>(form, "okButton").PerformClick();
@@ -59,14 +62,14 @@ namespace TELTANOR.Tests.ClickToDial
                 // On a fresh machine the trial wizard opens at the first dial; the user closes it and the trial lets the dial go on.
                 using (var timer = new Timer { Interval = 100 })
                 {
-                    timer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MainForm").ToList().ForEach(f => f.DialogResult = DialogResult.Cancel);
+                    timer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MainForm" && !f.InvokeRequired).ToList().ForEach(f => f.DialogResult = DialogResult.Cancel);
                     timer.Start();
                     ribbon.DialButton_Action(new InMemoryRibbonControl("dialButton1", inspector, "+44 20 7123 4567"));
                 }
 
-                Assert.Equal(new[] { "Dial:9011442071234567" }, phone.Received.Where(c => c.StartsWith("Dial:")));
+                Assert.Equal("Dial:9011442071234567", fixture.Phone.Received.Last(c => c.StartsWith("Dial:")));
                 addIn.Stop();
-            }
+            });
         }
     }
 }
