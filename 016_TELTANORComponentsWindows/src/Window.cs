@@ -16,17 +16,20 @@ namespace TELTANOR.Components.Windows
         private TViewModel viewModel;
 
         /// <summary>
-        /// Gets or sets the view model, which is also the window's data context. A new view model
-        /// is created on first use when none was set.
+        /// Creates the window with a new view model as its data context, so that its bindings work
+        /// from the start.
+        /// </summary>
+        public Window()
+        {
+            ViewModel = new TViewModel();
+        }
+
+        /// <summary>
+        /// Gets or sets the view model, which is also the window's data context.
         /// </summary>
         public TViewModel ViewModel
         {
-            get
-            {
-                if (viewModel == null)
-                    ViewModel = new TViewModel();
-                return viewModel;
-            }
+            get => viewModel;
             set
             {
                 viewModel = value;
