@@ -12,7 +12,7 @@ namespace TELTANOR.Tests.Activation
     /// <summary>
     /// Family A (006) through its ActivationService, on the computer's store; the licence server is unreachable.
     /// </summary>
-    [Collection("Activation store")]
+    [Collection("Machine state")]
     public class ActivationFamilyATests : IDisposable
     {
         static readonly string storePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Example Vendor", "Activation.xml");

@@ -8,7 +8,7 @@ namespace TELTANOR.Tests.Activation
     /// <summary>
     /// The WPF wizard's (008) view models on a fresh trial; they reach no WPF type, so they run under Mono.
     /// </summary>
-    [Collection("Activation store")]
+    [Collection("Machine state")]
     public class ActivationWizardViewModelTests
     {
         public ActivationWizardViewModelTests()

@@ -7,6 +7,7 @@ using System.Threading;
 using TELTANOR.AutoUpdate.Core;
 using TELTANOR.AutoUpdate.Windows.Forms;
 using TELTANOR.Components.AutoUpdate;
+using TELTANOR.Tests.WindowsForms;
 using Xunit;
 using CoreService = TELTANOR.AutoUpdate.Core.AutoUpdateService;
 
@@ -21,7 +22,6 @@ namespace TELTANOR.Tests.AutoUpdate
         public const string ComponentId = "6f1c4a52-3b7e-4d0a-9a35-0c2b8e5d7a11";
         public const string TamperedComponentId = "0d9e2f61-8c4b-4a7e-b3d2-5f6a7c8e9b10";
         private readonly Process server;
-        private readonly AppDomain domain;
 
         public UpdateServerFixture()
         {
@@ -53,7 +53,7 @@ namespace TELTANOR.Tests.AutoUpdate
             string config = Path.Combine(Folder, "test.config");
             File.WriteAllText(config, "<configuration><configSections><section name=\"autoUpdate\" type=\"TELTANOR.Components.AutoUpdate.AutoUpdateConfiguration, TELTANOR.Components.AutoUpdate\"/></configSections>"
                 + $"<autoUpdate url=\"{Url}\" applicationComponentId=\"{ComponentId}\" installerArguments=\"/qb\"/></configuration>");
-            domain = AppDomain.CreateDomain("autoUpdate", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            var domain = AppDomain.CreateDomain("autoUpdate", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
             Runner = (UpdateRunner)domain.CreateInstanceAndUnwrap(typeof(UpdateRunner).Assembly.FullName, typeof(UpdateRunner).FullName);
         }
 
@@ -68,9 +68,12 @@ namespace TELTANOR.Tests.AutoUpdate
                 return BitConverter.ToString(sha1.ComputeHash(File.ReadAllBytes(path))).Replace("-", "").ToLowerInvariant();
         }
 
+        /// <summary>
+        /// Stops the server. The app domain is left loaded: under Mono, an app domain created after it was unloaded
+        /// crashes the process when it uses the same update client.
+        /// </summary>
         public void Dispose()
         {
-            AppDomain.Unload(domain);
             server.Kill();
             server.WaitForExit();
         }
@@ -215,7 +218,10 @@ namespace TELTANOR.Tests.AutoUpdate
         public void UpdateFormDownloadsVerifiesAndStartsTheInstaller()
         {
             File.Delete(server.MsiexecLog);
-            Assert.Equal("OK", server.Runner.InstallFromUpdateForm(server.Url, "Update Test"));
+            // On the one thread that shows the tests' windows.
+            string result = null;
+            Ui.Run(() => result = server.Runner.InstallFromUpdateForm(server.Url, "Update Test"));
+            Assert.Equal("OK", result);
             string hash = UpdateServerFixture.Sha1(Path.Combine(server.Folder, "Setup.msi"));
             for (int i = 0; i < 50 && !File.Exists(server.MsiexecLog); i++) Thread.Sleep(100);
             string path = File.ReadAllText(server.MsiexecLog).Split(' ')[1];

@@ -23,13 +23,7 @@ namespace TELTANOR.Tests.ClickToDial
         public void Dispose() => Phone.Dispose();
     }
 
-    /// <summary>The Click to Dial tests share the user's settings store and the stand-in phone, so they run one at a time.</summary>
-    [CollectionDefinition("ClickToDial")]
-    public class ClickToDialCollection : ICollectionFixture<PhoneFixture>
-    {
-    }
-
-    [Collection("ClickToDial")]
+    [Collection("Machine state")]
     public class BusinessLogicTests
     {
         readonly PhoneFixture fixture;

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace TELTANOR.Tests.ClickToDial
 {
-    [Collection("ClickToDial")]
+    [Collection("Machine state")]
     public class OptionsFormTests
     {
         readonly PhoneFixture fixture;

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace TELTANOR.Tests.ClickToDial
 {
-    [Collection("ClickToDial")]
+    [Collection("Machine state")]
     public class OutlookAddInTests
     {
         readonly PhoneFixture fixture;

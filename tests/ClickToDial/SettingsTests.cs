@@ -24,7 +24,7 @@ namespace TELTANOR.Tests.ClickToDial
         }
     }
 
-    [Collection("ClickToDial")]
+    [Collection("Machine state")]
     public class SettingsTests
     {
         public SettingsTests()

@@ -17,7 +17,7 @@ namespace TELTANOR.Tests.CustomSender
     /// The transport agents of 019 as Exchange transport runs them, against the slapd directory stand-in on
     /// 127.0.0.1:389 (the agents look the directory up at LDAP://localhost).
     /// </summary>
-    [Collection("Activation store")]
+    [Collection("Machine state")]
     public class AgentTests : IDisposable
     {
         static readonly string Root = FindRoot();

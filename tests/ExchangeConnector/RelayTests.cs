@@ -13,7 +13,7 @@ namespace TELTANOR.Tests.ExchangeConnector
     /// <summary>
     /// The connector's relay job (018) from dovecot to the SMTP sink, as the service runs it.
     /// </summary>
-    [Collection("ExchangeConnector")]
+    [Collection("Machine state")]
     public class RelayTests
     {
         readonly ConnectorServers servers;

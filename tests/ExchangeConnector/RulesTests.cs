@@ -13,7 +13,7 @@ namespace TELTANOR.Tests.ExchangeConnector
     /// The rules the relay job rests on: recipients from headers, the settings file, the connection testers and
     /// the mailbox importer.
     /// </summary>
-    [Collection("ExchangeConnector")]
+    [Collection("Machine state")]
     public class RulesTests
     {
         readonly ConnectorServers servers;

@@ -16,7 +16,7 @@ namespace TELTANOR.Tests.ExchangeConnector
     /// The Exchange Connector service (002) from its start: under mono-service, with its update timer, and its
     /// fatal-error reporting.
     /// </summary>
-    [Collection("ExchangeConnector")]
+    [Collection("Machine state")]
     public class ServiceTests
     {
         static readonly string serviceFolder = Path.Combine(ConnectorServers.Root, "002_TELTANORExchangeConnectorService", "bin",
@@ -178,7 +178,10 @@ class CrashHost
             File.WriteAllText(Path.Combine(folder, "CrashHost.cs"), CrashHost);
             using (var compiler = Process.Start(new ProcessStartInfo("mcs", $"-out:\"{folder}/CrashHost.exe\" \"{folder}/CrashHost.cs\"") { UseShellExecute = false }))
                 compiler.WaitForExit();
-            File.WriteAllText(ConnectorServers.SettingsPath, servers.SettingsXml(string.Empty).Replace("sendFatalErrorReports=\"false\"", "sendFatalErrorReports=\"true\""));
+            // The host logs to a folder of its own: this process writes the connector's log as well (every trace of the
+            // process goes to it), and two processes appending to one file write over each other's lines.
+            var logs = Directory.CreateDirectory(Path.Combine(folder, "logs")).FullName;
+            File.WriteAllText(ConnectorServers.SettingsPath, servers.SettingsXml(string.Empty).Replace("sendFatalErrorReports=\"false\"", "sendFatalErrorReports=\"true\"").Replace(servers.LogFolder, logs));
             var sink = Process.Start(new ProcessStartInfo("python3", $"\"{ConnectorServers.Root}/stubs/telemetry_sink.py\" \"{folder}/reports\"") { UseShellExecute = false, RedirectStandardOutput = true });
             try
             {
@@ -196,7 +199,7 @@ class CrashHost
                 var report = JObject.Parse(File.ReadAllText(Path.Combine(folder, "reports", "report-1.json")));
                 Assert.Equal("Fatal", (string)report["severity"]);
                 Assert.Equal("System.InvalidOperationException", (string)report["exceptionType"]);
-                Assert.Contains("A fault that nothing handles", servers.Log);
+                Assert.Contains("A fault that nothing handles", string.Join("\n", Directory.GetFiles(logs).Select(ConnectorServers.ReadShared)));
             }
             finally
             {

@@ -10,7 +10,7 @@ namespace TELTANOR.Tests.Licence
     /// Family-B activation (007) against the machine's activation store, each test with a product ID of its own.
     /// No test enters or computes a valid activation or trial extension code.
     /// </summary>
-    [Collection("Activation store")]
+    [Collection("Machine state")]
     public class ActivationBTests : IDisposable
     {
         internal static readonly string StorePath = Path.Combine(

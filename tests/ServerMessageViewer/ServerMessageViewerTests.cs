@@ -15,7 +15,7 @@ namespace TELTANOR.Tests.ServerMessageViewer
     /// The viewer's view models against the connector's dovecot; the mailbox is picked from the settings file as the
     /// window's list offers it.
     /// </summary>
-    [Collection("ExchangeConnector")]
+    [Collection("Machine state")]
     public class ServerMessageViewerTests
     {
         /// <summary>

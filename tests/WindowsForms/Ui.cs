@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -8,7 +9,7 @@ using System.Windows.Forms;
 namespace TELTANOR.Tests.WindowsForms
 {
     /// <summary>
-    /// Mono's Windows Forms does not take two UI threads at once: these tests run while no other test does.
+    /// The tests of the Windows Forms controls (017) and of the Custom Sender add-in (020): they run while no other test does.
     /// </summary>
     [Xunit.CollectionDefinition("Windows Forms", DisableParallelization = true)]
     public class WindowsFormsCollection
@@ -16,11 +17,13 @@ namespace TELTANOR.Tests.WindowsForms
     }
 
     /// <summary>
-    /// Runs Windows Forms code on one UI thread for all tests, and types into controls as the
-    /// keyboard does (WM_CHAR through the control's own message handling).
+    /// Runs Windows Forms code on one UI thread for all tests, whatever their collection (Mono's Windows Forms does not
+    /// take two UI threads at once), and types into controls as the keyboard does (WM_CHAR through the control's own
+    /// message handling).
     /// </summary>
     public static class Ui
     {
+        static readonly TimeSpan timeout = TimeSpan.FromSeconds(60);
         static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
 
         static Ui()
@@ -30,7 +33,11 @@ namespace TELTANOR.Tests.WindowsForms
             thread.Start();
         }
 
-        /// <summary>Runs the action on the UI thread and rethrows what it threw, or what the form's events threw.</summary>
+        /// <summary>
+        /// Runs the action on the UI thread and rethrows what it threw, or what the form's events threw. A window that
+        /// the action leaves open is closed; one still open once an event failed or the time is up is closed as well,
+        /// so that its modal loop ends and the next test finds the thread free.
+        /// </summary>
         public static void Run(Action action)
         {
             Exception error = null;
@@ -38,16 +45,33 @@ namespace TELTANOR.Tests.WindowsForms
             {
                 work.Add(() =>
                 {
-                    ThreadExceptionEventHandler onError = (s, e) => error = error ?? e.Exception;
-                    Application.ThreadException += onError;
-                    try { action(); }
-                    catch (Exception e) { error = error ?? e; }
-                    finally { Application.ThreadException -= onError; done.Set(); }
+                    var deadline = DateTime.UtcNow + timeout;
+                    ThreadExceptionEventHandler onError = (s, e) => { error = error ?? e.Exception; CloseAll(); };
+                    using (var watchdog = new System.Windows.Forms.Timer { Interval = 500 })
+                    {
+                        watchdog.Tick += (s, e) =>
+                        {
+                            if (DateTime.UtcNow < deadline) return;
+                            error = error ?? new TimeoutException("UI action timed out");
+                            CloseAll();
+                        };
+                        Application.ThreadException += onError;
+                        watchdog.Start();
+                        try { action(); }
+                        catch (Exception e) { error = error ?? e; }
+                        finally { Application.ThreadException -= onError; CloseAll(); done.Set(); }
+                    }
                 });
-                Assert(done.Wait(TimeSpan.FromSeconds(60)), "UI action timed out");
+                Assert(done.Wait(timeout + timeout), "UI action timed out");
             }
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        static void CloseAll()
+        {
+            foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+                form.Close();
         }
 
         /// <summary>Shows a form holding the control, runs the action, then closes the form.</summary>
