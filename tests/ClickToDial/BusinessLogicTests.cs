@@ -12,7 +12,7 @@ namespace TELTANOR.Tests.ClickToDial
     /// <summary>One stand-in phone + CME for the class: port 80 (CME hands out the phone's address, which means port 80) and a free port.</summary>
     public sealed class PhoneFixture : IDisposable
     {
-        public readonly int Port = new Random().Next(20000, 40000);
+        public readonly int Port = ExchangeConnector.ConnectorServers.FreePort();
         public readonly CiscoPhoneStandIn Phone;
 
         public PhoneFixture()

@@ -16,7 +16,7 @@ namespace TELTANOR.Tests.Foundation
 
         public RestTests()
         {
-            int port = new Random().Next(20000, 40000);
+            int port = ExchangeConnector.ConnectorServers.FreePort();
             baseUrl = "http://127.0.0.1:" + port + "/api/";
             listener.Prefixes.Add(baseUrl);
             listener.Start();
