@@ -22,7 +22,10 @@ namespace TELTANOR.AutoUpdate.Windows.Forms
         {
             // Holding the lock for the whole modal dialog keeps a background check from showing
             // its prompt while this form is open; the flag set next stops it for good.
-            lock (UpdateClient.syncRoot)
+            // A background check that already holds the lock is showing its own prompt, which
+            // needs this UI thread, so the manual check is not started.
+            if (!Monitor.TryEnter(UpdateClient.syncRoot)) return;
+            try
             {
                 //  tell any existing automatic check not to display the available
                 //  updates form
@@ -36,6 +39,10 @@ namespace TELTANOR.AutoUpdate.Windows.Forms
                 checkingForUpdatesForm.Platform = (Environment.Is64BitProcess ? Platform.x64 : Platform.x86);
                 checkingForUpdatesForm.UpdateAvailable += UpdateClient.checkForUpdatesForm_UpdateAvailable;
                 checkingForUpdatesForm.ShowDialog(owner);
+            }
+            finally
+            {
+                Monitor.Exit(UpdateClient.syncRoot);
             }
         }
 
