@@ -64,6 +64,10 @@ namespace TELTANOR.Components {
                 return 1;
             }
 
+            if (buffer1.Length != buffer2.Length) {
+                return buffer1.Length.CompareTo(buffer2.Length);
+            }
+
             return ((IStructuralComparable) buffer1).CompareTo(buffer2, Comparer<byte>.Default);
         }
     }
