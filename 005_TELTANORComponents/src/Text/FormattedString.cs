@@ -450,6 +450,8 @@ namespace TELTANOR.Components.Text
 					// This counts argument tokens reached, not values converted, so a failed or
 					// empty conversion still counts toward RequireAllArguments.
 					parsedArguments++;
+					//Re-examine this position so a literal directly after an empty value still matches
+					i--;
 				}
 			}
 
