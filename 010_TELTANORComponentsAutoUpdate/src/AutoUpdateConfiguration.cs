@@ -53,7 +53,7 @@ namespace TELTANOR.Components.AutoUpdate
             }
             set
             {
-                AutoUpdateClientTypeName = value.ToString();
+                AutoUpdateClientTypeName = value.AssemblyQualifiedName;
             }
         }
 
