@@ -16,6 +16,7 @@ namespace TELTANOR.Components.AutoUpdate
             try
             {
                 var bytesRead = (long) 0;
+                var lastReportedPercent = -1;
                 autoUpdateClient.TemporaryFile?.Dispose();
                 autoUpdateClient.TemporaryFile = new TemporaryFile(".msi");
 
@@ -31,11 +32,12 @@ namespace TELTANOR.Components.AutoUpdate
                     bytesRead += count;
                     if (contentLength.HasValue)
                     {
-                        var percentComplete = bytesRead / (decimal) contentLength.Value * 100;
-                        if (percentComplete % 5 != 0 || !(percentComplete < 100))
+                        var percentComplete = (int) (bytesRead / (decimal) contentLength.Value * 100) / 5 * 5;
+                        if (percentComplete <= lastReportedPercent || !(percentComplete < 100))
                             continue;
 
-                        autoUpdateClient.RaiseDownloadProgressChanged((int) percentComplete);
+                        lastReportedPercent = percentComplete;
+                        autoUpdateClient.RaiseDownloadProgressChanged(percentComplete);
                         Thread.Sleep(10);
                     }
                 }
