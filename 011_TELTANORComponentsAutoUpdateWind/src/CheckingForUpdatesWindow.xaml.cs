@@ -27,6 +27,9 @@ namespace TELTANOR.Components.AutoUpdate.Windows
                 // closing step goes through the dispatcher.
                 var latestVersion = await autoUpdateWindowsClient.AutoUpdateClient.GetLatestVersion().ConfigureAwait(false);
 
+                if (autoUpdateWindowsClient.AutoUpdateClient.IsCancelled)
+                    return;
+
                 if (latestVersion != null && (latestVersion.IsUpdateAvailable || latestVersion.IsDowngradeRequired))
                 {
                     autoUpdateWindowsClient.ShowUpdateAvailable(latestVersion.LatestVersion, this);
