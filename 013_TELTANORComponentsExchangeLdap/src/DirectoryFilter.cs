@@ -182,7 +182,7 @@ namespace TELTANOR.Components.Exchange.Ldap
         /// <summary>
         /// Unescaped so the asterisk stays a wildcard and the braces match literally.
         /// </summary>
-        public static DirectoryFilter NotSystemMailbox { get; } = Not(Equal(KnownDirectoryAttribute.CommonName, "SystemMailbox{{*}}", false));
+        public static DirectoryFilter NotSystemMailbox { get; } = Not(Equal(KnownDirectoryAttribute.CommonName, "SystemMailbox{*}", false));
         public static DirectoryFilter NotDiscoverySearchMailbox { get; } = Not(StartsWith(KnownDirectoryAttribute.CommonName, "DiscoverySearchMailbox"));
         public static DirectoryFilter NotHealthMailbox { get; } = Not(StartsWith(KnownDirectoryAttribute.CommonName, "HealthMailbox"));
         public static DirectoryFilter NotMigrationMailbox { get; } = Not(StartsWith(KnownDirectoryAttribute.CommonName, "Migration."));
