@@ -326,13 +326,18 @@ namespace TELTANOR.Components.Exchange.Ldap {
         }
 
         /// <summary>
-        /// Evaluates a captured variable or field by compiling a lambda that converts it to string.
-        /// The member must be convertible to string, or Expression.Convert throws.
+        /// Evaluates a captured variable or field by compiling a lambda that boxes it to object;
+        /// a DirectoryObjectClass gives its tag text, as constants do, and other values their
+        /// string form.
         /// </summary>
         private static string GetConstantValue(MemberExpression memberExpression) {
-            var lambdaExpression = Expression.Lambda<Func<string>>(Expression.Convert(memberExpression, typeof(string)));
+            var lambdaExpression = Expression.Lambda<Func<object>>(Expression.Convert(memberExpression, typeof(object)));
             var fooDelegate = lambdaExpression.Compile();
-            return fooDelegate();
+            var value = fooDelegate();
+            if (value is DirectoryObjectClass directoryObjectClass) {
+                return directoryObjectClass.GetDirectoryAttributeTag();
+            }
+            return value?.ToString();
         }
 
         #endregion
