@@ -106,7 +106,7 @@ namespace TELTANOR.Components.Rest
             {
                 return null;
             }
-            else if (httpResponse.StatusCode == HttpStatusCode.InternalServerError)
+            else if (!httpResponse.IsSuccessStatusCode)
             {
                 var content = await httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
                 this.EnsureSuccessStatusCode(httpResponse, content);
@@ -377,7 +377,7 @@ namespace TELTANOR.Components.Rest
             {
                 return false;
             }
-            else if (httpResponse.StatusCode == HttpStatusCode.InternalServerError)
+            else if (!httpResponse.IsSuccessStatusCode)
             {
                 var content = await httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
                 this.EnsureSuccessStatusCode(httpResponse, content);
@@ -507,13 +507,33 @@ namespace TELTANOR.Components.Rest
         private async Task<HttpResponseMessage> GetResponseWithDnsFailover(Func<Uri, Task<HttpResponseMessage>> requestAction, string url)
         {
             var requestUri = this.ResolveUri(url);
-            var httpResponse = await requestAction.Invoke(requestUri).ConfigureAwait(false);
-            if (!httpResponse.IsSuccessStatusCode && UseDnsFailover)
+            HttpResponseMessage httpResponse;
+            try
             {
-                for (var retryCount = 1; retryCount <= this.RetryCount && !httpResponse.IsSuccessStatusCode; retryCount++)
+                httpResponse = await requestAction.Invoke(requestUri).ConfigureAwait(false);
+            }
+            catch (HttpRequestException) when (UseDnsFailover && this.RetryCount > 0)
+            {
+                httpResponse = null;
+            }
+            if ((httpResponse == null || !httpResponse.IsSuccessStatusCode) && UseDnsFailover)
+            {
+                for (var retryCount = 1; retryCount <= this.RetryCount && (httpResponse == null || !httpResponse.IsSuccessStatusCode); retryCount++)
                 {
-                    requestUri = ResolveUri(url, retryCount);
-                    httpResponse = await requestAction.Invoke(requestUri).ConfigureAwait(false);
+                    try
+                    {
+                        requestUri = ResolveUri(url, retryCount);
+                        httpResponse = await requestAction.Invoke(requestUri).ConfigureAwait(false);
+                    }
+                    catch (HttpRequestException) when (retryCount < this.RetryCount)
+                    {
+                        httpResponse = null;
+                    }
+                    catch (SocketException ex) when (httpResponse == null)
+                    {
+                        // The host name does not resolve for failover either: reported as the request failure it follows.
+                        throw new HttpRequestException(ex.Message, ex);
+                    }
                 }
             }
 
