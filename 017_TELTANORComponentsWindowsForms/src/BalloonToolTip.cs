@@ -329,7 +329,9 @@ namespace TELTANOR.Components.Windows.Forms
                 if (this.nativeWindow.IsHandleCreated)
                 {
                     this.DestroyHandle();
+                    this.created.Clear();
                     this.CreateHandle();
+                    this.CreateAllRegions();
                 }
                 // The region follows the control's handle: it is added when the handle is created
                 // and removed when it is destroyed. If the handle already exists, the creation
@@ -713,6 +715,7 @@ namespace TELTANOR.Components.Windows.Forms
         private void topLevelControl_HandleDestroyed(object sender, EventArgs e)
         {
             this.DestroyHandle();
+            this.created.Clear();
         }
 
         /// <summary>
