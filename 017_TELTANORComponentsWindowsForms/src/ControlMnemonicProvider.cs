@@ -104,6 +104,11 @@ namespace TELTANOR.Components.Windows.Forms
         /// </summary>
         private Hashtable dynamicTabPageMnemonics = new Hashtable();
 
+        /// <summary>
+        /// Maps each control given a dynamic mnemonic to the char that was added to its text.
+        /// </summary>
+        private Hashtable dynamicMnemonicControls = new Hashtable();
+
         #endregion
 
         #region Public Constructors
@@ -240,6 +245,7 @@ namespace TELTANOR.Components.Windows.Forms
                             {
                                 // hooray, found a usable mnemonic!
                                 control.Text = control.Text.Insert(iLetter, "&");
+                                dynamicMnemonicControls[control] = mnemonic;
                                 // The tab page is recorded so a later control on a sibling tab
                                 // page can reuse this same letter.
                                 TabPage controlTabPage = FindParentTabPage(control);
@@ -279,9 +285,9 @@ namespace TELTANOR.Components.Windows.Forms
                                                 // yes, they can have the same mnemonics because they're not nested
                                                 control.Text = control.Text.Insert(iLetter, "&");
                                                 // The shared letter is added only to the page table,
-                                                // not DynamicMnemonics, so ClearDynamicMnemonics
-                                                // still removes it through the char it already
-                                                // holds.
+                                                // not DynamicMnemonics; ClearDynamicMnemonics
+                                                // removes it through the control record.
+                                                dynamicMnemonicControls[control] = mnemonic;
                                                 charTabCombos.Add(controlTabPage, null);
                                                 bBroke = true;
                                                 break;
@@ -328,11 +334,12 @@ namespace TELTANOR.Components.Windows.Forms
         {
             foreach (Control control in parentControl.Controls)
             {
-                foreach (char ch in DynamicMnemonics.Keys)
+                if (dynamicMnemonicControls.ContainsKey(control))
                 {
+                    char ch = (char) dynamicMnemonicControls[control];
                     // The lower-cased text is used only to find the position; removing one char at
-                    // that index drops the & from the original text. Only the first occurrence per
-                    // char is removed per control.
+                    // that index drops the & from the original text. Only controls given a dynamic
+                    // mnemonic are changed, and only for the char they were given.
                     int eIndex = control.Text.ToLower().IndexOf("&" + ch);
                     if (eIndex > -1)
                         control.Text = control.Text.Remove(eIndex, 1);
@@ -477,9 +484,10 @@ namespace TELTANOR.Components.Windows.Forms
         protected override void ClearDynamicMnemonics()
         {
             ClearDynamicMnemonics(parentControl);
-            // The per-tab-page table is not cleared here, so a second Apply for a letter it still
-            // holds would throw in Add.
+            // The per-tab-page table and control records are cleared along with the chars.
             DynamicMnemonics.Clear();
+            dynamicTabPageMnemonics.Clear();
+            dynamicMnemonicControls.Clear();
         }
 
         #endregion
