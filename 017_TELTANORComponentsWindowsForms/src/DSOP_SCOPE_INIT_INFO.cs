@@ -6,7 +6,7 @@ namespace TELTANOR.Components.Windows.Forms
 	/// <summary>
 	/// DSOP_SCOPE_INIT_INFO cbSize MUST be set to: SizeOf(DSOP_INIT_INFO) or Marshal.SizeOf(DSOP_INIT_INFO)
 	/// </summary>
-	[StructLayout(LayoutKind.Sequential, Pack = 1), Serializable]
+	[StructLayout(LayoutKind.Sequential), Serializable]
 	internal struct DSOP_SCOPE_INIT_INFO
 	{
 		#region Member Variables
