@@ -472,14 +472,14 @@ namespace TELTANOR.Components.Windows.Forms
             Control parent2 = control2.Parent;
 
             // For each ancestor of the first control below the form, the ancestors of the second
-            // control are searched for a shared parent. When one is found, the two controls' own
-            // TabIndex values decide the order.
+            // control are searched for a shared parent. When one is found, the TabIndex values of
+            // those two sibling ancestors decide the order.
             while (!(parent1.Parent is Form))
             {
                 while (!(parent2.Parent is Form))
                 {
                     if (parent1.Parent == parent2.Parent)
-                        return control1.TabIndex < control2.TabIndex;
+                        return parent1.TabIndex < parent2.TabIndex;
 
                     parent2 = parent2.Parent;
                 }
@@ -514,8 +514,8 @@ namespace TELTANOR.Components.Windows.Forms
         /// <param name="bindingContext">The <see cref="BindingManagerBase"/> via which access to the owner <see cref="Form"/> or <see cref="ContainerControl"/> is provided.</param>
         public static void ShowBalloonForFirstError<T>(IList<T> collection, IDictionary<string, Control> unboundProperties, BindingManagerBase bindingContext) where T : IValidatableObject
         {
-            // Every item that has errors is visited, so when several items have errors the binding
-            // position ends at the last one.
+            // Only the first item that has errors is shown, so when several items have errors the
+            // binding position ends at the first one.
             for (int itemIndex = 0; itemIndex < collection.Count; itemIndex++)
             {
                 T item = collection[itemIndex];
@@ -528,6 +528,7 @@ namespace TELTANOR.Components.Windows.Forms
                         bindingContext.Position = itemIndex;
 
                     ShowBalloonForFirstError(item, unboundProperties, bindingContext);
+                    return;
                 }
             }
         }
@@ -550,6 +551,7 @@ namespace TELTANOR.Components.Windows.Forms
                         bindingContext.Position = itemIndex;
 
                     ShowBalloonForFirstError(item, bindingContext);
+                    return;
                 }
             }
         }

@@ -236,6 +236,11 @@ namespace TELTANOR.Tests.WindowsForms
                 second.Controls.Add(active);
                 DataBindingHelpers.BindTextBoxText(name, order, "Name");
                 DataBindingHelpers.BindCheckBoxChecked(active, order, "Active");
+                DataBindingHelpers.ShowBalloonForFirstError(order, form.BindingContext[order]);
+                Assert.Same(first, tabs.SelectedTab);
+                Assert.True(name.Focused);
+
+                order.Errors.Remove("Name");
                 RemoveBalloonEventArgs raised = null;
                 EventHandler<RemoveBalloonEventArgs> handler = (s, e) => raised = e;
                 DataBindingHelpers.RemoveBalloonHandlersRequired += handler;
@@ -249,11 +254,6 @@ namespace TELTANOR.Tests.WindowsForms
                 }
                 Assert.Same(second, tabs.SelectedTab);
                 Assert.Same(active, raised.Control);
-
-                order.Errors.Remove("Active");
-                DataBindingHelpers.ShowBalloonForFirstError(order, form.BindingContext[order]);
-                Assert.Same(first, tabs.SelectedTab);
-                Assert.True(name.Focused);
             });
         }
 
