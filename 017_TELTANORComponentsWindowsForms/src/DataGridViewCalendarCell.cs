@@ -34,7 +34,7 @@ namespace TELTANOR.Components.Windows.Forms {
 			if(ctl == null)
 				return;
 			// Use the default row value when Value property is null.
-			if(Value == null)
+			if(Value == null || Value is DBNull)
 				ctl.Value = (DateTime) DefaultNewRowValue;
 			else
 				ctl.Value = (DateTime) Value;
