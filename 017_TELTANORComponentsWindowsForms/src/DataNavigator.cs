@@ -302,8 +302,19 @@ namespace TELTANOR.Components.Windows.Forms
 
             // Only moves when the text changed; the typed value is one-based, so 1 becomes
             // position 0 and 0 becomes position -1.
-            if (this.hasCurrentRecordChanged == true)
-                this.currencyManager.Position = Convert.ToInt32(this.currentRecordNumberBox.Value) - 1;
+            // The flag stays set once any number was shown, so BeforeRecordNavigate is raised only
+            // for a number that names another record; a cancelled move shows the current one again.
+            int position = Convert.ToInt32(this.currentRecordNumberBox.Value) - 1;
+            if (this.hasCurrentRecordChanged == true && position != this.currencyManager.Position)
+            {
+                System.ComponentModel.CancelEventArgs cancelEventArgs = new System.ComponentModel.CancelEventArgs();
+                this.OnBeforeRecordNavigate(cancelEventArgs);
+
+                if (cancelEventArgs.Cancel == false)
+                    this.currencyManager.Position = position;
+                else
+                    this.currentRecordNumberBox.Value = this.currencyManager.Position + 1;
+            }
         }
 
         /// 
@@ -424,7 +435,7 @@ namespace TELTANOR.Components.Windows.Forms
             System.ComponentModel.CancelEventArgs cancelEventArgs = new System.ComponentModel.CancelEventArgs();
             this.OnBeforeRecordDeleted (cancelEventArgs);
 
-            if (cancelEventArgs.Cancel == false)
+            if (cancelEventArgs.Cancel == false && this.currencyManager.Position >= 0)
             {
                 // Removes the record at the current position; the label and maximum are read back
                 // from Count after the removal.
