@@ -521,6 +521,8 @@ namespace TELTANOR.Components.Windows.Forms
 
                 if (isNew)
                     Delete();
+                else
+                    Abort();
             }
         }
 
@@ -575,8 +577,8 @@ namespace TELTANOR.Components.Windows.Forms
             }
             else
             {
-                // dataValue must not be null here, because ToString is called on it directly.
-                control.Text = dataValue.ToString();
+                // A null dataValue is shown as an empty string.
+                control.Text = dataValue == null ? string.Empty : dataValue.ToString();
             }
         }
 
@@ -812,6 +814,7 @@ namespace TELTANOR.Components.Windows.Forms
         {
             if (control != null)
             {
+                control.Validating -= control_Validating;
                 if (control is CheckBox)
                 {
                     CheckBox checkBox = (CheckBox)control;
