@@ -361,7 +361,7 @@ namespace TELTANOR.Components.Windows.Forms
             }
             else
             {
-                // For Access the file path travels in the database box, filled by Browse. "Admin"
+                // For Access the file path travels in the data source box, filled by Browse. "Admin"
                 // with an empty password is Jet's default account, so the user ID is left out
                 // then. Integrated security is never used.
                 return DataHelpers.GetOleDbConnectionString("Microsoft.Jet.OLEDB.4.0",
@@ -483,8 +483,9 @@ namespace TELTANOR.Components.Windows.Forms
 		{
 			if (openFileDialog.ShowDialog(ParentForm) == DialogResult.OK)
 			{
-				// Only the database box gets the file; the data source text is left as it was.
-				databaseComboBox.Text = openFileDialog.FileName;
+				// For Jet the database file is the OLE DB data source, which the ConnectionString
+				// setter also reads back from Data Source.
+				dataSourceComboBox.Text = openFileDialog.FileName;
 			}
 		}
 
@@ -676,6 +677,18 @@ namespace TELTANOR.Components.Windows.Forms
             set
             {
                 ConnectionStringParser parser = new ConnectionStringParser(value);
+                // When the index actually changes, SelectedIndexChanged runs and resets the user
+                // ID, password and database list, so the provider is set before those values. An
+                // unknown or missing provider keeps the current selection.
+                switch (parser.Provider)
+                {
+                    case "SQLOLEDB":
+                        providerExtendedComboBox.SelectedIndex = 0;
+                        break;
+                    case "Microsoft.Jet.OLEDB.4.0":
+                        providerExtendedComboBox.SelectedIndex = 1;
+                        break;
+                }
                 AnchorStyles anchor = dataSourceComboBox.Anchor;
                 dataSourceComboBox.Anchor = AnchorStyles.None;
                 dataSourceComboBox.Text = parser.DataSource;
@@ -696,18 +709,6 @@ namespace TELTANOR.Components.Windows.Forms
                         databaseComboBox.Items.Add(parser.InitialCatalog);
                     }
                     databaseComboBox.SelectedItem = parser.InitialCatalog;
-                }
-                // When the index actually changes, SelectedIndexChanged runs and resets the user
-                // ID, password and database list set above. An unknown or missing provider keeps
-                // the current selection.
-                switch (parser.Provider)
-                {
-                    case "SQLOLEDB":
-                        providerExtendedComboBox.SelectedIndex = 0;
-                        break;
-                    case "Microsoft.Jet.OLEDB.4.0":
-                        providerExtendedComboBox.SelectedIndex = 1;
-                        break;
                 }
             }
         }
