@@ -97,7 +97,7 @@ namespace TELTANOR.Components.Windows.Forms
 					}
 					else
 					{
-						if (this.font == this.extendedComboBox.Font)
+						if (value == this.extendedComboBox.Font)
 							this.font = null;
 						else
 							this.font = value;
