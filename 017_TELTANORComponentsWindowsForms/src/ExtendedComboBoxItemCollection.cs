@@ -118,6 +118,8 @@ namespace TELTANOR.Components.Windows.Forms
 		protected override void SetItem(int index, ExtendedComboBoxItem item)
 		{
 			// Every replacement raises ListChanged, even when the same item is written back.
+			if (item != null)
+				item.ExtendedComboBox = this.extendedComboBox;
 			base.SetItem(index, item);
 
 			OnListChanged(EventArgs.Empty);
