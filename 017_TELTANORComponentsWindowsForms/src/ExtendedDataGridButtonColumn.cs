@@ -150,6 +150,7 @@ namespace TELTANOR.Components.Windows.Forms
 			// The button is re-parented to the grid on every edit, so it follows the grid even if
 			// the table style moves to another grid.
 			button.Parent = this.DataGridTableStyle.DataGrid;
+			button.Text = GetText(source, rowNum);
 			button.Location = bounds.Location;
 			button.Size = bounds.Size;
 			button.BringToFront();
@@ -256,9 +257,9 @@ namespace TELTANOR.Components.Windows.Forms
 
 			string text = GetText (source, rowNum);
 
-			// Text is copied to the button only when it differs, so the shown button carries the
-			// text of the last painted row.
-			if (button.Text != text)
+			// Text is copied to the button only when it differs and the button is hidden; Edit sets
+			// the text of the edited row before showing it.
+			if (!button.Visible && button.Text != text)
 				button.Text = text;
 			
 			// ToHfont creates a new GDI font each paint; it is deleted after the old font is
@@ -309,7 +310,7 @@ namespace TELTANOR.Components.Windows.Forms
 			}
 
 			// set the background mode
-			NativeMethods.SetBkMode(hGraphics, 0);
+			NativeMethods.SetBkMode(hGraphics, 1 /* TRANSPARENT */);
 
 			// text color
 			COLORREF cr = new COLORREF();
