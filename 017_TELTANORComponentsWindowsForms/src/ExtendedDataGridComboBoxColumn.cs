@@ -367,7 +367,7 @@ namespace TELTANOR.Components.Windows.Forms
 				comboBox.Focus();
 			}
 			object returnValue = DBNull.Value;
-			if (comboBox.BindingContext != null)
+			if (comboBox.BindingContext != null && comboBox.DataSource != null)
 			{
 				object textBoxValue = base.GetColumnValueAtRow(source, rowNum);
 			
