@@ -197,7 +197,7 @@ namespace TELTANOR.Components.Windows.Forms
 			HandleRef hGraphics = new HandleRef(g, HDC);
 
 			// exclude the area for the row header
-			int rowHeaderWidth = this.DataGridTableStyle.RowHeaderWidth;
+			int rowHeaderWidth = this.DataGridTableStyle.RowHeadersVisible ? this.DataGridTableStyle.RowHeaderWidth : 0;
 			// A bordered grid shifts cells two pixels right, so the row header area grows by two.
 			if (this.DataGridTableStyle.DataGrid.BorderStyle != BorderStyle.None)
 			{
@@ -221,7 +221,7 @@ namespace TELTANOR.Components.Windows.Forms
 			IntPtr oldFontPtr = NativeMethods.SelectObject(hGraphics, hFontRef);
 
 			// set the background mode
-			NativeMethods.SetBkMode(hGraphics, 0);
+			NativeMethods.SetBkMode(hGraphics, 1); // TRANSPARENT
 
 			// get the color from the passed in brush.
 			Color textColor;
