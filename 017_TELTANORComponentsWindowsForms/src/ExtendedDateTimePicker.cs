@@ -76,11 +76,11 @@ namespace TELTANOR.Components.Windows.Forms
 				// changes.
 				if (Convert.IsDBNull(value) == true)
 				{
-					base.Checked = false;
+					this.Checked = false;
 				}
 				else
 				{
-					base.Checked = true;
+					this.Checked = true;
 					base.Value = (DateTime)value;
 				}
 				OnDBValueChanged(EventArgs.Empty);
@@ -135,11 +135,11 @@ namespace TELTANOR.Components.Windows.Forms
 				{
 					if (value == null)
 					{
-						base.Checked = false;
+						this.Checked = false;
 					}
 					else
 					{
-						base.Checked = true;
+						this.Checked = true;
 						base.Value = (DateTime)value;	
 					}
 					OnNullableValueChanged(EventArgs.Empty);
@@ -250,6 +250,7 @@ namespace TELTANOR.Components.Windows.Forms
 				// Goes through OnCheckedChanged so the blank display is switched on or off
 				// together with the check state.
 				base.Checked = value;
+				isChecked = base.Checked;
 				OnCheckedChanged(EventArgs.Empty);
 			}
 		}
