@@ -186,7 +186,13 @@ namespace TELTANOR.Components.Windows.Forms
 			}
 			set
 			{
+				Color oldColor = BackColor;
+				base.BackColor = value;
 				backColor = value;
+				if (!oldColor.Equals(BackColor))
+				{
+					OnBackColorChanged(EventArgs.Empty);
+				}
 			}
 		}
 
