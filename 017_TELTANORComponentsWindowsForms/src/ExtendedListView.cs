@@ -369,7 +369,7 @@ namespace TELTANOR.Components.Windows.Forms {
                     }
                     sortColumn = value;
 
-                    if (sortOrder != SortOrder.None) {
+                    if (sortOrder != SortOrder.None && value > -1) {
                         ListViewItemSorter = new ListViewItemComparer(Columns[value], sortOrder);
                         SetHeaderIcon(value, sortOrder);
                     }
@@ -838,12 +838,14 @@ namespace TELTANOR.Components.Windows.Forms {
             }
 
             if (dataSource != null) {
-                // update a single Item
-                ListViewItem lvi = Items[e.Index];
-                lvi.SubItems.Clear();
-
                 // Get the currency manager to synch to the binding context
                 CurrencyManager cm = (CurrencyManager)BindingContext[dataSource, dataMember];
+
+                // update a single Item
+                ListViewItem lvi = FindItemByTag(cm.List[e.Index]);
+                if (lvi == null)
+                    return;
+                lvi.SubItems.Clear();
 
                 PropertyDescriptorCollection properties = cm.GetItemProperties();
                 int index = 0;
@@ -851,6 +853,14 @@ namespace TELTANOR.Components.Windows.Forms {
 
                 CreateSubItems(lvi, lvi.Tag, index, properties);
             }
+        }
+
+        private ListViewItem FindItemByTag(object dataItem) {
+            foreach (ListViewItem item in Items) {
+                if (Equals(item.Tag, dataItem))
+                    return item;
+            }
+            return null;
         }
 
         private void currencyManager_MetaDataChanged(object sender, EventArgs e) {
@@ -864,12 +874,14 @@ namespace TELTANOR.Components.Windows.Forms {
                 // Only an in-place edit of a single row is patched. Adds, deletes, moves and reset
                 // all rebuild the whole view through DataBind.
                 if (e.ListChangedType == ListChangedType.ItemChanged && e.NewIndex == e.OldIndex) {
-                    // update a single Item
-                    ListViewItem lvi = Items[e.OldIndex];
-                    lvi.SubItems.Clear();
-
                     // Get the currency manager to synch to the binding context
                     CurrencyManager cm = (CurrencyManager)BindingContext[dataSource, dataMember];
+
+                    // update a single Item
+                    ListViewItem lvi = FindItemByTag(cm.List[e.OldIndex]);
+                    if (lvi == null)
+                        return;
+                    lvi.SubItems.Clear();
 
                     PropertyDescriptorCollection properties = cm.GetItemProperties();
                     int index = 0;
