@@ -28,6 +28,12 @@ namespace TELTANOR.Components.Windows.Forms
 			item.Owner = owner;
 			base.InsertItem(index, item);
 		}
+
+		protected override void SetItem(int index, Link item)
+		{
+			item.Owner = owner;
+			base.SetItem(index, item);
+		}
 		#endregion
 
 		#region Overrides
