@@ -39,8 +39,11 @@ namespace TELTANOR.Components.Windows.Forms
                 {
                     // MatchesAvailable feeds the completion cache and Refreshed clears it.
                     dataSource = value;
-                    dataSource.MatchesAvailable += dataSource_MatchesAvailable;
-                    dataSource.Refreshed += dataSource_Refreshed;
+                    if (dataSource != null)
+                    {
+                        dataSource.MatchesAvailable += dataSource_MatchesAvailable;
+                        dataSource.Refreshed += dataSource_Refreshed;
+                    }
                 }
             }
         }
@@ -305,6 +308,7 @@ namespace TELTANOR.Components.Windows.Forms
         /// </summary>
         protected override void OnEnter(EventArgs e)
         {
+            base.OnEnter(e);
             // Entering clears validation styling; OnValidating sets it again when focus leaves.
             Font = new Font(Font, FontStyle.Regular);
             ForeColor = SystemColors.ControlText;
@@ -338,7 +342,7 @@ namespace TELTANOR.Components.Windows.Forms
             if ((parentLookupControl.SelectedValue == null) &&
                 (parentLookupControl.EditingControlDataGridView == null))
             {
-                if (Text.Length > 0)
+                if (Text.Length > 0 && dataSource != null)
                 {
                     // Locks the shared data source object. When no results exist yet, they are
                     // fetched synchronously with the current text.
@@ -360,7 +364,7 @@ namespace TELTANOR.Components.Windows.Forms
                             }
                         }
                         // If there actually are autocomplete results in the text box.
-                        if (dataSource.Matches.Count > 0)
+                        if (dataSource.Matches != null && dataSource.Matches.Count > 0)
                         {
                             // If we did not actually select an item from the autocomplete list, show a failed validation.
                             if (ExactMatches.Count == 0)
@@ -372,6 +376,9 @@ namespace TELTANOR.Components.Windows.Forms
                                 if (dataSource.Matches.Count == 1)
                                 {
                                     // Only suggest if the autocomplete text is the same as the end value.
+                                    // ReSharper disable once AssignNullToNotNullAttribute
+                                    Font = new Font(Font, FontStyle.Regular);
+                                    ForeColor = Color.Red;
                                     foreach (var match in dataSource.Matches)
                                     {
                                         var properties = TypeDescriptor.GetProperties(match);
@@ -382,12 +389,12 @@ namespace TELTANOR.Components.Windows.Forms
                                             Text = name;
                                             var property2 = properties.Find(parentLookupControl.ValueMember, true);
                                             parentLookupControl.SelectedValue = (int) property2.GetValue(match);
+                                            // ReSharper disable once AssignNullToNotNullAttribute
+                                            Font = new Font(Font, FontStyle.Underline);
+                                            ForeColor = SystemColors.ControlText;
                                             break;
                                         }
                                     }
-                                    // ReSharper disable once AssignNullToNotNullAttribute
-                                    Font = new Font(Font, FontStyle.Underline);
-                                    ForeColor = SystemColors.ControlText;
                                 }
                                 else
                                 {
