@@ -177,7 +177,7 @@ namespace TELTANOR.Components.Windows.Forms
 					this.textBox.DataSource = value;
 
 					//	Re-associate the selected value
-					if (this.selectedValue != null)
+					if (this.selectedValue != null && this.dataSource != null)
 					{
 						//	If there are no initial matches, or no current matches,
 						//	then fill it now
@@ -195,6 +195,7 @@ namespace TELTANOR.Components.Windows.Forms
 								// a property setter.
 								MessageBox.Show(e.Message, Application.ProductName, MessageBoxButtons.OK,
 									MessageBoxIcon.Error);
+								return;
 							}
 						}
 						if (this.dataSource.Matches.Count == 0) //no need to try to find the value, since we need to clear selection
@@ -429,6 +430,7 @@ namespace TELTANOR.Components.Windows.Forms
 					{
 						MessageBox.Show(e.Message, Application.ProductName, MessageBoxButtons.OK,
 							MessageBoxIcon.Error);
+						return;
 					}
 				}
 				//	If there are any matches, and we stumbled here without making a selection,
@@ -468,11 +470,11 @@ namespace TELTANOR.Components.Windows.Forms
 										descriptors.Find(this.valueMember, true);
 									this.selectedValue = valueDescriptor.GetValue(match);
 									this.OnSelectedValueChanged(EventArgs.Empty);
+									this.Font = new Font(this.Font, FontStyle.Underline);
+									this.ForeColor = SystemColors.ControlText;
 									break;
 								}
 							}
-							this.Font = new Font(this.Font, FontStyle.Underline);
-							this.ForeColor = SystemColors.ControlText;
 						}
 						else if (this.dataSource.Matches.Count > 1)
 						{
@@ -794,8 +796,11 @@ namespace TELTANOR.Components.Windows.Forms
 		{
 			// Any user edit drops the resolved value, so the text has to be resolved again on
 			// validation.
-			if (!this.isSettingInitialValue)
+			if (!this.isSettingInitialValue && this.selectedValue != null)
+			{
 				this.selectedValue = null;
+				this.OnSelectedValueChanged(EventArgs.Empty);
+			}
 		}
 
 		private void newMenuItem_Click(object sender, System.EventArgs e)
