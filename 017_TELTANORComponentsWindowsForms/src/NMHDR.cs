@@ -3,14 +3,20 @@ using System.Runtime.InteropServices;
 
 namespace TELTANOR.Components.Windows.Forms
 {
-	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	[StructLayout(LayoutKind.Sequential)]
 	internal struct NMHDR
 	{
 		#region Member Variables
 
 		public System.IntPtr hwndFrom;
-		public int idFrom;
+		private System.IntPtr idFromPtr;
 		public int code;
+
+		public int idFrom
+		{
+			get { return (int)idFromPtr.ToInt64(); }
+			set { idFromPtr = (System.IntPtr)value; }
+		}
 
 		#endregion
 	}
