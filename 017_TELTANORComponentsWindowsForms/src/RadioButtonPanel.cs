@@ -145,6 +145,10 @@ namespace TELTANOR.Components.Windows.Forms
                     {
                         notifyPropertyChanged.PropertyChanged -= notifyPropertyChanged_PropertyChanged;
                     }
+                    if (dataSource != null && BindingContext != null)
+                    {
+                        BindingContext[dataSource].CurrentChanged -= bindingManager_CurrentChanged;
+                    }
 
                     dataSource = value;
 
@@ -335,9 +339,10 @@ namespace TELTANOR.Components.Windows.Forms
 
         private void notifyPropertyChanged_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Property names are compared ignoring case; a null PropertyName from the source would
-            // throw here.
-            if (!areChangeHandlersSuspended && e.PropertyName.Equals(valueMember, StringComparison.InvariantCultureIgnoreCase))
+            // Property names are compared ignoring case; a null or empty PropertyName from the source
+            // means every property changed.
+            if (!areChangeHandlersSuspended && !string.IsNullOrEmpty(valueMember) &&
+                (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName.Equals(valueMember, StringComparison.InvariantCultureIgnoreCase)))
             {
                 DataBind();
             }
