@@ -177,7 +177,7 @@ namespace TELTANOR.Components.Windows.Forms
 				{
 					// Any failure to resolve the selected name yields null rather than an
 					// exception.
-					return Type.GetType(dataRepeaterRowsComboBox.Text);
+					return designerHost.GetType(dataRepeaterRowsComboBox.Text);
 				}
 				catch
 				{
