@@ -26,9 +26,9 @@ namespace TELTANOR.Components.Windows.Forms
     {
       HandleRef hdcHandleRef = new HandleRef(hdc, hdc);
 
-      // Mode 0 is the transparent background mode, so later text leaves the existing background
+      // Mode 1 is the transparent background mode, so later text leaves the existing background
       // unpainted.
-      NativeMethods.SetBkMode(hdcHandleRef, 0);
+      NativeMethods.SetBkMode(hdcHandleRef, 1 /* TRANSPARENT */);
     }
 
     public static void SelectFont(IntPtr hdc, Font font)
@@ -47,11 +47,10 @@ namespace TELTANOR.Components.Windows.Forms
 
       IntPtr hOldFont = oldFont.ToHfont();
       HandleRef oldFontHandleRef = new HandleRef(oldFont, hOldFont);
-      NativeMethods.SelectObject(hdcHandleRef, oldFontHandleRef);
+      IntPtr hFont = NativeMethods.SelectObject(hdcHandleRef, oldFontHandleRef);
 
       // now release font we created
-      IntPtr hFont = font.ToHfont();
-      HandleRef fontHandleRef = new HandleRef(hFont, hFont);
+      HandleRef fontHandleRef = new HandleRef(font, hFont);
       NativeMethods.DeleteObject(fontHandleRef);
     }
 
