@@ -174,7 +174,10 @@ namespace TELTANOR.Components.Windows.Forms
           textRectangle.Width -= 6;
           textRectangle.Height -= 6;
 
+          hdc = e.Graphics.GetHdc();
+          hdcHandleRef = new HandleRef(e.Graphics, hdc);
           PaintText(hdcHandleRef, textRectangle);
+          e.Graphics.ReleaseHdc(hdc);
         }
 
         // paint drop down arrow
@@ -532,7 +535,7 @@ namespace TELTANOR.Components.Windows.Forms
       }
 
       // set transparency
-      NativeMethods.SetBkMode(hdcHandleRef, 0 /* TRANSPARENT */);
+      NativeMethods.SetBkMode(hdcHandleRef, 1 /* TRANSPARENT */);
 
       // set text color
       COLORREF textColor = new COLORREF();
@@ -705,7 +708,6 @@ namespace TELTANOR.Components.Windows.Forms
 
         base.OnKeyUp(e);
         
-        base.OnLostFocus(e);
       }
     }
     #endregion
