@@ -185,10 +185,6 @@ namespace TELTANOR.Components.Windows.Forms {
             }
 
             base.OnKeyUp( e );
-
-            // OnLostFocus is raised after every key release, not just Space, so LostFocus handlers
-            // run while the control still has focus.
-            base.OnLostFocus( e );
         }
 
         protected override void OnEnabledChanged( EventArgs e ) {
@@ -238,10 +234,10 @@ namespace TELTANOR.Components.Windows.Forms {
                     HandleRef handleRefHdc = new HandleRef( e.Graphics, hdc );
 
                     Rectangle textBounds = this.ClientRectangle;
-                    // In standard mode the text starts 18px right of the 13px classic box, while
-                    // the width is not reduced, so the text rectangle extends 18px past the client
-                    // area on the right.
+                    // In standard mode the text starts 18px right of the 13px classic box, and
+                    // the width is reduced by the same 18px so the text stays in the client area.
                     textBounds.X += 18;
+                    textBounds.Width -= 18;
 
                     // Combine cases in the alignment statement where both horizontal and vertical
                     // alignment are specified by "stealing" a pixel from the size of the
@@ -577,9 +573,9 @@ namespace TELTANOR.Components.Windows.Forms {
                 textBounds.top = textBounds.bottom - preferredTextHeight;
             }
 
-            // Background mode 0 is passed to SetBkMode so DrawText leaves the parent background
-            // painted earlier visible.
-            NativeMethods.SetBkMode( hdcHandleRef, 0 );
+            // The transparent background mode is passed to SetBkMode so DrawText leaves the parent
+            // background painted earlier visible.
+            NativeMethods.SetBkMode( hdcHandleRef, 1 /* TRANSPARENT */ );
 
             COLORREF textColor = new COLORREF();
             if( this.Enabled ) {
