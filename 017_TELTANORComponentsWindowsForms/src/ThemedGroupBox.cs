@@ -133,6 +133,7 @@ namespace TELTANOR.Components.Windows.Forms
                     HandleRef hRefPrevFont = new HandleRef(Font, NativeMethods.SelectObject(hRef, hRefFont));
                     Size extent = new Size();
                     NativeMethods.GetTextExtentPoint32(hRef, Text, Text.Length, ref extent);
+                    NativeMethods.SelectObject(hRef, hRefPrevFont);
                     e.Graphics.ReleaseHdc(hDC);
 
                     // The patch starts at x = 7 and is 4 pixels wider than the text, which blanks
@@ -142,10 +143,12 @@ namespace TELTANOR.Components.Windows.Forms
                     e.Graphics.FillRectangle(brush, TextRect);
 
                     hDC = e.Graphics.GetHdc();
+                    hRef = new HandleRef(e.Graphics, hDC);
+                    hRefPrevFont = new HandleRef(Font, NativeMethods.SelectObject(hRef, hRefFont));
 
-                    // A background mode of 0 is passed here, so DrawText does not overwrite the
-                    // patch with an opaque background.
-                    NativeMethods.SetBkMode(hRef, 0);
+                    // The transparent background mode is passed here, so DrawText does not
+                    // overwrite the patch with an opaque background.
+                    NativeMethods.SetBkMode(hRef, 1 /* TRANSPARENT */);
 
                     Rectangle TextRect2 = new Rectangle(9, 0, extent.Width + 9, extent.Height);
                     uint flags = NativeMethods.DT_SINGLELINE | NativeMethods.DT_LEFT;
@@ -188,8 +191,8 @@ namespace TELTANOR.Components.Windows.Forms
             }
             else
             {
-                // Unlike the classic path, the rectangle keeps the full Height, so it runs past
-                // the bottom edge by half a font height.
+                // Passed to the native call as left, top, right and bottom, so Height is the
+                // bottom edge.
                 Rectangle boundsRect = new Rectangle(0, Font.Height/2, Width, Height);
                 RectangleF clipRect = e.Graphics.VisibleClipBounds;
                 int partState = Enabled ? NativeMethods.GBS_NORMAL : NativeMethods.GBS_DISABLED;
