@@ -165,7 +165,7 @@ namespace TELTANOR.Components.Windows.Forms
                         bounds.top = bounds.bottom - realBoundsHeight;
                     }
 
-                    NativeMethods.SetBkMode(hRef, 0);
+                    NativeMethods.SetBkMode(hRef, 1);
                     // Only the RGB parts of ForeColor are copied; alpha is ignored.
                     COLORREF color = new COLORREF();
                     color.r = ForeColor.R;
