@@ -36,6 +36,10 @@ namespace TELTANOR.Components.Windows.Forms
         /// ActiveLinkColor.
         /// </summary>
         private bool linkActive = false;
+        /// <summary>
+        /// The cursor in use before the mouse entered a whole-text link; restored on leave.
+        /// </summary>
+        private Cursor savedCursor = null;
 
         public ThemedLinkLabel()
         {
@@ -138,29 +142,24 @@ namespace TELTANOR.Components.Windows.Forms
 
         protected override void OnMouseEnter(EventArgs e)
         {
-            // For a single whole-text link, the hand cursor is set directly and the base handler
-            // is skipped.
+            // For a single whole-text link, the hand cursor is set directly after the base
+            // handler runs.
+            base.OnMouseEnter(e);
             if (LinkArea.Start == 0 && LinkArea.Length == Text.Length && Links.Count <= 1)
             {
+                savedCursor = Cursor;
                 Cursor = Cursors.Hand;
-            }
-            else
-            {
-                base.OnMouseEnter(e);
             }
         }
 
         protected override void OnMouseLeave(EventArgs e)
         {
-            // This reverses OnMouseEnter; for a single whole-text link the base handler is skipped
-            // here too.
+            // This reverses OnMouseEnter; for a single whole-text link the earlier cursor is
+            // restored after the base handler runs.
+            base.OnMouseLeave(e);
             if (LinkArea.Start == 0 && LinkArea.Length == Text.Length && Links.Count <= 1)
             {
-                Cursor = Cursors.Default;
-            }
-            else
-            {
-                base.OnMouseLeave(e);
+                Cursor = savedCursor;
             }
         }
 
@@ -268,7 +267,7 @@ namespace TELTANOR.Components.Windows.Forms
                                 bounds.top = bounds.bottom - realBoundsHeight;
                             }
 
-                            NativeMethods.SetBkMode(hRef, 0);
+                            NativeMethods.SetBkMode(hRef, 1 /* TRANSPARENT */);
                             COLORREF color = new COLORREF();
 
                             // Precedence goes visited first, then active, then the normal
@@ -321,8 +320,12 @@ namespace TELTANOR.Components.Windows.Forms
                             }
 
                             // Returns early so base.OnPaint cannot draw the text a second time;
-                            // disabled links end up with the background only.
+                            // disabled links are drawn by base.OnPaint.
                             return;
+                        }
+                        else
+                        {
+                            base.OnPaint(e);
                         }
                     }
                     else
