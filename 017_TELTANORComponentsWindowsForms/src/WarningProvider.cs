@@ -45,7 +45,7 @@ namespace TELTANOR.Components.Windows.Forms
                 if (dataMember != value)
                 {
                     dataMember = value;
-                    if (dataMember != null)
+                    if (dataMember != null && dataSource != null)
                     {
                         WireEvents();
                         UpdateBinding();
