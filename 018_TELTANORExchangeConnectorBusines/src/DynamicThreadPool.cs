@@ -129,6 +129,11 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 
         public void Dispose()
         {
+            lock ( syncRoot )
+            {
+                StopWorkerThreads() ;
+            }
+
             queuedTasks?.Dispose() ;
         }
     }
