@@ -269,9 +269,15 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 					}
 				}
 
-				// The cached collection itself is returned, and later calls may clear and refill
-				// it.
-				return recipients;
+				// A copy of the cached collection is returned, so later calls may clear and refill
+				// the cache without affecting it.
+				ExchangeRecipientCollection copy = new ExchangeRecipientCollection();
+				foreach (ExchangeRecipient cached in recipients)
+				{
+					copy.Add(cached);
+				}
+				copy.PageSizeReached = recipients.PageSizeReached;
+				return copy;
 			}
 		}
 
