@@ -328,8 +328,9 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                             return Login(password, cancellationToken);
                         }
 
-                        if (!cancellationToken.IsCancellationRequested)
-                            attemptCount++;
+                        if (cancellationToken.IsCancellationRequested)
+                            return false;
+                        attemptCount++;
                     }
 
                     if (response != null)
@@ -370,8 +371,9 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                         return false;
                     }
 
-                    if (!cancellationToken.IsCancellationRequested)
-                        attemptCount++;
+                    if (cancellationToken.IsCancellationRequested)
+                        return false;
+                    attemptCount++;
                 } while (attemptCount < 3);
 
                 throw new Pop3Exception("The POP3 server is sending invalid data to the client. No error data was returned by the POP3 server. Command: USER");
@@ -605,8 +607,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                     throw new Pop3Exception("Unable to receive a message count. No error data was returned by the POP3 server.");
                 }
 
-                if (!cancellationToken.IsCancellationRequested)
-                    attemptCount++;
+                attemptCount++;
             }
 
             throw new Pop3Exception("The POP3 server is sending invalid data to the client. Command: STAT");
@@ -677,8 +678,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                     throw new Pop3Exception("Unable to retrieve message IDs. No error data was returned by the POP3 server.");
                 }
 
-                if (!cancellationToken.IsCancellationRequested)
-                    attemptCount++;
+                attemptCount++;
             }
 
             throw new Pop3Exception("The POP3 server is sending invalid data to the client. No error data was returned by the POP3 server. Command: LIST");
@@ -845,8 +845,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                             throw new Pop3Exception("Unable to retrieve message data. No error data was returned by the POP3 server.");
                         }
 
-                        if (!cancellationToken.IsCancellationRequested)
-                            attemptCount++;
+                        attemptCount++;
                     }
                 }
                 catch (IOException ex)
