@@ -149,9 +149,9 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 			lock (syncRoot)
 			{
 				var index = pop3Mailboxes.IndexOf(mailbox);
-				// Has no effect on the last item or on a mailbox not found, because IndexOf
-				// returns -1, which is below Count-1 only for a non-empty list.
-				if (index < pop3Mailboxes.Count - 1)
+				// Has no effect on the last item or on a mailbox not found, for which IndexOf
+				// returns -1.
+				if (index >= 0 && index < pop3Mailboxes.Count - 1)
 				{
 					mailbox.Priority++;
 
