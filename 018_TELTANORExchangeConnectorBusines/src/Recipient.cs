@@ -60,7 +60,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 
 						emailAddress = user?.EmailAddress;
 					}
-					catch (System.Net.Mail.SmtpException)
+					catch (System.Exception)
 					{
 					}
 				}
