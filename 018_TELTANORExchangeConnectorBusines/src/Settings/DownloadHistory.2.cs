@@ -169,6 +169,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 		private static DownloadHistory LoadDownloadHistory()
 		{
 			DownloadHistory downloadHistory = null;
+			bool ownsMutex = false;
 			try
 			{
 				// According to the docs, this handle may be closed with the Dispose, Close, or CloseHandle methods,
@@ -180,6 +181,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 					// Wait for my turn with the file (must be called from inside the try block, because this call
 					// may throw a AbandonedMutexException instead of returning true)
 					mutex.WaitOne(Timeout.Infinite, false);
+					ownsMutex = true;
 
 					// Create the Settings folder if it doesn't exist
 					AppData.EnsureFolderExists();
@@ -202,14 +204,17 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 
 					// Release ownership of the mutex object (opposite of .WaitOne, above)
 					mutex.ReleaseMutex();
+					ownsMutex = false;
 					mutex.Close();
 				}
 				finally
 				{
+					if (ownsMutex)
+						mutex.ReleaseMutex();
 					mutex?.Dispose();
 				}
 			}
-			catch (XmlException ex)
+			catch (Exception ex) when (ex is XmlException || ex is InvalidOperationException)
 			{
 				string msg = Resources.CorruptFileErrorMessageFormat("download history", DownloadHistoryFilePath);
 				Logger.LogException(msg, ex);
@@ -370,6 +375,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 		public void SaveChanges()
 		{
 			Logger.LogVerbose("Saving download history...");
+			bool ownsMutex = false;
 
 			// Save changes
 			lock (syncRoot)
@@ -385,6 +391,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 						// Wait for my turn with the file (must be called from inside the try block, because this call
 						// may throw a AbandonedMutexException instead of returning true)
 						mutex.WaitOne(Timeout.Infinite, false);
+						ownsMutex = true;
 						// Create a new static instance if one does not exist
 						if (current == null)
 						{
@@ -453,10 +460,13 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 						}
 						// Release ownership of the mutex object (opposite of .WaitOne, above)
 						mutex.ReleaseMutex();
+						ownsMutex = false;
 						mutex.Close();
 					}
 					finally
 					{
+						if (ownsMutex)
+							mutex.ReleaseMutex();
 						mutex?.Dispose();
 					}
 				}
