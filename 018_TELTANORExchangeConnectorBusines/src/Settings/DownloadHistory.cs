@@ -44,8 +44,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
                 DownloadHistoryMailbox mailbox;
                 if (!mailboxes.TryGetValue(index, out mailbox))
                 {
-                    mailbox = new DownloadHistoryMailbox(mailboxName, serverName);
-                    mailboxes.TryAdd(index, mailbox);
+                    mailbox = mailboxes.GetOrAdd(index, new DownloadHistoryMailbox(mailboxName, serverName));
                 }
 
                 return mailbox;
