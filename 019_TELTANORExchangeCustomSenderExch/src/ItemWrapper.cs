@@ -78,6 +78,11 @@ namespace TELTANOR.ExchangeCustomSender.ExchangeAgent
                 {
                     System.Collections.Generic.HashSet<string> uniqueEmailAddresses = new System.Collections.Generic.HashSet<string>();
 
+                    if (FullInternetHeaders == null)
+                    {
+                        return null;
+                    }
+
                     // Pull all the To, Cc and Bcc addresses for the message
                     Match toFieldMatch = Regex.Match(FullInternetHeaders, String.Format(FieldRegex, "To"));
 
