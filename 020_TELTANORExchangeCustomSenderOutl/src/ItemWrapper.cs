@@ -78,7 +78,7 @@ namespace TELTANOR.ExchangeCustomSender.OutlookAddIn
           {
             Logging.LogInfoMessage("HasInternetHeaders=True");
             Logging.LogInfoMessage(string.Format("ReceivedEmailAddress={0}", ReceivedEmailAddress));
-            desiredFromAddress = ReceivedEmailAddress;
+            desiredFromAddress = ReceivedEmailAddress.Split(';')[0].Trim();
           }
           else if (HasForceFromAddress)
           {
