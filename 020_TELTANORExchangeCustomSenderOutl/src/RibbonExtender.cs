@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -34,6 +35,8 @@ namespace TELTANOR.ExchangeCustomSender.OutlookAddIn
 		private IRibbonUI ribbon;
 
 		private SmtpAddressList smtpAddresses;
+
+		private readonly Dictionary<Inspector, AppointmentItemWrapper> appointmentWrappers = new Dictionary<Inspector, AppointmentItemWrapper>();
 
 		#endregion
 
@@ -82,6 +85,32 @@ namespace TELTANOR.ExchangeCustomSender.OutlookAddIn
 			ribbon.Invalidate();
 		}
 
+		private void WatchAppointment(Inspector inspector, AppointmentItem appointment)
+		{
+			if (!ReleaseAppointmentWrapper(inspector))
+			{
+				((InspectorEvents_10_Event)inspector).Close += () =>
+				{
+					ReleaseAppointmentWrapper(inspector);
+					appointmentWrappers.Remove(inspector);
+				};
+			}
+			AppointmentItemWrapper wrapper = new AppointmentItemWrapper(appointment);
+			wrapper.MeetingStatusChanged += appointmentItemWrapper_MeetingStatusChanged;
+			appointmentWrappers[inspector] = wrapper;
+		}
+
+		private bool ReleaseAppointmentWrapper(Inspector inspector)
+		{
+			if (!appointmentWrappers.TryGetValue(inspector, out AppointmentItemWrapper wrapper))
+			{
+				return false;
+			}
+			wrapper.MeetingStatusChanged -= appointmentItemWrapper_MeetingStatusChanged;
+			wrapper.Dispose();
+			return true;
+		}
+
 		#endregion
 
 		#region Public
@@ -113,19 +142,16 @@ namespace TELTANOR.ExchangeCustomSender.OutlookAddIn
 
 				if (appointment != null)
 				{
-					AppointmentItemWrapper wrapper = new AppointmentItemWrapper(appointment);
-					// The wrapper is kept alive only by this subscription, and a new one is added
-					// each time Outlook asks for visibility; the handler only invalidates the
-					// ribbon.
-					wrapper.MeetingStatusChanged += appointmentItemWrapper_MeetingStatusChanged;
+					// One wrapper is kept per inspector, replacing the previous one each time
+					// Outlook asks for visibility; the handler only invalidates the ribbon.
+					WatchAppointment(inspector, appointment);
 				}
 				return true;
 			}
 
 			if (inspector.CurrentItem is AppointmentItem item2)
 			{
-				AppointmentItemWrapper wrapper = new AppointmentItemWrapper(item2);
-				wrapper.MeetingStatusChanged += appointmentItemWrapper_MeetingStatusChanged;
+				WatchAppointment(inspector, item2);
 				// A plain appointment shows the group only once it is a meeting. The subscription
 				// above lets the group appear when the status changes without reopening the item.
 				return item2.MeetingStatus != OlMeetingStatus.olNonMeeting;
@@ -460,7 +486,7 @@ namespace TELTANOR.ExchangeCustomSender.OutlookAddIn
 						using (MailItemWrapper wrapper = new MailItemWrapper(forwardMessage))
 						{
 							forwardMessage.Subject = "FW: " + itemWrapper.ConversationTopic;
-							wrapper.ForceFromAddress = itemWrapper.ReceivedEmailAddress;
+							wrapper.ForceFromAddress = itemWrapper.ReceivedEmailAddress.Split(';')[0].Trim();
 
 							forwardMessage.Display(false);
 							// Set only after Display succeeds, so if anything above throws,
@@ -492,7 +518,7 @@ namespace TELTANOR.ExchangeCustomSender.OutlookAddIn
 								using (MailItemWrapper wrapper = new MailItemWrapper(forwardMessage))
 								{
 									forwardMessage.Subject = "FW: " + itemWrapper.ConversationTopic;
-									wrapper.ForceFromAddress = itemWrapper.ReceivedEmailAddress;
+									wrapper.ForceFromAddress = itemWrapper.ReceivedEmailAddress.Split(';')[0].Trim();
 
 									forwardMessage.Display(false);
 									cancelDefault = true;
