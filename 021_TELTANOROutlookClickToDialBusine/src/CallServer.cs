@@ -303,7 +303,8 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
                                             }
                                         }
 
-                                        return ipPhoneIPv4Address != null ? IPAddress.Parse(ipPhoneIPv4Address) : null;
+                                        IPAddress parsedAddress;
+                                        return ipPhoneIPv4Address != null && IPAddress.TryParse(ipPhoneIPv4Address, out parsedAddress) ? parsedAddress : null;
                                     }
                                     catch (XmlException xex)
                                     {
