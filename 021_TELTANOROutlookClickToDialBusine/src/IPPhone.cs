@@ -875,8 +875,8 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
             request.ContentType = "application/x-www-form-urlencoded";
             request.KeepAlive = false;
 
-            // The URL is placed into the template without XML escaping.
-            string xmlData = string.Format(Resources.CiscoIPPhoneExecuteUrlRequest, url);
+            // The URL is XML-escaped before it is placed into the template.
+            string xmlData = string.Format(Resources.CiscoIPPhoneExecuteUrlRequest, SecurityElement.Escape(url));
             xmlData = "XML=" + Uri.EscapeDataString(xmlData);
 
             request.ContentLength = xmlData.Length;
