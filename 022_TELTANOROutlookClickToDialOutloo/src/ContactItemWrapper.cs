@@ -26,8 +26,8 @@ namespace TELTANOR.OutlookClickToDial.OutlookAddIn {
         #region Public Propert(ies)
         
         /// <summary>
-        /// Adds only non-empty fields, always in this fixed order; the list is cached and not
-        /// rebuilt after later changes.
+        /// Adds only non-empty fields, always in this fixed order; the list is cached and
+        /// rebuilt after a phone field changes.
         /// </summary>
         public PhoneNumberCollection PhoneNumbers {
             get {
@@ -114,6 +114,7 @@ namespace TELTANOR.OutlookClickToDial.OutlookAddIn {
             };
             // Names outside this list are ignored, so PhoneNumbers must be kept in step with it.
             if (phoneProperties.Contains(name)) {
+                phoneNumbers = null;
                 OnPhoneNumberChanged(EventArgs.Empty);
             }
         }
