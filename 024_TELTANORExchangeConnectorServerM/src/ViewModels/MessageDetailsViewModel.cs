@@ -206,6 +206,10 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels {
           }
         }
       }
+      catch (Exception) {
+        // Connection, login, timeout and cancellation failures end this download only; the message
+        // stays unloaded.
+      }
       finally {
         // This runs on success, failure and cancellation, so the progress display never stays
         // active after the worker ends.
@@ -234,6 +238,7 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels {
         case HtmlTagId.Applet:
         case HtmlTagId.IFrame:
         case HtmlTagId.FrameSet:
+        case HtmlTagId.Style:
           // For an opening tag, its content and its matching end tag are dropped. For the end tag
           // itself, returning without writing is enough.
           if (!ctx.IsEndTag) {
