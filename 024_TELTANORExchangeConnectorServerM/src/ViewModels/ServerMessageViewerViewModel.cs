@@ -386,6 +386,18 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels {
             }
           }
         }
+        catch (Pop3Exception ex) {
+          // As when the messages are listed, errors raised after the user cancelled are not
+          // reported.
+          if (IsDownloading && !cancellationTokenSource.IsCancellationRequested) {
+            MessageBox.Show(
+                ex.Message,
+                AppInformation.ProductName,
+                MessageBoxButton.OK,
+                MessageBoxImage.Error
+            );
+          }
+        }
         finally {
           UpdateStatus(null, 0);
           IsDownloading = false;
