@@ -457,7 +457,7 @@ namespace TELTANOR.Components.Windows.Forms
                 var hDeviceContext = new HandleRef(e.Graphics, hdc);
 
                 // Set text rendering
-                NativeMethods.SetBkMode(hDeviceContext, 0);
+                NativeMethods.SetBkMode(hDeviceContext, 1 /* TRANSPARENT */);
 
                 // Set text color
                 var colorref = new COLORREF();
