@@ -6,7 +6,7 @@ namespace TELTANOR.Components.Windows.Forms
 	/// <summary>
 	/// DSOP_INIT_INFO cbSize MUST be set to: SizeOf(DSOP_INIT_INFO) or Marshal.SizeOf(DSOP_INIT_INFO)
 	/// </summary>
-	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	[StructLayout(LayoutKind.Sequential)]
 	internal unsafe struct DSOP_INIT_INFO
 	{
 		#region Member Variables
