@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace TELTANOR.Components.Windows.Forms
 {
-	[StructLayout(LayoutKind.Sequential, Pack = 1), Serializable]
+	[StructLayout(LayoutKind.Sequential), Serializable]
 	internal struct DS_SELECTION
 	{
 		#region Member Variables
@@ -12,7 +12,7 @@ namespace TELTANOR.Components.Windows.Forms
 		[MarshalAs(UnmanagedType.LPWStr)] public string pwzADsPath;
 		[MarshalAs(UnmanagedType.LPWStr)] public string pwzClass;
 		[MarshalAs(UnmanagedType.LPWStr)] public string pwzUPN;
-		public object pvarFetchedAttributes;
+		public IntPtr pvarFetchedAttributes;
 		public uint flScopeType;
 		#endregion
 	}
