@@ -102,6 +102,8 @@ namespace TELTANOR.Tests.ClickToDial
             var received = fixture.Phone.Received;
             Assert.Equal(new[] { "Key:Line3", "Display:Off:60", "Text:Call|From|A&B", "http://127.0.0.1/service", "Init:Services" },
                          received.SkipWhile(c => c != "Key:Line3").Take(5));
+            Assert.True(phone.ExecuteUrl("http://127.0.0.1/service?name=a&number=2001"));
+            Assert.Contains("http://127.0.0.1/service?name=a&number=2001", fixture.Phone.Received);
 
             Assert.Equal("0011AABBCCDD", phone.GetDeviceInformation().MacAddress);
             Assert.Equal(2001, phone.GetDeviceInformation().PhoneDN);

@@ -82,6 +82,10 @@ namespace TELTANOR.Tests.CustomSender
                     var forward = (InMemoryMailItem)host.Outlook.InMemoryInspectors.Last().CurrentItem;
                     Assert.True(cancelDefault);
                     Assert.Equal(("FW: Price list", "RE: Price list", "sales@example.com"), (forward.Subject, forward.Attachments is InMemoryAttachments a ? a.Single().DisplayName : null, From(forward)));
+                    // Mail sent to two of the user's addresses is forwarded from the first of them.
+                    var toBoth = host.Outlook.InMemoryInspectors.Open(Received(host, "From: bob@example.net\r\nTo: sales@example.com, help@example.com\r\nSubject: RE: Price list\r\n\r\n"));
+                    ribbon.ForwardAsAttachment_Action(new InMemoryRibbonControl("ForwardAsAttachment", toBoth), ref cancelDefault);
+                    Assert.Equal("help@example.com", From((InMemoryMailItem)host.Outlook.InMemoryInspectors.Last().CurrentItem));
 
                     // Options: the dialog saves the default address, which the next new mail is sent from.
                     using (var timer = new Timer { Interval = 200 })

@@ -29,6 +29,14 @@ namespace TELTANOR.Tests.Foundation
         }
 
         [Fact]
+        public void FormattedStringReadsTheValueAfterAnEmptyOne()
+        {
+            new FormattedString("-20").Parse<string, int>("{0}-{1}", out var first, out var second);
+            Assert.Null(first);
+            Assert.Equal(20, second);
+        }
+
+        [Fact]
         public void ConnectionStringsLeaveOutEmptyParts()
         {
             Assert.Equal("Data Source=srv;Database=db;Integrated Security=SSPI;",

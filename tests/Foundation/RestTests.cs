@@ -40,6 +40,11 @@ namespace TELTANOR.Tests.Foundation
                 }
                 else if (path.EndsWith("/store"))
                     reply = "true";
+                else if (path.EndsWith("/busy"))
+                {
+                    context.Response.StatusCode = 503;
+                    reply = "busy";
+                }
                 else
                 {
                     context.Response.StatusCode = 404;
@@ -77,6 +82,16 @@ namespace TELTANOR.Tests.Foundation
                 var error = Assert.Throws<AggregateException>(() => client.Get<Echo>("fail").Result).InnerException;
                 Assert.IsType<ArgumentException>(error);
                 Assert.Equal("bad argument", error.Message);
+            }
+        }
+
+        [Fact]
+        public void StreamAndDeleteRaiseTheServersRefusal()
+        {
+            using (var client = new RestClient(baseUrl))
+            {
+                Assert.IsType<System.Net.Http.HttpRequestException>(Assert.Throws<AggregateException>(() => client.GetStream("busy").Result).InnerException);
+                Assert.IsType<System.Net.Http.HttpRequestException>(Assert.Throws<AggregateException>(() => client.Delete("busy").Result).InnerException);
             }
         }
 

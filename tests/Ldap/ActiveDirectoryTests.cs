@@ -49,6 +49,13 @@ namespace TELTANOR.Tests.Ldap
         }
 
         [Fact]
+        public void CapturedObjectClassFiltersByItsTag()
+        {
+            var objectClass = DirectoryObjectClass.DynamicDistributionList;
+            Assert.Equal(new[] { "All Staff" }, new ActiveDirectory().MailRecipients.Where(e => e.ObjectClass == objectClass).ToList().Select(r => r.CommonName));
+        }
+
+        [Fact]
         public void FiltersFromHelpersSearchAndEscapeValues()
         {
             var directory = new ActiveDirectory();
@@ -61,6 +68,7 @@ namespace TELTANOR.Tests.Ldap
             Assert.True(directory.Exists(DirectoryFilter.StartsWith(KnownDirectoryAttribute.ProxyAddresses, "smtp:a.arch")));
             Assert.False(directory.Exists(DirectoryFilter.Equal(KnownDirectoryAttribute.Mail, "*@example.com")));
             Assert.Equal(@"(!(mail=a\2a\28b\29\5c))", DirectoryFilter.Not(DirectoryFilter.Equal(KnownDirectoryAttribute.Mail, @"a*(b)\")).ToString());
+            Assert.Equal("(!(cn=SystemMailbox{*}))", DirectoryFilter.NotSystemMailbox.ToString());
             Assert.DoesNotContain("(none)", ActiveDirectory.DnsDomainName);
         }
     }

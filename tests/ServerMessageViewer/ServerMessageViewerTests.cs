@@ -111,6 +111,33 @@ namespace TELTANOR.Tests.ServerMessageViewer
         }
 
         [Fact]
+        public void AnUnreachableServerEndsDetailsAndDeleteWithTheMessageKept()
+        {
+            var user = servers.NewUser();
+            servers.Deliver(user, "Kept");
+            var viewer = Connect(user);
+            viewer.SelectedMessage = viewer.Messages.Single();
+            viewer.SelectedMailbox.ServerPort = ConnectorServers.FreePort();
+
+            var details = new MessageDetailsViewModel { Mailbox = viewer.SelectedMailbox, Message = viewer.SelectedMessage };
+            RunWorker(details, () => details.IsDownloading, details.LoadMessage);
+            Assert.False(details.IsMessageLoaded);
+
+            var recorder = new MessageBoxRecorder();
+            Trace.Listeners.Add(recorder);
+            try
+            {
+                RunWorker(viewer, () => viewer.IsDownloading, viewer.DeleteSelectedMessage);
+            }
+            finally
+            {
+                Trace.Listeners.Remove(recorder);
+            }
+            Assert.Contains("Unable to connect to the specified POP3 server.", recorder.Text.ToString());
+            Assert.Equal(1, servers.MessagesOnServer(user));
+        }
+
+        [Fact]
         public void WrongPasswordIsReported()
         {
             var user = servers.NewUser();

@@ -54,6 +54,25 @@ namespace TELTANOR.Tests.WindowsForms
         }
 
         [Fact]
+        public void ClearingMnemonicsLeavesTextsTheProviderDidNotChange()
+        {
+            Ui.Run(() =>
+            {
+                using (var form = new Form())
+                {
+                    var apply = new Button { Text = "Apply", TabIndex = 0 };
+                    var note = new TextBox { Text = "Q&A", TabIndex = 1 };
+                    form.Controls.AddRange(new Control[] { apply, note });
+                    var provider = new ControlMnemonicProvider();
+                    provider.SetUseAutoMnemonics(form, true);
+                    Assert.Equal("&Apply", apply.Text);
+                    provider.SetUseAutoMnemonics(form, false);
+                    Assert.Equal(new[] { "Apply", "Q&A" }, new[] { apply.Text, note.Text });
+                }
+            });
+        }
+
+        [Fact]
         public void ExtendedListViewBindsFollowsTheListAndSortsByValue()
         {
             var people = Person.List();
@@ -98,6 +117,44 @@ namespace TELTANOR.Tests.WindowsForms
                 Assert.Equal("of 4", Child<Label>(navigator, "totalRecordsLabel").Text);
                 Child<Button>(navigator, "deleteRecordThemedButton").PerformClick();
                 Assert.Equal(3, people.Count);
+            });
+        }
+
+        [Fact]
+        public void DataNavigatorHonoursCancelOnATypedRecordAndIgnoresDeleteOnAnEmptyList()
+        {
+            var people = Person.List();
+            var other = new TextBox { Top = 100 };
+            Ui.OnForm(() => new DataNavigator(), (navigator, form) =>
+            {
+                form.Controls.Add(other);
+                var manager = (CurrencyManager)form.BindingContext[people];
+                navigator.CurrencyManager = manager;
+                navigator.BeforeRecordNavigate += (s, e) => e.Cancel = true;
+                var box = Child<NumberBox>(navigator, "currentRecordNumberBox");
+                box.Focus();
+                box.Text = "3";
+                other.Focus();
+                Application.DoEvents();
+                Assert.Equal(0, manager.Position);
+
+                var empty = new BindingList<Person>();
+                navigator.CurrencyManager = (CurrencyManager)form.BindingContext[empty];
+                Child<Button>(navigator, "deleteRecordThemedButton").PerformClick();
+                Assert.Empty(empty);
+            });
+        }
+
+        [Fact]
+        public void DataRepeaterShowsANullValueAsEmptyText()
+        {
+            var people = Person.List();
+            people[1].Name = null;
+            Ui.OnForm(() => new DataRepeater { Dock = DockStyle.Fill, TemplateRow = typeof(PersonRow) }, (repeater, form) =>
+            {
+                repeater.DataSource = people;
+                Application.DoEvents();
+                Assert.Equal(new[] { "Ann", "", "Cy", "" }, repeater.Controls.OfType<PersonRow>().Select(r => r.NameBox.Text));
             });
         }
 
@@ -326,6 +383,8 @@ namespace TELTANOR.Tests.WindowsForms
                 Assert.Equal("Data Source=db1;Database=Sales;User ID=app;Password=pw;", picker.ConnectionString);
                 picker.ConnectionString = "Data Source=db2;Database=Crm;Integrated Security=SSPI";
                 Assert.Equal("Data Source=db2;Database=Crm;Integrated Security=SSPI;", picker.ConnectionString);
+                picker.ConnectionString = @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=C:\db\sales.mdb;User ID=me;Password=pw";
+                Assert.Equal(@"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=C:\db\sales.mdb;User ID=me;Password=pw;", picker.ConnectionString);
             });
         }
     }
