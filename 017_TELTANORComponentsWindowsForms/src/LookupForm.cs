@@ -172,7 +172,8 @@ namespace TELTANOR.Components.Windows.Forms
                 dataSource = value;
                 // Results come back through MatchesAvailable, which refreshes the list and the
                 // count.
-                dataSource.MatchesAvailable += dataSource_MatchesAvailable;
+                if (dataSource != null)
+                    dataSource.MatchesAvailable += dataSource_MatchesAvailable;
             }
         }
 
