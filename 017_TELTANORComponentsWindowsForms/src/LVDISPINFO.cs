@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 namespace TELTANOR.Components.Windows.Forms
 {
-	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	[StructLayout(LayoutKind.Sequential)]
 	internal struct LVDISPINFO
 	{
 		#region Member Variables
