@@ -62,6 +62,14 @@ namespace TELTANOR.Tests.WindowsForms
         }
     }
 
+    /// <summary>A record that reports "every property changed" (a null property name).</summary>
+    public class Choice : INotifyPropertyChanged
+    {
+        public int Kind { get; set; }
+        public event PropertyChangedEventHandler PropertyChanged;
+        public void ChangedAll() { PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null)); }
+    }
+
     [Collection("Windows Forms")]
     public class ControlsTests
     {
@@ -126,6 +134,99 @@ namespace TELTANOR.Tests.WindowsForms
                 Application.DoEvents();
                 Assert.Equal("100", box.Text);
                 Assert.Equal(100m, box.Value);
+            });
+        }
+
+        [Fact]
+        public void RadioButtonPanelRebindsOnAnAllPropertiesChangeAndLeavesAReplacedSourceAlone()
+        {
+            var choice = new Choice { Kind = 1 };
+            var one = new RadioButton { Tag = 1 };
+            var two = new RadioButton { Tag = 2, Top = 30 };
+            Ui.OnForm(() => new RadioButtonPanel(), (panel, form) =>
+            {
+                panel.Controls.Add(one);
+                panel.Controls.Add(two);
+                panel.ValueMember = "Kind";
+                panel.DataSource = choice;
+                Assert.True(one.Checked);
+                choice.Kind = 2;
+                choice.ChangedAll();
+                Assert.True(two.Checked);
+
+                var people = Person.List();
+                panel.ValueMember = "Id";
+                panel.DataSource = people;
+                panel.DataSource = null;
+                form.BindingContext[people].Position = 1;
+            });
+        }
+
+        [Fact]
+        public void LookupReportsTheValueDroppedByAnEditAndTakesANullSource()
+        {
+            Ui.OnForm(() => new LookupUserControl { DataSource = new PeopleLookup(), DisplayMember = "Name", ValueMember = "Id" }, (lookup, form) =>
+            {
+                lookup.SelectedValue = 2;
+                Assert.Equal("Bob", lookup.Text);
+                int raised = 0;
+                lookup.SelectedValueChanged += (s, e) => raised++;
+                var text = lookup.Controls.OfType<LookupTextBox>().Single();
+                text.Text = "Bo";
+                Assert.Null(lookup.SelectedValue);
+                Assert.Equal(1, raised);
+                text.Text = "";
+                lookup.DataSource = null;
+            });
+        }
+
+        [Fact]
+        public void ExtendedListViewClearsTheSortColumnAndRefreshesTheEditedRowWhenSorted()
+        {
+            var people = Person.List();
+            Ui.OnForm(() => new ExtendedListView { View = View.Details, Dock = DockStyle.Fill, ValueMember = "Id", AutoGenerateColumns = true }, (view, form) =>
+            {
+                view.DataSource = people;
+                Application.DoEvents();
+                view.SortOrder = SortOrder.Ascending;
+                view.SortColumn = 1;
+                Assert.Equal("Bob", view.Items[0].Text);
+                people[0].Name = "Anne";
+                Assert.Equal("Anne", view.Items.Cast<ListViewItem>().Single(i => i.Tag == people[0]).Text);
+                view.SortColumn = -1;
+            });
+        }
+
+        [Fact]
+        public void WarningProviderTakesTheDataMemberBeforeTheDataSource()
+        {
+            var order = new Order { Name = "Al" };
+            order.Warnings["Name"] = "The name is short.";
+            var name = new TextBox();
+            Ui.OnForm(() => new Panel(), (panel, form) =>
+            {
+                form.Controls.Add(name);
+                DataBindingHelpers.BindTextBoxText(name, order, "Name");
+                var provider = new WarningProvider(form) { DataMember = "", DataSource = order };
+                Assert.Equal("The name is short.", provider.GetError(name));
+            });
+        }
+
+        [Fact]
+        public void ExtendedDateTimePickerShowsNoDateForANullValue()
+        {
+            Ui.OnForm(() => new ExtendedDateTimePicker { ShowCheckBox = true }, (picker, form) =>
+            {
+                int raised = 0;
+                picker.CheckedChanged += (s, e) => raised++;
+                picker.DBValue = DBNull.Value;
+                Assert.Equal(DBNull.Value, picker.DBValue);
+                Assert.Equal(" ", ((DateTimePicker)picker).CustomFormat);
+                Assert.Equal(1, raised);
+                picker.DBValue = new DateTime(2020, 1, 2);
+                Assert.Equal(DateTimePickerFormat.Long, ((DateTimePicker)picker).Format);
+                picker.NullableValue = null;
+                Assert.Equal(" ", ((DateTimePicker)picker).CustomFormat);
             });
         }
     }
