@@ -160,25 +160,30 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 					// The wait has no timeout, so a process that never releases the mutex blocks
 					// loading forever; an abandoned mutex throws and is reported below.
 					failureHistoryMutex.WaitOne(Timeout.Infinite, false);
-
-					AppData.EnsureFolderExists();
-					if (File.Exists(FailureHistoryFilePath))
+					try
 					{
-						Upgrade();
-
-						using (var stream = new FileStream(FailureHistoryFilePath, FileMode.Open, FileAccess.Read))
-						using (var reader = new XmlTextReader(stream))
+						AppData.EnsureFolderExists();
+						if (File.Exists(FailureHistoryFilePath))
 						{
-							var serializer = new XmlSerializer(typeof(FailureHistory), "FailureHistory");
-							failureHistory = (FailureHistory) serializer.Deserialize(reader);
+							Upgrade();
+
+							using (var stream = new FileStream(FailureHistoryFilePath, FileMode.Open, FileAccess.Read))
+							using (var reader = new XmlTextReader(stream))
+							{
+								var serializer = new XmlSerializer(typeof(FailureHistory), "FailureHistory");
+								failureHistory = (FailureHistory) serializer.Deserialize(reader);
+							}
 						}
 					}
-
-					failureHistoryMutex.ReleaseMutex();
+					finally
+					{
+						// Released on every path, so a file that fails to load does not leave the mutex owned.
+						failureHistoryMutex.ReleaseMutex();
+					}
 					failureHistoryMutex.Close();
 				}
 			}
-			catch (XmlException ex)
+			catch (Exception ex) when (ex is XmlException || ex is InvalidOperationException)
 			{
 				var message = Resources.CorruptFileErrorMessageFormat("failure history", FailureHistoryFilePath);
 				Logger.LogException(message, ex);
@@ -415,6 +420,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 								// failed to restore backup
 							}
 
+							failureHistoryMutex.ReleaseMutex();
 							throw;
 						}
 
@@ -493,8 +499,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 			messages.TryGetValue(messageId, out var historyMessage);
 			if (historyMessage == null)
 			{
-				historyMessage = new FailureHistoryMessage {MessageId = messageId};
-				messages.TryAdd(messageId, historyMessage);
+				historyMessage = messages.GetOrAdd(messageId, new FailureHistoryMessage {MessageId = messageId});
 			}
 
 			var historyFailure = historyMessage.Failures[failureMethod];
@@ -583,8 +588,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 				var key = new Tuple<string, string>(mailboxName, serverName);
 				if (!mailboxes.TryGetValue(key, out var mailbox))
 				{
-					mailbox = new FailureHistoryMailbox(mailboxName, serverName);
-					mailboxes.TryAdd(key, mailbox);
+					mailbox = mailboxes.GetOrAdd(key, new FailureHistoryMailbox(mailboxName, serverName));
 				}
 
 				return mailbox;
