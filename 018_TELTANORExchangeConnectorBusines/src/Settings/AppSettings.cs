@@ -191,27 +191,32 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 				using (var mutex = new Mutex(false, MutexGuid, out var _))
 				{
 					mutex.WaitOne(Timeout.Infinite, false);
-
-					AppData.EnsureFolderExists();
-
-					if (File.Exists(ConfigurationFilePath))
+					try
 					{
-						Upgrade();
+						AppData.EnsureFolderExists();
 
-						using (var fileStream = new FileStream(ConfigurationFilePath, FileMode.Open, FileAccess.Read))
-						using (var xmlReader = new XmlTextReader(fileStream))
+						if (File.Exists(ConfigurationFilePath))
 						{
-							xmlReader.XmlResolver = null;
-							var xmlSerializer = new XmlSerializer(typeof(AppSettings));
-							configuration = (AppSettings)xmlSerializer.Deserialize(xmlReader);
+							Upgrade();
+
+							using (var fileStream = new FileStream(ConfigurationFilePath, FileMode.Open, FileAccess.Read))
+							using (var xmlReader = new XmlTextReader(fileStream))
+							{
+								xmlReader.XmlResolver = null;
+								var xmlSerializer = new XmlSerializer(typeof(AppSettings));
+								configuration = (AppSettings)xmlSerializer.Deserialize(xmlReader);
+							}
 						}
 					}
-
-					mutex.ReleaseMutex();
+					finally
+					{
+						// Released on every path, so a file that fails to load does not leave the mutex owned.
+						mutex.ReleaseMutex();
+					}
 					mutex.Close();
 				}
 			}
-			catch (XmlException ex)
+			catch (Exception ex) when (ex is XmlException || ex is InvalidOperationException)
 			{
 				var message = Properties.Resources.CorruptFileErrorMessageFormat("configuration", ConfigurationFilePath);
 				Logger.LogException(message, ex);
@@ -545,6 +550,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 							{
 							}
 
+							mutex.ReleaseMutex();
 							throw;
 						}
 
