@@ -129,5 +129,39 @@ namespace TELTANOR.Tests.ExchangeConnector
             Assert.Contains("The column Port could not be found", missing.Message);
             Assert.Throws<ImportException>(() => new Pop3MailboxImporter().Import(file + ".none"));
         }
+
+        [Fact]
+        public void Pop3_GivesUpWhenCancelledAfterLogin()
+        {
+            var user = servers.NewUser();
+            using (var connection = new Pop3Connection(user, "127.0.0.1", servers.Pop3Port, SslMode.Disabled, false, 10, true))
+            {
+                connection.Open(CancellationToken.None);
+                Assert.True(connection.Login(ConnectorServers.Password, CancellationToken.None));
+                var count = System.Threading.Tasks.Task.Run(() => connection.GetMessageCount(new CancellationToken(true)));
+                Assert.True(System.Threading.Tasks.Task.WhenAny(count, System.Threading.Tasks.Task.Delay(10000)).Result == count, "STAT loops after cancellation");
+                Assert.IsType<Pop3Exception>(count.Exception?.InnerException);
+                connection.Close(true, CancellationToken.None);
+            }
+        }
+
+        [Fact]
+        public void DownloadHistory_WithAnUnreadableDate_LoadsAsEmpty()
+        {
+            var current = typeof(DownloadHistory).GetField("current", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            var before = current.GetValue(null);
+            var path = Path.Combine(AppData.ApplicationSettingsFolder, "DownloadHistory.xml");
+            try
+            {
+                File.WriteAllText(path, "<downloadHistory version=\"4.2.9.36791\" xmlns=\"DownloadHistory\"><mailboxes><mailbox name=\"x\" serverName=\"h\"><messages><message id=\"1\" downloadDate=\"not a date\" /></messages></mailbox></mailboxes></downloadHistory>");
+                current.SetValue(null, null);
+                Assert.Equal(0, DownloadHistory.Current.Mailboxes.Count);
+            }
+            finally
+            {
+                current.SetValue(null, before);
+                File.Delete(path);
+            }
+        }
     }
 }
