@@ -332,8 +332,8 @@ namespace TELTANOR.Components.Exchange.Ldap {
         /// </summary>
         private static string GetConstantValue(MemberExpression memberExpression) {
             var lambdaExpression = Expression.Lambda<Func<object>>(Expression.Convert(memberExpression, typeof(object)));
-            var fooDelegate = lambdaExpression.Compile();
-            var value = fooDelegate();
+            var getValue = lambdaExpression.Compile();
+            var value = getValue();
             if (value is DirectoryObjectClass directoryObjectClass) {
                 return directoryObjectClass.GetDirectoryAttributeTag();
             }
