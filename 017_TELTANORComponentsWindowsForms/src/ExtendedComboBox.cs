@@ -303,8 +303,8 @@ namespace TELTANOR.Components.Windows.Forms
                 // extended collection in the same order.
                 Items.Clear();
                 var itemList = new object[extendedComboBoxItems.Count];
-                ExtendedComboBoxItem[] routingSlipActions = extendedComboBoxItems.ToArray();
-                routingSlipActions.CopyTo(itemList, 0);
+                ExtendedComboBoxItem[] items = extendedComboBoxItems.ToArray();
+                items.CopyTo(itemList, 0);
                 Items.AddRange(itemList);
             }
         }
@@ -417,8 +417,8 @@ namespace TELTANOR.Components.Windows.Forms
 
                     if (item is ExtendedComboBoxItem)
                     {
-                        var EndUserControllerStatusItem = (ExtendedComboBoxItem) item;
-                        imageIndex = EndUserControllerStatusItem.ImageIndex;
+                        var comboBoxItem = (ExtendedComboBoxItem) item;
+                        imageIndex = comboBoxItem.ImageIndex;
                     }
                     else
                     {

@@ -492,11 +492,11 @@ namespace TELTANOR.Components.Windows.Forms {
 
             // Disabled text is embossed: the highlight colour is drawn 1px right and down first,
             // then the grey text on top, so the grey covers all but the lower-right edge.
-            Rectangle shiftBrush = textRectangle;
-            shiftBrush.X += 1;
-            shiftBrush.Y += 1;
+            Rectangle shiftedTextRectangle = textRectangle;
+            shiftedTextRectangle.X += 1;
+            shiftedTextRectangle.Y += 1;
 
-            gfx.DrawString( this.Text, this.Font, whiteBrush, shiftBrush, sf );
+            gfx.DrawString( this.Text, this.Font, whiteBrush, shiftedTextRectangle, sf );
             gfx.DrawString( this.Text, this.Font, disabledBrush, textRectangle, sf );
         }
 
