@@ -71,8 +71,8 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
             {
                 Logger.LogVerbose($"Timer elapsed at {DateTime.Now}.");
 
-                DownloadHour altEmailHour = AppSettings.Current.Download.Hours[DateTime.Now.DayOfWeek, DateTime.Now.Hour];
-                if (altEmailHour != DownloadHour.Empty && altEmailHour.IsDownloadHour)
+                DownloadHour downloadHour = AppSettings.Current.Download.Hours[DateTime.Now.DayOfWeek, DateTime.Now.Hour];
+                if (downloadHour != DownloadHour.Empty && downloadHour.IsDownloadHour)
                 {
                     this.DownloadMail();
                 }

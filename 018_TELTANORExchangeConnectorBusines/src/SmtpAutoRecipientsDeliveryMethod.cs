@@ -58,11 +58,11 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic {
                 result.RecipientFailures.Add( message1 );
             }
             else {
-                var exchangeDetector = new ActiveDirectory();
+                var activeDirectory = new ActiveDirectory();
                 foreach ( string emailAddress in recipients ) {
                     // This is an exact, case-sensitive comparison. An address with no directory
                     // match is skipped and records no failure.
-                    var matchingRecipients = exchangeDetector.MailRecipients.Where( e => e.EmailAddress == emailAddress ).ToList();
+                    var matchingRecipients = activeDirectory.MailRecipients.Where( e => e.EmailAddress == emailAddress ).ToList();
                     if ( matchingRecipients.Count > 0 ) {
                         foreach ( ExchangeRecipient exchangeRecipient in matchingRecipients ) {
                             string smtpAddress = exchangeRecipient.EmailAddress;
