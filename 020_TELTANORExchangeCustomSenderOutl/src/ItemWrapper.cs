@@ -215,7 +215,7 @@ namespace TELTANOR.ExchangeCustomSender.OutlookAddIn
           }
           OutlookAddressResolver addressResolver = new OutlookAddressResolver(Recipient);
           SmtpAddressList addressList = addressResolver.GetSmtpAddresses();
-          StringBuilder recievedEmailAddress = new StringBuilder();
+          StringBuilder receivedEmailAddress = new StringBuilder();
           foreach (string emailAddr in addressList)
           {
             foreach (string match in matchedEmailAddrs)
@@ -225,13 +225,13 @@ namespace TELTANOR.ExchangeCustomSender.OutlookAddIn
               // order and joined with "; ".
               if (match.Equals(emailAddr, StringComparison.InvariantCultureIgnoreCase))
               {
-                if (recievedEmailAddress.Length > 0)
-                  recievedEmailAddress.Append("; ");
-                recievedEmailAddress.Append(emailAddr);
+                if (receivedEmailAddress.Length > 0)
+                  receivedEmailAddress.Append("; ");
+                receivedEmailAddress.Append(emailAddr);
               }
             }
           }
-          return recievedEmailAddress.ToString();
+          return receivedEmailAddress.ToString();
         }
         return null;
       }
