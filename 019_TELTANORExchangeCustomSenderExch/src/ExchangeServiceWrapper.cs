@@ -45,27 +45,27 @@ namespace TELTANOR.ExchangeCustomSender.ExchangeAgent
         {
             FolderId searchFoldersFolderId = new FolderId(WellKnownFolderName.SearchFolders, new Mailbox(mailbox));
 
-            FolderView fv = new FolderView(1);
+            FolderView folderView = new FolderView(1);
 
-            FindFoldersResults fResults = exchangeService.FindFolders(searchFoldersFolderId, fv);
+            FindFoldersResults findResults = exchangeService.FindFolders(searchFoldersFolderId, folderView);
 
-            Folder sentFolder;
+            Folder searchFolder;
 
-            if (fResults.Folders.Count > 0 && !fResults.MoreAvailable)
+            if (findResults.Folders.Count > 0 && !findResults.MoreAvailable)
             {
-                sentFolder = fResults.Folders[0];
+                searchFolder = findResults.Folders[0];
             }
             else
             {
-                sentFolder = null;
+                searchFolder = null;
             }
 
-            return sentFolder;
+            return searchFolder;
         }
 
         public GroupedFindItemsResults<Item> GetMostRecentItemResultsByInternetMessageId(Folder folder, string internetMessageId)
         {
-            SearchFilter sentFilter = new SearchFilter.IsEqualTo(EmailMessageSchema.InternetMessageId, internetMessageId);
+            SearchFilter messageIdFilter = new SearchFilter.IsEqualTo(EmailMessageSchema.InternetMessageId, internetMessageId);
 
             ItemView iv = new ItemView(1);
 
@@ -73,9 +73,9 @@ namespace TELTANOR.ExchangeCustomSender.ExchangeAgent
 
             // Grouped by received time, newest first, so the first group holds the most recent
             // copy.
-            Grouping groupBySentDateTime = new Grouping(ItemSchema.DateTimeReceived, SortDirection.Descending, ItemSchema.DateTimeReceived, AggregateType.Maximum);
+            Grouping groupByReceivedDateTime = new Grouping(ItemSchema.DateTimeReceived, SortDirection.Descending, ItemSchema.DateTimeReceived, AggregateType.Maximum);
 
-            return folder.FindItems(sentFilter, iv, groupBySentDateTime);
+            return folder.FindItems(messageIdFilter, iv, groupByReceivedDateTime);
         }
     }
 }
