@@ -79,8 +79,8 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
                         {
                             // The whole body must deserialize into IPPhoneDeviceInformation. A
                             // mismatch throws InvalidOperationException, which is not wrapped.
-                            var deviceInformation = new XmlSerializer(typeof (IPPhoneDeviceInformation));
-                            return (IPPhoneDeviceInformation)deviceInformation.Deserialize(responseStream);
+                            var serializer = new XmlSerializer(typeof (IPPhoneDeviceInformation));
+                            return (IPPhoneDeviceInformation)serializer.Deserialize(responseStream);
                         }
                     }
 
