@@ -111,13 +111,13 @@ namespace TELTANOR.Components.Activation.Windows.Forms
         private void websiteExtendedLinkLabel_Click(object sender, LinkClickedEventArgs e)
         {
             // The label text is launched as it stands, so it must remain a full URL.
-            UIHelpers.LaunchInternetExplorer(websiteExtendedLinkLabel.Text);
+            UIHelpers.OpenUrl(websiteExtendedLinkLabel.Text);
         }
 
         private void emailExtendedLinkLabel_Click(object sender, LinkClickedEventArgs e)
         {
             // The mailto: prefix makes the shell hand the address to the default mail client.
-            UIHelpers.LaunchInternetExplorer("mailto:" + emailExtendedLinkLabel.Text);
+            UIHelpers.OpenUrl("mailto:" + emailExtendedLinkLabel.Text);
         }
 
         private void checkForUpdateExtendedLinkLabel_Click(object sender, LinkClickedEventArgs e)

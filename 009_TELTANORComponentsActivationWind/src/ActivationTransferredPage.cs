@@ -37,7 +37,7 @@ namespace TELTANOR.Components.Activation.Windows.Forms
 		private void clientServicesExtendedLinkLabel_LinkClicked(object sender, LinkClickedEventArgs e)
 		{
 			var url = "https://www.vendor.example/ClientServices";
-			UIHelpers.LaunchInternetExplorer(url);
+			UIHelpers.OpenUrl(url);
 		}
 
 		#region Dispose method

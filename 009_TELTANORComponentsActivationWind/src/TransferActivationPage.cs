@@ -237,7 +237,7 @@ namespace TELTANOR.Components.Activation.Windows.Forms
         private void clientServicesExtendedLinkLabel_LinkClicked(object sender, LinkClickedEventArgs e)
         {
 			string url = "https://www.contoso.example/ClientServices";
-			UIHelpers.LaunchInternetExplorer(url);
+			UIHelpers.OpenUrl(url);
         }
 
 		/// <summary>Occurs when the forgot password link is pressed.</summary>
@@ -246,7 +246,7 @@ namespace TELTANOR.Components.Activation.Windows.Forms
         private void resetPasswordExtendedLinkLabel_LinkClicked(object sender, LinkClickedEventArgs e)
         {
 			string url = "https://www.contoso.example/ResetPassword.aspx";
-			UIHelpers.LaunchInternetExplorer(url);
+			UIHelpers.OpenUrl(url);
         }
 
 		/// <summary>Occurs when the link is pressed to go to technical support.</summary>
@@ -255,7 +255,7 @@ namespace TELTANOR.Components.Activation.Windows.Forms
         private void technicalSupportExtendedLinkLabel_LinkClicked(object sender, LinkClickedEventArgs e)
         {
 			string url = "http://www.contoso.example/Support";
-			UIHelpers.LaunchInternetExplorer(url);
+			UIHelpers.OpenUrl(url);
         }
         
         /// <summary><see cref="M:System.Windows.Forms.UserControl.Dispose(System.Boolean)" /></summary>

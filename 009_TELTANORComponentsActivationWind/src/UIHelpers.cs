@@ -17,10 +17,10 @@ namespace TELTANOR.Components.Activation.Windows.Forms
         }
 
         /// <summary>
-        /// Launch the user's default internet explorer and navigate to the specified URL.
+        /// Opens the specified URL with the user's default handler.
         /// </summary>
         /// <param name="url"></param>
-        public static void LaunchInternetExplorer(
+        public static void OpenUrl(
             string url)
         {
 		    // On .NET Framework this goes through the shell, so the URL opens in whatever browser

@@ -78,13 +78,13 @@ namespace TELTANOR.Components.Activation.Windows.Forms
             // The product ID goes into the query string without escaping.
             var url = string.Format("http://www.northwind.example/Shop/ViewCart.aspx?AddProductID={0}", productId);
 
-            UIHelpers.LaunchInternetExplorer(url);
+            UIHelpers.OpenUrl(url);
         }
 
         private void activationFaqExtendedLinkLabel_LinkClicked(object sender, LinkClickedEventArgs e)
         {
             var url = "http://www.northwind.example/Support/KB/Article.aspx?KBArticleID=165";
-            UIHelpers.LaunchInternetExplorer(url);
+            UIHelpers.OpenUrl(url);
         }
 
         private void reviewLicenseAgreementPrivacyPolicyExtendedLinkLabel_LinkClicked(object sender, LinkClickedEventArgs e)
@@ -99,14 +99,14 @@ namespace TELTANOR.Components.Activation.Windows.Forms
             else if (e.LinkText == "Privacy Policy")
             {
                 var url = "http://www.northwind.example/AboutUs/PrivacyPolicy.aspx";
-                UIHelpers.LaunchInternetExplorer(url);
+                UIHelpers.OpenUrl(url);
             }
         }
 
         private void contactUsExtendedLinkLabel_LinkClicked(object sender, LinkClickedEventArgs e)
         {
             var url = "http://www.northwind.example/AboutUs/ContactUs.aspx";
-            UIHelpers.LaunchInternetExplorer(url);
+            UIHelpers.OpenUrl(url);
         }
     }
 }
