@@ -15,7 +15,7 @@ namespace TELTANOR.Components.AutoUpdate
         {
             try
             {
-                var bytesRead = (long) 0;
+                long bytesRead = 0;
                 var lastReportedPercent = -1;
                 autoUpdateClient.TemporaryFile?.Dispose();
                 autoUpdateClient.TemporaryFile = new TemporaryFile(".msi");

@@ -250,9 +250,8 @@ namespace TELTANOR.Components.Windows.Forms
 			if (hTheme != IntPtr.Zero)
 			{
 				HandleRef handleThemeRef = new HandleRef(DataGridTableStyle.DataGrid, hTheme);
-				// Part 1 of the theme class with state 2 for the hovered row and state 1
-				// otherwise.
-				NativeMethods.DrawThemeBackground(handleThemeRef, hGraphics, 1, ((this.mouseOverRow == rowNum) ? 2 : 1), ref rc, ref rc);
+				// The push button part, hot for the hovered row and normal otherwise.
+				NativeMethods.DrawThemeBackground(handleThemeRef, hGraphics, NativeMethods.BP_PUSHBUTTON, ((this.mouseOverRow == rowNum) ? NativeMethods.PBS_HOT : NativeMethods.PBS_NORMAL), ref rc, ref rc);
 			}
 
 			string text = GetText (source, rowNum);

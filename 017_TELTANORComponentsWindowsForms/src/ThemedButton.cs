@@ -470,7 +470,7 @@ namespace TELTANOR.Components.Windows.Forms
       }
 
       // word break and no clipping
-      textFlags |= 0x110;
+      textFlags |= DrawTextFlags.WORDBREAK | DrawTextFlags.NOCLIP;
 
       if (this.ShowKeyboardCues == false)
       {

@@ -17,7 +17,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
         {
             var smtpConnection = new SmtpConnection( AppSettings.Current.Delivery.ExchangeServerName ,
                 AppSettings.Current.Delivery.ExchangeSmtpPort , AppSettings.Current.Delivery.ExchangeSmtpUseSsl , AppSettings.Current.Delivery.ExchangeSmtpIgnoreSslTrust ,
-                60 ) ;
+                SmtpConnection.DefaultSmtpTimeout ) ;
 
             IDeliveryMethod deliveryMethod ;
             if ( mailbox.AutoDetectRecipients )

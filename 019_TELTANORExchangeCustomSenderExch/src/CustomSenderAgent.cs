@@ -95,7 +95,7 @@ namespace TELTANOR.ExchangeCustomSender.ExchangeAgent
 
                 // The header takes precedence, and the subject is only parsed when the header is
                 // absent.
-                Header forceFromAddressHeader = mailItem.Message.RootPart.Headers.FindFirst("X-TELTANOR-ForceFromAddress");
+                Header forceFromAddressHeader = mailItem.Message.RootPart.Headers.FindFirst(ExchangeProperties.ForceFromAddressPropertyName);
 
                 if (forceFromAddressHeader != null)
                 {

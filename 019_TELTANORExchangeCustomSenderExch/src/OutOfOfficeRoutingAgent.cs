@@ -54,7 +54,7 @@ namespace TELTANOR.ExchangeCustomSender.ExchangeAgent
 		/// </summary>
 		private static void AddForceFromAddressHeader(string forceFromAddress, HeaderList headerList, string inReplyToMessageId)
 		{
-			Header forceFromAddressHeader = Header.Create("X-TELTANOR-ForceFromAddress");
+			Header forceFromAddressHeader = Header.Create(ExchangeProperties.ForceFromAddressPropertyName);
 
 			forceFromAddressHeader.Value = forceFromAddress;
 
