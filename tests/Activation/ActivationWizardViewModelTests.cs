@@ -13,7 +13,7 @@ namespace TELTANOR.Tests.Activation
     {
         public ActivationWizardViewModelTests()
         {
-            ActivationFamilyATests.EditStore(product => product.ParentNode.RemoveChild(product));
+            ActivationTests.EditStore(product => product.ParentNode.RemoveChild(product));
             Assert.True(ActivationWizard.Current.ActivationService.Initialize(typeof(ActivationWizardViewModelTests).Assembly));
         }
 

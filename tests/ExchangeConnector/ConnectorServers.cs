@@ -13,7 +13,7 @@ using Xunit;
 namespace TELTANOR.Tests.ExchangeConnector
 {
     /// <summary>
-    /// The tests that share the machine's state run one at a time: the activation stores of both families (the
+    /// The tests that share the machine's state run one at a time: the activation stores of both activation libraries (the
     /// connector service's among them), the product that the AppInformation classes name, the connector's settings
     /// folder and IPC name, and the Click to Dial settings with the stand-in phone on port 80.
     /// </summary>

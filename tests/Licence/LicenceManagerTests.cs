@@ -102,7 +102,7 @@ namespace TELTANOR.Tests.Licence
                     }
                 }
 
-                ActivationBTests.EditStore(productID, node => node.ParentNode.RemoveChild(node));
+                ActivationBusinessLogicTests.EditStore(productID, node => node.ParentNode.RemoveChild(node));
 
                 using (var licenseAgreement = new LicenseAgreementForm())
                 {

@@ -10,23 +10,23 @@ using Xunit;
 namespace TELTANOR.Tests.Activation
 {
     /// <summary>
-    /// Family A (006) through its ActivationService, on the computer's store; the licence server is unreachable.
+    /// TELTANOR.Components.Activation (006) through its ActivationService, on the computer's store; the licence server is unreachable.
     /// </summary>
     [Collection("Machine state")]
-    public class ActivationFamilyATests : IDisposable
+    public class ActivationTests : IDisposable
     {
         static readonly string storePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Example Vendor", "Activation.xml");
         const string MadeUpCode = "TSTAA-12345-67890-12345-67890";
         readonly ActivationService service = new ActivationService();
 
-        public ActivationFamilyATests()
+        public ActivationTests()
         {
             EditStore(product => product.ParentNode.RemoveChild(product));
         }
 
         public void Dispose() => service.Dispose();
 
-        bool Run(ActivationService activationService) => activationService.Initialize(typeof(ActivationFamilyATests).Assembly);
+        bool Run(ActivationService activationService) => activationService.Initialize(typeof(ActivationTests).Assembly);
 
         bool Rerun()
         {

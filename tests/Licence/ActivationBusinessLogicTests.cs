@@ -7,11 +7,11 @@ using Xunit;
 namespace TELTANOR.Tests.Licence
 {
     /// <summary>
-    /// Family-B activation (007) against the machine's activation store, each test with a product ID of its own.
+    /// TELTANOR.Components.Activation.BusinessLogic (007) against the machine's activation store, each test with a product ID of its own.
     /// No test enters or computes a valid activation or trial extension code.
     /// </summary>
     [Collection("Machine state")]
-    public class ActivationBTests : IDisposable
+    public class ActivationBusinessLogicTests : IDisposable
     {
         internal static readonly string StorePath = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Brightline Labs", "Activation.xml");
