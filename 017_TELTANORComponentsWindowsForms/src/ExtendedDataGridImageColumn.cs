@@ -129,7 +129,7 @@ namespace TELTANOR.Components.Windows.Forms
 
       if ((imageList != null) && (imageList.Images.Count > 0))
       {
-        object image = (object)GetColumnValueAtRow(source, rowNum);
+        object image = GetColumnValueAtRow(source, rowNum);
         // Null, DBNull and non-integer values leave the cell blank after the white fill above.
         if ((image == DBNull.Value) || (image == null))
           return;

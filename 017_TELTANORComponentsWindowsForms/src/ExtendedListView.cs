@@ -993,7 +993,7 @@ namespace TELTANOR.Components.Windows.Forms {
         private void WmVScroll(int wParam) {
             // The low word of wParam is the scroll code, and its numbering matches
             // ScrollEventType, so it can be cast directly.
-            ScrollEventType scrollEventType = (ScrollEventType)((int)wParam & 0xFFFF);
+            ScrollEventType scrollEventType = (ScrollEventType)(wParam & 0xFFFF);
             HandleVScroll(scrollEventType);
          }
 
@@ -1009,7 +1009,7 @@ namespace TELTANOR.Components.Windows.Forms {
             }
         }
         private void WmHScroll(int wParam) {
-            ScrollEventType scrollEventType = (ScrollEventType)((int)wParam & 0xFFFF);
+            ScrollEventType scrollEventType = (ScrollEventType)(wParam & 0xFFFF);
             HandleHScroll(scrollEventType);
         }
 

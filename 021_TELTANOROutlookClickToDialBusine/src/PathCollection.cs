@@ -49,7 +49,7 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
         /// <inheritdoc/>
         public IEnumerator<string> GetEnumerator()
         {
-            return (IEnumerator<string>)this.paths.GetEnumerator();
+            return this.paths.GetEnumerator();
         }
 
         /// <inheritdoc/>

@@ -79,8 +79,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 
         public void CopyTo(string[] array, int index)
         {
-            var keys = (ICollection<string>)smtpResponseCodes.Keys;
-            keys.CopyTo(array, index);
+            smtpResponseCodes.Keys.CopyTo(array, index);
         }
 
         public int Count => smtpResponseCodes.Count;
