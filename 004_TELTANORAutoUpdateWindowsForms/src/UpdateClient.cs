@@ -158,11 +158,11 @@ namespace TELTANOR.AutoUpdate.Windows.Forms
                 }
                 catch (AutoUpdateException ex)
                 {
-                    var showOldFormatMessage = string.Format("Unable to retrieve the details of the update.\r\nDetails:{0}",
+                    var errorMessage = string.Format("Unable to retrieve the details of the update.\r\nDetails:{0}",
                         ex.Message);
 
-                    if (owner.IsHandleCreated && !owner.IsDisposed) owner.Invoke(showMessageBoxDelegate, owner, showOldFormatMessage, MessageBoxIcon.Exclamation);
-                    else ShowMessageBox(null, showOldFormatMessage, MessageBoxIcon.Exclamation);
+                    if (owner.IsHandleCreated && !owner.IsDisposed) owner.Invoke(showMessageBoxDelegate, owner, errorMessage, MessageBoxIcon.Exclamation);
+                    else ShowMessageBox(null, errorMessage, MessageBoxIcon.Exclamation);
                 }
             }
         } 

@@ -29,10 +29,10 @@ namespace TELTANOR.Components.Windows.Forms
             {
                 if (value.IsKnownColor)
                 {
-                    var kc = value.ToKnownColor(); // Get color
+                    var knownColor = value.ToKnownColor(); // Get color
                     // Items start at KnownColor 27, so item index = enum value - 27, e.g. value 30
                     // selects item 3.
-                    int iPos = (int) kc - 27; // 27 first known ordinal (Values>27 and <169)
+                    int iPos = (int) knownColor - 27; // 27 first known ordinal (Values>27 and <169)
                     if (iPos >= 0 && iPos < Items.Count)
                         SelectedIndex = iPos;
                 }
@@ -149,9 +149,9 @@ namespace TELTANOR.Components.Windows.Forms
         private void FillColors()
         {
             // Crear arreglo de imagenes a partir de Colors
-            var imgLista = new ImageList();
-            imgLista.ColorDepth = ColorDepth.Depth24Bit;
-            imgLista.ImageSize = new Size(22, 16);
+            var imageList = new ImageList();
+            imageList.ColorDepth = ColorDepth.Depth24Bit;
+            imageList.ImageSize = new Size(22, 16);
             BeginUpdate();
             var fore = new SolidBrush(Color.Black); // Black is the color of the border
             var p = new Pen(fore, 1.0f);
@@ -162,25 +162,25 @@ namespace TELTANOR.Components.Windows.Forms
                 // 22 Pixels of width and 16 pixels of Heigth
                 var image = new Bitmap(22, 16);
                 Graphics g = Graphics.FromImage(image);
-                var kc = (KnownColor) iCnt + 27; // First known ordinal (Values>27 and <169) 
-                Color actColor = Color.FromKnownColor(kc);
+                var knownColor = (KnownColor) iCnt + 27; // First known ordinal (Values>27 and <169) 
+                Color actColor = Color.FromKnownColor(knownColor);
                 var brush = new SolidBrush(actColor);
                 // A 16x10 black outline at (2,2) with a 15x9 fill inside it; the 22x16 image
                 // leaves space on the right before the text.
                 g.DrawRectangle(p, 2, 2, 16, 10);
                 g.FillRectangle(brush, 3, 3, 15, 9);
                 // Add to values    
-                imgLista.Images.Add(image);
+                imageList.Images.Add(image);
 
-                var vsc = new ExtendedComboBoxItem(); // Create new Value
-                vsc.Text = actColor.Name;
-                vsc.Tag = kc;
-                vsc.ImageIndex = iCnt;
-                Items.Add(vsc); // Add Item to combo
+                var colorItem = new ExtendedComboBoxItem(); // Create new Value
+                colorItem.Text = actColor.Name;
+                colorItem.Tag = knownColor;
+                colorItem.ImageIndex = iCnt;
+                Items.Add(colorItem); // Add Item to combo
             }
 
             // Assign Image list
-            ImageList = imgLista;
+            ImageList = imageList;
             EndUpdate();
         }
     }

@@ -219,11 +219,11 @@ namespace TELTANOR.Components.Windows.Forms
                 // skipping base.OnMouseDown is what stops the sort.
                 if (this.BeforeSort != null)
                 {
-                    SortEventArgs cea = new SortEventArgs();
-                    cea.ColumnIndex = info.Column;
-                    this.BeforeSort (this, cea);
+                    SortEventArgs sortEventArgs = new SortEventArgs();
+                    sortEventArgs.ColumnIndex = info.Column;
+                    this.BeforeSort (this, sortEventArgs);
                     
-                    if (cea.Cancel == true)
+                    if (sortEventArgs.Cancel == true)
                         return;
                 }
 

@@ -119,8 +119,8 @@ namespace TELTANOR.Components.Windows.Forms
           // The drop-down arrow is a glyph from the Marlett symbol font at the button's font size.
           // It is placed 4 pixels from the right edge and centered vertically, and greyed when the
           // button is disabled.
-          Font wingDing = new System.Drawing.Font("Marlett", this.Font.Size);
-          SizeF wingDingSize = e.Graphics.MeasureString("6", wingDing);
+          Font arrowFont = new System.Drawing.Font("Marlett", this.Font.Size);
+          SizeF arrowSize = e.Graphics.MeasureString("6", arrowFont);
 
           Brush brush;
           if (Enabled)
@@ -128,7 +128,7 @@ namespace TELTANOR.Components.Windows.Forms
           else
             brush = System.Drawing.SystemBrushes.FromSystemColor(System.Drawing.SystemColors.GrayText);
 
-          e.Graphics.DrawString("6", wingDing, brush, this.Width - 4 - wingDingSize.Width, ((this.Height - wingDingSize.Height) / 2));
+          e.Graphics.DrawString("6", arrowFont, brush, this.Width - 4 - arrowSize.Width, ((this.Height - arrowSize.Height) / 2));
         }
 
         // draw focus ring correctly
@@ -183,8 +183,8 @@ namespace TELTANOR.Components.Windows.Forms
         // paint drop down arrow
         if (this.isDropDown)
         {
-          Font wingDing = new System.Drawing.Font("Marlett", this.Font.Size);
-          SizeF wingDingSize = e.Graphics.MeasureString("6", wingDing);
+          Font arrowFont = new System.Drawing.Font("Marlett", this.Font.Size);
+          SizeF arrowSize = e.Graphics.MeasureString("6", arrowFont);
 
           Brush brush;
           if (Enabled)
@@ -192,7 +192,7 @@ namespace TELTANOR.Components.Windows.Forms
           else
             brush = System.Drawing.SystemBrushes.FromSystemColor(System.Drawing.SystemColors.GrayText);
 
-          e.Graphics.DrawString("6", wingDing, brush, this.Width - 4 - wingDingSize.Width, ((this.Height - wingDingSize.Height) / 2));
+          e.Graphics.DrawString("6", arrowFont, brush, this.Width - 4 - arrowSize.Width, ((this.Height - arrowSize.Height) / 2));
         }
 
         // draw focus ring correctly

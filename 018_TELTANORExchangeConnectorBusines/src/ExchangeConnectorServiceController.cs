@@ -88,8 +88,8 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 					try
 					{
 						var url = @"ipc://TELTANORExchangeConnectorService/ServiceNotifications";
-						var discoveryProxy = (IServiceNotifications) RemotingServices.Connect(typeof(IServiceNotifications), url);
-						discoveryProxy.DownloadNow();
+						var serviceNotifications = (IServiceNotifications) RemotingServices.Connect(typeof(IServiceNotifications), url);
+						serviceNotifications.DownloadNow();
 						return true;
 					}
 					catch (RemotingException)
@@ -129,9 +129,9 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
 						try
 						{
 							var url = @"ipc://TELTANORExchangeConnectorService/ServiceNotifications";
-							var discoveryProxy = (IServiceNotifications) Activator.GetObject(typeof(IServiceNotifications), url);
+							var serviceNotifications = (IServiceNotifications) Activator.GetObject(typeof(IServiceNotifications), url);
 
-							discoveryProxy.RefreshConfiguration();
+							serviceNotifications.RefreshConfiguration();
 							return true;
 						}
 						catch (RemotingException)

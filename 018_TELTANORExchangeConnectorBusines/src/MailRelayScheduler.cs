@@ -14,8 +14,8 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
         public void Start()
         {
             // one worker per mailbox, at most the maximum outbound connections, and one even without mailboxes yet
-            var pipeInstanceCount = Math.Min(Math.Max(Settings.AppSettings.Current.Download.Mailboxes.Count, 1), Settings.AppSettings.Current.Download.MaximumOutboundConnections);
-            this.dynamicThreadPool.StartWorkerThreads(pipeInstanceCount);
+            var workerThreadCount = Math.Min(Math.Max(Settings.AppSettings.Current.Download.Mailboxes.Count, 1), Settings.AppSettings.Current.Download.MaximumOutboundConnections);
+            this.dynamicThreadPool.StartWorkerThreads(workerThreadCount);
         }
 
         public void QueueMailbox(Pop3Mailbox mailbox)
