@@ -188,21 +188,21 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                             // Establish a secure session if SSL is not disabled
                             if (sslMode != SslMode.Disabled && !(networkStream is SslStream))
                             {
-                                string response2 = SendCommand("STLS", false, null, cancellationToken);
+                                string stlsResponse = SendCommand("STLS", false, null, cancellationToken);
 
-                                if (response2 != null && response2.StartsWith("+OK"))
+                                if (stlsResponse != null && stlsResponse.StartsWith("+OK"))
                                 {
                                     StartTls();
                                 }
                                 else
                                 {
                                     string errorMessage;
-                                    if (response2 == null)
+                                    if (stlsResponse == null)
                                         errorMessage =
                                             "Unable to start a secure session with the POP3 server. No response was returned by the POP3 server after the STLS command. Check that SSL is supported by the POP3 server or disable SSL.";
                                     else
                                         errorMessage =
-                                            "Unable to start a secure session with the POP3 server. Check that SSL is supported by the POP3 server or disable SSL. STLS response: " + response2;
+                                            "Unable to start a secure session with the POP3 server. Check that SSL is supported by the POP3 server or disable SSL. STLS response: " + stlsResponse;
 
                                     throw new Pop3Exception(errorMessage);
                                 }
@@ -348,16 +348,16 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                     string response = SendCommand("USER " + username, false, null, cancellationToken);
                     if (response != null && response.StartsWith("+OK"))
                     {
-                        string response2 = SendCommand("PASS " + password, false, null, cancellationToken);
-                        if (response2 != null && response2.StartsWith("+OK"))
+                        string passResponse = SendCommand("PASS " + password, false, null, cancellationToken);
+                        if (passResponse != null && passResponse.StartsWith("+OK"))
                         {
                             return true;
                         }
 
-                        if (response2 != null && response2.StartsWith("-ERR"))
+                        if (passResponse != null && passResponse.StartsWith("-ERR"))
                         {
                             Logger.LogWarning("Unable to login to mailbox " + username + " on server " + server);
-                            Logger.LogWarning("Error returned by the POP3 server for mailbox " + username + " on server " + server + ":\r\n" + response2);
+                            Logger.LogWarning("Error returned by the POP3 server for mailbox " + username + " on server " + server + ":\r\n" + passResponse);
                             return false;
                         }
 
@@ -417,19 +417,19 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                 {
                     if (!useExtendedResponse || response.EndsWith(ExtendedResponseTerminationSequence))
                     {
-                        string response2 = null;
+                        string listResponse = null;
                         try
                         {
-                            string command2;
+                            string listCommand;
                             if (messageNumber > 0)
-                                command2 = string.Format("LIST {0}", messageNumber);
+                                listCommand = string.Format("LIST {0}", messageNumber);
                             else
-                                command2 = "LIST";
-                            response2 = SendCommand(command2, useExtendedResponse, null, cancellationToken);
+                                listCommand = "LIST";
+                            listResponse = SendCommand(listCommand, useExtendedResponse, null, cancellationToken);
 
-                            if (response2 != null && response2.StartsWith("+OK"))
+                            if (listResponse != null && listResponse.StartsWith("+OK"))
                             {
-                                if (!useExtendedResponse || response2.EndsWith(ExtendedResponseTerminationSequence))
+                                if (!useExtendedResponse || listResponse.EndsWith(ExtendedResponseTerminationSequence))
                                 {
                                     string pattern;
                                     if (messageNumber > 0)
@@ -437,14 +437,14 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                                     else
                                         pattern = @"\+OK.*?\r\n(?:([0-9]+)\s([0-9]+)\r\n)+\.";
 
-                                    Match lstMatch = Regex.Match(response2, pattern);
+                                    Match listMatch = Regex.Match(listResponse, pattern);
 
-                                    string pattern2;
+                                    string uidlPattern;
                                     if (messageNumber > 0)
-                                        pattern2 = @"\+OK.*?([0-9]+)\s(.+)\r\n";
+                                        uidlPattern = @"\+OK.*?([0-9]+)\s(.+)\r\n";
                                     else
-                                        pattern2 = @"\+OK.*?\r\n(?:([0-9]+)\s(.+)\r\n)+\.";
-                                    Match uidlMatch = Regex.Match(response, pattern2);
+                                        uidlPattern = @"\+OK.*?\r\n(?:([0-9]+)\s(.+)\r\n)+\.";
+                                    Match uidlMatch = Regex.Match(response, uidlPattern);
 
                                     int uidlCount;
                                     if (uidlMatch.Success)
@@ -456,18 +456,18 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                                         uidlCount = 0;
                                     }
 
-                                    for (int i = 0; i < lstMatch.Groups[1].Captures.Count; i++)
+                                    for (int i = 0; i < listMatch.Groups[1].Captures.Count; i++)
                                     {
                                         Pop3MailMessage message = new Pop3MailMessage();
 
-                                        message.Number = Convert.ToInt32(lstMatch.Groups[1].Captures[i].Value);
+                                        message.Number = Convert.ToInt32(listMatch.Groups[1].Captures[i].Value);
                                         if (i < uidlCount)
                                         {
                                             message.MessageId = uidlMatch.Groups[2].Captures[i].Value;
                                         }
 
                                         message.DateDownloaded = DateTime.Now;
-                                        message.Size = Convert.ToInt32(lstMatch.Groups[2].Captures[i].Value);
+                                        message.Size = Convert.ToInt32(listMatch.Groups[2].Captures[i].Value);
 
                                         messages.Add(message);
                                     }
@@ -483,8 +483,8 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                             }
 
                             string errorMessage;
-                            if (response2 != null)
-                                errorMessage = "The POP3 server is sending invalid data to the client. Command: LIST, Response: " + response2;
+                            if (listResponse != null)
+                                errorMessage = "The POP3 server is sending invalid data to the client. Command: LIST, Response: " + listResponse;
                             else
                                 errorMessage = "The POP3 server is sending invalid data to the client. Command: LIST";
 
@@ -499,8 +499,8 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                             }
 
                             string errorMessage;
-                            if (response2 != null)
-                                errorMessage = "The POP3 server is sending invalid data to the client. Command: LIST, Response: " + response2;
+                            if (listResponse != null)
+                                errorMessage = "The POP3 server is sending invalid data to the client. Command: LIST, Response: " + listResponse;
                             else
                                 errorMessage = "The POP3 server is sending invalid data to the client. Command: LIST";
 
