@@ -19,7 +19,7 @@ namespace TELTANOR.Tests.ExchangeConnector
     [Collection("Machine state")]
     public class ServiceTests
     {
-        static readonly string serviceFolder = Path.Combine(ConnectorServers.Root, "002_TELTANORExchangeConnectorService", "bin",
+        static readonly string serviceFolder = Path.Combine(ConnectorServers.Root, "TELTANOR.ExchangeConnector.Service", "bin",
             new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')).Parent.Name, "net48");
         static readonly string storePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Example Vendor", "Activation.xml");
         readonly ConnectorServers servers;
