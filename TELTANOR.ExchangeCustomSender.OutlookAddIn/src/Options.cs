@@ -136,15 +136,15 @@ namespace TELTANOR.ExchangeCustomSender.OutlookAddIn
 
 			// fix for issue with .NET 3.5 SP1 when using a user.config file as settings file
 			// http://msdn.microsoft.com/en-us/library/system.configuration.userscopedsettingattribute.aspx
-			LocalFileSettingsProvider providor = Settings.Default.Providers["LocalFileSettingsProvider"] as LocalFileSettingsProvider;
-			if (providor != null)
+			LocalFileSettingsProvider provider = Settings.Default.Providers["LocalFileSettingsProvider"] as LocalFileSettingsProvider;
+			if (provider != null)
 			{
 				// The provider's private field is read by reflection; if it is absent in the
 				// running framework, GetField returns null and this cleanup is skipped.
 				FieldInfo prevLocalConfigFileName = typeof(LocalFileSettingsProvider).GetField("_prevLocalConfigFileName", BindingFlags.NonPublic | BindingFlags.Instance);
 				if (prevLocalConfigFileName != null)
 				{
-					string fileName = (string)prevLocalConfigFileName.GetValue(providor);
+					string fileName = (string)prevLocalConfigFileName.GetValue(provider);
 					if (!string.IsNullOrEmpty(fileName))
 					{
 						try
