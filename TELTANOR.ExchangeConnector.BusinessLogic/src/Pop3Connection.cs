@@ -564,8 +564,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                         string messageCount = match.Groups[1].Value;
                         try
                         {
-                            int retValue = Convert.ToInt32(messageCount);
-                            return retValue;
+                            return Convert.ToInt32(messageCount);
                         }
                         catch (FormatException ex)
                         {
@@ -639,8 +638,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                         string messageCount = match.Groups[1].Value;
                         try
                         {
-                            int retValue = Convert.ToInt32(messageCount);
-                            return retValue;
+                            return Convert.ToInt32(messageCount);
                         }
                         catch (FormatException ex)
                         {

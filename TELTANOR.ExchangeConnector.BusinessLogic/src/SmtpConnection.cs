@@ -265,8 +265,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
             // Only 250 counts as acceptance; a null response, which happens when cancellation is
             // already requested, counts as a rejection.
             var commandAccepted = (responseMessage?.StartsWith("250") ?? false);
-            var result = new CommandResult(commandAccepted, responseMessage);
-            return result;
+            return new CommandResult(commandAccepted, responseMessage);
         }
 
         /// <summary>
@@ -292,8 +291,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
             // Only 250 is treated as acceptance, so a 251 (user not local, will forward) reply is
             // reported as a failure.
             var commandAccepted = (responseMessage != null && responseMessage.StartsWith("250"));
-            var result = new CommandResult(commandAccepted, responseMessage);
-            return result;
+            return new CommandResult(commandAccepted, responseMessage);
         }
 
         /// <summary>
@@ -360,14 +358,12 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                     }
 
                     var messageAccepted = (responseMessage?.StartsWith("250") ?? false);
-                    var result = new QueueMessageCommandResult(messageAccepted, responseMessage);
-                    return result;
+                    return new QueueMessageCommandResult(messageAccepted, responseMessage);
                 }
             }
             else
             {
-                var result = new QueueMessageCommandResult(false, responseMessage);
-                return result;
+                return new QueueMessageCommandResult(false, responseMessage);
             }
         }
 
@@ -532,8 +528,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                     this.SupportsTls = responseMessage.Contains("250-STARTTLS", StringComparison.InvariantCultureIgnoreCase);
                 }
 
-                var result = new CommandResult(commandAccepted, responseMessage);
-                return result;
+                return new CommandResult(commandAccepted, responseMessage);
             }
             else
             {
@@ -541,8 +536,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                 var command = "HELO " + ActiveDirectory.DnsDomainName;
                 var responseMessage = this.SendCommand(command, cancellationToken);
                 var commandAccepted = (responseMessage != null && responseMessage.StartsWith("250"));
-                var result = new CommandResult(commandAccepted, responseMessage);
-                return result;
+                return new CommandResult(commandAccepted, responseMessage);
             }
         }
 
@@ -590,8 +584,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                 this.SupportsTls = true;
             }
 
-            var result = new CommandResult(commandAccepted, responseMessage);
-            return result;
+            return new CommandResult(commandAccepted, responseMessage);
         }
 
         /// <summary>

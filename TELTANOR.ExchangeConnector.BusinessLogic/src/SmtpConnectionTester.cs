@@ -146,8 +146,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                         if (toResult.Success)
                         {
                             this.OnProgressChanged(new ProgressChangedEventArgs(100, "Successfully connected to the SMTP Server."));
-                            var result = new SmtpConnectionTestResult(true, "Successfully connected to the SMTP Server.", false);
-                            return result;
+                            return new SmtpConnectionTestResult(true, "Successfully connected to the SMTP Server.", false);
                         }
                         else
                         {
@@ -155,15 +154,13 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                             // Refusal of MAIL FROM or RCPT TO means the connection worked but
                             // relaying is not allowed, so these results are marked as relay
                             // errors.
-                            var result = new SmtpConnectionTestResult(false, message, true);
-                            return result;
+                            return new SmtpConnectionTestResult(false, message, true);
                         }
                     }
                     else
                     {
                         var message = "SMTP Connection test failed. Response to MAIL FROM Command: " + fromResult.Response;
-                        var result = new SmtpConnectionTestResult(false, message, true);
-                        return result;
+                        return new SmtpConnectionTestResult(false, message, true);
                     }
                 }
                 catch (SmtpException exception)
@@ -171,14 +168,12 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                     var message = "Unable to connect to the specified Exchange Server." + Environment.NewLine + "Details: " + exception.Message;
                     // Connection and TLS failures are not relay errors; isRelayError false lets
                     // callers tell the two apart.
-                    var result = new SmtpConnectionTestResult(false, message, false);
-                    return result;
+                    return new SmtpConnectionTestResult(false, message, false);
                 }
                 catch (AuthenticationException exception)
                 {
                     var message = "Unable to connect to the specified Exchange Server." + Environment.NewLine + "Details: " + exception.Message;
-                    var result = new SmtpConnectionTestResult(false, message, false);
-                    return result;
+                    return new SmtpConnectionTestResult(false, message, false);
                 }
                 finally
                 {
