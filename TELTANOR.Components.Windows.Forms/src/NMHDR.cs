@@ -9,14 +9,8 @@ namespace TELTANOR.Components.Windows.Forms
 		#region Member Variables
 
 		public System.IntPtr hwndFrom;
-		private System.IntPtr idFromPtr;
+		public System.IntPtr idFrom;
 		public int code;
-
-		public int idFrom
-		{
-			get { return (int)idFromPtr.ToInt64(); }
-			set { idFromPtr = (System.IntPtr)value; }
-		}
 
 		#endregion
 	}

@@ -707,7 +707,6 @@ namespace TELTANOR.Components.Windows.Forms
         }
 
         base.OnKeyUp(e);
-        
       }
     }
     #endregion
