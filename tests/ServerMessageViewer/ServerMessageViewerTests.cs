@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels;
@@ -135,6 +137,45 @@ namespace TELTANOR.Tests.ServerMessageViewer
             }
             Assert.Contains("Unable to connect to the specified POP3 server.", recorder.Text.ToString());
             Assert.Equal(1, servers.MessagesOnServer(user));
+        }
+
+        [Fact]
+        public void ConnectingAgainWhileTheLastLoginHangsListsTheNewMailboxWithoutAnError()
+        {
+            var user = servers.NewUser();
+            servers.Deliver(user, "Listed");
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            servers.Configure(ConnectorServers.Mailbox("silent", port: ((IPEndPoint)silent.LocalEndpoint).Port) + ConnectorServers.Mailbox(user));
+            var viewer = new ServerMessageViewerViewModel();
+            viewer.SelectedMailbox = viewer.Mailboxes.Single(m => m.Name == "silent");
+            var recorder = new MessageBoxRecorder();
+            Trace.Listeners.Add(recorder);
+            try
+            {
+                viewer.LoadMessages();
+                using (var client = silent.AcceptTcpClient())
+                {
+                    // Greets, then leaves the login unanswered until the new run has started.
+                    client.GetStream().Write(Encoding.ASCII.GetBytes("+OK ready\r\n"), 0, 11);
+                    client.GetStream().Read(new byte[100], 0, 100);
+                    viewer.CancelActiveDownloads();
+                    viewer.SelectedMailbox = viewer.Mailboxes.Single(m => m.Name == user);
+                    viewer.PropertyChanged += (s, e) =>
+                    {
+                        if (e.PropertyName == "IsDownloading" && viewer.IsDownloading)
+                            client.Close();
+                    };
+                    RunWorker(viewer, () => viewer.IsDownloading, viewer.LoadMessages);
+                }
+            }
+            finally
+            {
+                Trace.Listeners.Remove(recorder);
+                silent.Stop();
+            }
+            Assert.Equal(new[] { "Listed" }, viewer.Messages.Select(m => m.Subject));
+            Assert.Equal(string.Empty, recorder.Text.ToString());
         }
 
         [Fact]

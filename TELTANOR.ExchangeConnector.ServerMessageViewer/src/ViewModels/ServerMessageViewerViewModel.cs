@@ -172,11 +172,12 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels {
     #region Helper Methods
 
     private void LoadMessagesWorker(object parameter) {
+      // A new source per run, kept by this run: cancelling the previous run does not stop this one,
+      // and a later run that replaces the field does not lift this run's cancellation.
+      var cancellationTokenSource = this.cancellationTokenSource = new CancellationTokenSource();
       try {
         // Parameters.
         Pop3Mailbox mailbox = (Pop3Mailbox)parameter;
-        // A new source per run. Cancelling the previous run does not stop this one.
-        cancellationTokenSource = new CancellationTokenSource();
 
         // Connect to the POP3 Server.
         using (Pop3Connection conn = new Pop3Connection(
@@ -200,10 +201,11 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels {
 
             // Login.
             if (conn.Login(mailbox.Password, cancellationTokenSource.Token)) {
-              ShowMessages(conn);
+              ShowMessages(conn, cancellationTokenSource);
             }
             else {
-              // A failed login caused by the user cancelling needs no error box.
+              // A failed login caused by the user cancelling needs no error box, and leaves the
+              // list to the run that follows.
               if (!cancellationTokenSource.IsCancellationRequested) {
                 MessageBox.Show(
                     "Unable to log into the mailbox. This could be because the service is currently downloading from this mailbox.",
@@ -211,9 +213,9 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels {
                     MessageBoxButton.OK,
                     MessageBoxImage.Error
                 );
-              }
 
-              Messages = null;
+                Messages = null;
+              }
             }
           }
           catch (Pop3Exception ex) {
@@ -235,11 +237,14 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels {
         }
       }
       finally {
-        UpdateStatus(null, 0);
-        IsDownloading = false;
+        // Only the latest run clears the status; a cancelled run ending late leaves it to the new one.
+        if (this.cancellationTokenSource == cancellationTokenSource) {
+          UpdateStatus(null, 0);
+          IsDownloading = false;
+        }
       }
     }
-    private void ShowMessages(Pop3Connection conn) {
+    private void ShowMessages(Pop3Connection conn, CancellationTokenSource cancellationTokenSource) {
       // Get the message count.
       this.UpdateStatus("Retrieving headers...", 3);
       // A count of zero or less produces an empty collection, which differs from null (nothing
@@ -316,8 +321,9 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels {
       // Reads the shared selectedMessage and selectedMailbox, which the UI thread may change while
       // this runs.
       if (selectedMessage != null) {
+        // This run's own source, as in LoadMessagesWorker.
+        var cancellationTokenSource = this.cancellationTokenSource = new CancellationTokenSource();
         try {
-          cancellationTokenSource = new CancellationTokenSource();
 
           // Connect to the POP3 Server.
           using (Pop3Connection conn = new Pop3Connection(
@@ -348,7 +354,7 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels {
                 // message ID. Otherwise the list is refreshed and nothing is deleted.
                 if (realMessageId == null || realMessageId != selectedMessage.MessageId) {
                   // Show new messages.
-                  ShowMessages(conn);
+                  ShowMessages(conn, cancellationTokenSource);
 
                   return;
                 }
@@ -365,16 +371,17 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels {
 
                 conn.Open(cancellationTokenSource.Token);
                 if (conn.Login(selectedMailbox.Password, cancellationTokenSource.Token)) {
-                  ShowMessages(conn);
+                  ShowMessages(conn, cancellationTokenSource);
                 }
-                else {
+                // A login that failed because the user cancelled leaves the list to the run that follows.
+                else if (!cancellationTokenSource.IsCancellationRequested) {
                   Messages = null;
 
                   OnPropertyChanged(new PropertyChangedEventArgs("HasRetrievedMessages"));
                   OnPropertyChanged(new PropertyChangedEventArgs("HasZeroMessages"));
                 }
               }
-              else {
+              else if (!cancellationTokenSource.IsCancellationRequested) {
                 Messages = null;
 
                 OnPropertyChanged(new PropertyChangedEventArgs("HasRetrievedMessages"));
@@ -399,8 +406,10 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels {
           }
         }
         finally {
-          UpdateStatus(null, 0);
-          IsDownloading = false;
+          if (this.cancellationTokenSource == cancellationTokenSource) {
+            UpdateStatus(null, 0);
+            IsDownloading = false;
+          }
         }
       }
     }
