@@ -236,7 +236,7 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
             catch (System.ComponentModel.Win32Exception exception)
             {
                 // SSL error.
-                throw new SmtpException("Unable to connect to the specified SMTP server. Check that the TLS/SSL algorithm used by the POP3 server is enabled in Windows. " + exception.Message, exception);
+                throw new SmtpException("Unable to connect to the specified SMTP server. Check that the TLS/SSL algorithm used by the SMTP server is enabled in Windows. " + exception.Message, exception);
             }
         }
 

@@ -69,6 +69,12 @@ namespace TELTANOR.Tests.ExchangeConnector
             AppSettings.RefreshSettings();
             Assert.Equal("changed", AppSettings.Current.Download.Mailboxes.Single().Password);
             Assert.Equal("alice@example.com", AppSettings.Current.Download.Mailboxes.Single().Recipients.Single().EmailAddress);
+
+            // A file that cannot be read keeps the loaded settings, and the next save writes them back.
+            File.WriteAllText(ConnectorServers.SettingsPath, saved.Substring(0, 100));
+            AppSettings.RefreshSettings();
+            AppSettings.Current.SaveChanges();
+            Assert.Contains($"name=\"{user}\"", File.ReadAllText(ConnectorServers.SettingsPath));
         }
 
         [Fact]

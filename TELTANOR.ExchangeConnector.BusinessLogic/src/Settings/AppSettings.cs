@@ -235,6 +235,11 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic.Settings
 						message, ex, true);
 			}
 
+			// A file that could not be read keeps the settings already loaded, so a later save does not
+			// write the defaults over it; only a first load falls back to the defaults.
+			if (configuration == null)
+				configuration = current;
+
 			if (configuration == null)
 			{
 				configuration = new AppSettings();
