@@ -844,7 +844,8 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
 								XmlSerializer deserializer = new XmlSerializer(typeof(AppSettings));
 								// Any deserialisation failure other than an XmlException or one of
 								// the filtered exceptions propagates out of Current; the filtered
-								// ones yield default settings instead.
+								// ones, among them the InvalidOperationException of a malformed
+								// file, yield the loaded or the default settings instead.
 								result = (AppSettings)deserializer.Deserialize(configReader);
 							}
 						}
@@ -853,9 +854,15 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
 					// Released before its handle is closed, so that another thread or process waiting
 					// in WaitOne gets the mutex instead of blocking until this thread ends. An
 					// AbandonedMutexException from WaitOne is caught below and the settings fall
-					// back to defaults.
+					// back to those already loaded, or to the defaults.
 					configMutex.ReleaseMutex();
 					configMutex.Close();
+				}
+				catch
+				{
+					// A file that fails to read, or an abandoned mutex, releases it too.
+					configMutex.ReleaseMutex();
+					throw;
 				}
 				finally
 				{
@@ -868,14 +875,16 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
 			catch (System.Xml.XmlException)
 			{
 			}
-			catch (Exception ex) when (ex is AbandonedMutexException || ex is IOException || ex is UnauthorizedAccessException || ex is WaitHandleCannotBeOpenedException)
+			catch (Exception ex) when (ex is AbandonedMutexException || ex is IOException || ex is UnauthorizedAccessException || ex is WaitHandleCannotBeOpenedException || ex is InvalidOperationException)
 			{
 			}
 
 			// ----------
+			// A file that could not be read keeps the settings already loaded, so a later save
+			// does not write the defaults over it; only a first load falls back to the defaults.
 			if (result == null)
 			{
-				result = new AppSettings();
+				result = current ?? new AppSettings();
 			}
 
 			// ----------
@@ -960,6 +969,12 @@ namespace TELTANOR.OutlookClickToDial.BusinessLogic
 
 						configMutex.ReleaseMutex();
 						configMutex.Close();
+					}
+					catch
+					{
+						// A failed save releases the mutex too.
+						configMutex.ReleaseMutex();
+						throw;
 					}
 					finally
 					{

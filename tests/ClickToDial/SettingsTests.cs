@@ -46,6 +46,12 @@ namespace TELTANOR.Tests.ClickToDial
             Assert.Equal("127.0.0.1:18080", AppSettings.Current.IPPhoneHostname);
             Assert.Equal(new[] { "212", "646" }, AppSettings.Current.HomeAreaCodes);
             Assert.Equal(2, AppSettings.Current.Line);
+
+            // A truncated file keeps the loaded settings, and its mutex is free for a save from another thread.
+            File.WriteAllText(ClickToDialStore.ConfigurationFile, File.ReadAllText(ClickToDialStore.ConfigurationFile).Substring(0, 60));
+            AppSettings.RefreshSettings();
+            Assert.Equal("127.0.0.1:18080", AppSettings.Current.IPPhoneHostname);
+            Assert.True(System.Threading.Tasks.Task.Run(() => AppSettings.Current.SaveChanges()).Wait(10000));
         }
 
         [Fact]
