@@ -397,10 +397,13 @@ namespace TELTANOR.Components.Exchange.Ldap {
                 directoryFilter = DirectoryFilter.And(hiddenDirectoryFilter, directoryFilter);
             }
             var activeDirectory = new ActiveDirectory(Queryable.NamingContext);
-            // A bool result is treated as an existence check, e.g. from Any. Every other result
-            // type runs a single-object lookup.
+            // A bool result is treated as an existence check, e.g. from Any, and an int result as
+            // a count of the matches, e.g. from Count, which like enumeration stops at 100. Every
+            // other result type runs a single-object lookup.
             if (typeof(TResult) == typeof(bool)) {
                 return (TResult)(object)activeDirectory.Exists(directoryFilter);
+            } else if (typeof(TResult) == typeof(int)) {
+                return (TResult)(object)activeDirectory.FindObjects<object>(directoryFilter).Count;
             } else {
                 return activeDirectory.FindObject<TResult>(directoryFilter);
             }

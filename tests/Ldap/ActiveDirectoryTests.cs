@@ -42,6 +42,7 @@ namespace TELTANOR.Tests.Ldap
             Assert.True(directory.MailRecipients.Any(e => e.EmailAddress == "carol@partner.example.net"));
             Assert.False(directory.MailRecipients.Any(e => e.EmailAddress == "bob@example.com"));
             Assert.Equal("Carol Clark", directory.MailRecipients.First(e => e.EmailAddress.Contains("partner")).CommonName);
+            Assert.Equal(4, directory.MailRecipients.Count(e => e.EmailAddress.Contains("example")));
 
             var byName = directory.FindObject<ExchangeRecipient>(DirectoryFilter.Equal(KnownDirectoryAttribute.AmbiguousName, "alice"));
             Assert.Equal("alice@example.com", byName.EmailAddress);
