@@ -57,7 +57,8 @@ namespace TELTANOR.Components.Windows.Forms {
 			fixed(DSOP_SCOPE_INIT_INFO* dsi = &scopeInfo) {
 				// The pointer to scopeInfo is taken inside a fixed block, but it stays in
 				// optionsInfo after the block ends. Both structs are fields of this object, so the
-				// address can go stale if the object is moved.
+				// address can go stale if the object is moved; RunDialog takes it again, pinned,
+				// for the Initialize call.
 				optionsInfo.aDsScopeInfos = dsi;
 			}
 			// The clipboard format is registered only at run time. In design mode it stays 0.
@@ -200,7 +201,7 @@ namespace TELTANOR.Components.Windows.Forms {
 		/// <returns>
 		/// true if the dialog box was successfully run; otherwise, false.
 		/// </returns>
-		protected override bool RunDialog(IntPtr hwndOwner) {
+		protected override unsafe bool RunDialog(IntPtr hwndOwner) {
 			if(objectPicker == null) {
 				Guid clsid = clsID;
 				Guid iid = ActiveDirectoryObjectPickerDialog.iid;
@@ -210,7 +211,10 @@ namespace TELTANOR.Components.Windows.Forms {
 			// Initialize runs again only after a property setter or Reset has changed the options
 			// or scope.
 			if(initializeRequired) {
-				objectPicker.Initialize(ref optionsInfo);
+				fixed(DSOP_SCOPE_INIT_INFO* dsi = &scopeInfo) {
+					optionsInfo.aDsScopeInfos = dsi;
+					objectPicker.Initialize(ref optionsInfo);
+				}
 				initializeRequired = false;
 			}
 

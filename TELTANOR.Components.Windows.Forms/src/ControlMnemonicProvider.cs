@@ -366,7 +366,7 @@ namespace TELTANOR.Components.Windows.Forms
         {
             if (excludeAutoMnemonics)
             {
-                // Exclusion reaches the control and its direct children only, not grandchildren.
+                // Exclusion reaches the control and all the controls nested in it.
                 if (!excludedControls.ContainsKey(control))
                 {
                     // if the control isn't already included, include it and its child controls
@@ -374,8 +374,7 @@ namespace TELTANOR.Components.Windows.Forms
                 }
                 foreach (Control childControl in control.Controls)
                 {
-                    if (!excludedControls.ContainsKey(childControl))
-                        excludedControls.Add(childControl, null);
+                    SetExcludeAutoMnemonics(childControl, true);
                 }
             }
             else
@@ -384,7 +383,7 @@ namespace TELTANOR.Components.Windows.Forms
                 excludedControls.Remove(control);
                 foreach (Control childControl in control.Controls)
                 {
-                    excludedControls.Remove(childControl);
+                    SetExcludeAutoMnemonics(childControl, false);
                 }
             }
         }

@@ -158,8 +158,8 @@ namespace TELTANOR.Components.Windows.Forms
                 // When data bound, the edit window's own text is read so that the text shown while
                 // hovering over a dropdown item is returned, not the bound value. At most 255
                 // characters plus the terminator fit in the 256-char buffer, so longer text is
-                // truncated.
-                if (DataSource != null)
+                // truncated. A DropDownList has no edit window and shows the selected item's text.
+                if (DataSource != null && DropDownStyle != ComboBoxStyle.DropDownList)
                 {
                     HandleRef hwndEdit = GetEditHandle();
                     var sb = new StringBuilder(256);

@@ -117,7 +117,7 @@ namespace TELTANOR.Components.Windows.Forms
 		/// The designer writes Font only when the item holds its own font, not when it is inherited
 		/// from the owner.
 		/// </summary>
-		private bool ShouldSerializeFont()
+		internal bool ShouldSerializeFont()
 		{
 			return !(this.font == null);
 		}

@@ -86,10 +86,11 @@ namespace TELTANOR.Components.Windows.Forms
 
 		internal bool ContainsFontDefinition()
 		{
-			// Stops at the first item whose Font getter returns a non-null value.
+			// Stops at the first item that holds a font of its own; the Font getter never returns
+			// null, since it falls back to the owner's font.
 			foreach (ExtendedComboBoxItem extendedComboBoxItem in this)
 			{
-				if (extendedComboBoxItem.Font != null)
+				if (extendedComboBoxItem.ShouldSerializeFont())
 					return true;
 			}
 			return false;

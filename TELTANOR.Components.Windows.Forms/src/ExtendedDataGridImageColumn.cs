@@ -91,18 +91,18 @@ namespace TELTANOR.Components.Windows.Forms
     protected override int GetMinimumHeight()
     {
       // Rows get two pixels beyond the image height, so 16x16 images give rows at least 18 pixels
-      // tall.
-      return imageList.ImageSize.Height + 2;
+      // tall; before an image list is assigned the images count as empty.
+      return (imageList?.ImageSize.Height ?? 0) + 2;
     }
 
     protected override int GetPreferredHeight(Graphics g, object value)
     {
-      return imageList.ImageSize.Height + 2;
+      return (imageList?.ImageSize.Height ?? 0) + 2;
     }
 
     protected override Size GetPreferredSize(Graphics g, object value)
     {
-      return new Size(imageList.ImageSize.Width, imageList.ImageSize.Height + 2);
+      return new Size(imageList?.ImageSize.Width ?? 0, (imageList?.ImageSize.Height ?? 0) + 2);
     }
 
     protected override void Paint(System.Drawing.Graphics g, System.Drawing.Rectangle bounds, System.Windows.Forms.CurrencyManager source, int rowNum)

@@ -493,7 +493,10 @@ namespace TELTANOR.Components.Windows.Forms
                     }
                     else
                     {
-                        Value = 0;
+                        // A number outside Minimum and Maximum goes to the Value setter, which
+                        // clamps it to the nearest bound; any other invalid text becomes 0.
+                        decimal number;
+                        Value = decimal.TryParse(value, NumberStyles.Any, CultureInfo.CurrentCulture, out number) && (number < minimum || number > maximum) ? number : 0;
                     }
                 }
             }
@@ -1024,6 +1027,13 @@ namespace TELTANOR.Components.Windows.Forms
 
                 decimal decimalValue =
                     decimal.Parse(text, NumberStyles.Any);
+
+                // A number outside Minimum and Maximum is invalid, so the Text setter and OnLeave
+                // clamp it to the nearest bound.
+                if (decimalValue < minimum || decimalValue > maximum)
+                {
+                    return false;
+                }
 
                 // Figures are counted on the parsed value, so leading zeros and group separators
                 // in the raw text do not count.

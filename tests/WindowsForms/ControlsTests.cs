@@ -125,7 +125,7 @@ namespace TELTANOR.Tests.WindowsForms
                 Ui.Type(box, "123456");
                 Assert.Equal("1234", box.Text);
             });
-            Ui.OnForm(() => new NumberBox { Maximum = 100 }, (box, form) =>
+            Ui.OnForm(() => new NumberBox { Maximum = 100, TrimInsignificantZeros = false }, (box, form) =>
             {
                 form.Controls.Add(other = new TextBox());
                 box.SelectAll();
@@ -134,6 +134,8 @@ namespace TELTANOR.Tests.WindowsForms
                 Application.DoEvents();
                 Assert.Equal("100", box.Text);
                 Assert.Equal(100m, box.Value);
+                box.Text = "250";
+                Assert.Equal("100", box.Text);
             });
         }
 

@@ -43,12 +43,16 @@ namespace TELTANOR.Tests.WindowsForms
                     var send = new Button { Text = "Send", TabIndex = 2 };
                     var next = new Button { Text = "New", TabIndex = 3 };
                     var ok = new Button { Text = "OK", TabIndex = 4 };
-                    form.Controls.AddRange(new Control[] { ok, next, send, save, name });
+                    var excluded = new Panel { TabIndex = 5 };
+                    var nested = new Button { Text = "Print" };
+                    excluded.Controls.Add(new Panel { Controls = { nested } });
+                    form.Controls.AddRange(new Control[] { ok, next, send, save, name, excluded });
                     var provider = new ControlMnemonicProvider();
                     provider.BeginInit();
+                    provider.SetExcludeAutoMnemonics(excluded, true);
                     provider.SetUseAutoMnemonics(form, true);
                     provider.EndInit();
-                    Assert.Equal(new[] { "&Name", "&Save", "S&end", "Ne&w", "OK" }, new[] { name.Text, save.Text, send.Text, next.Text, ok.Text });
+                    Assert.Equal(new[] { "&Name", "&Save", "S&end", "Ne&w", "OK", "Print" }, new[] { name.Text, save.Text, send.Text, next.Text, ok.Text, nested.Text });
                 }
             });
         }
@@ -351,6 +355,12 @@ namespace TELTANOR.Tests.WindowsForms
                 Assert.Equal("Two", combo.Text);
                 combo.ReadOnly = true;
                 Assert.False(combo.Enabled);
+
+                var plain = new ExtendedComboBox { ImageList = new ImageList() };
+                plain.ExtendedComboBoxItems.Add(new ExtendedComboBoxItem("One", null));
+                form.Controls.Add(plain);
+                plain.ImageList = null;
+                Assert.Equal(DrawMode.Normal, plain.DrawMode);
             });
         }
 
