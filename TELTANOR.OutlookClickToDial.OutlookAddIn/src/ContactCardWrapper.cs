@@ -64,8 +64,8 @@ namespace TELTANOR.OutlookClickToDial.OutlookAddIn {
         #region Public Method(s)
         
         /// <summary>
-        /// Releases the card and the session on every path, so a second call works on COM objects
-        /// that have already been released.
+        /// Releases the card, clearing its field, and the session on every path; it runs once, from
+        /// the first read of PhoneNumbers.
         /// </summary>
         private void LoadPhoneNumbers() {
             NameSpace nameSpace = Globals.ThisAddIn.Application.Session;
@@ -131,6 +131,8 @@ namespace TELTANOR.OutlookClickToDial.OutlookAddIn {
                 }
             }
             contactCard.SafelyReleaseComObject();
+            // Released once: Dispose finds the field empty and does not release the card again.
+            contactCard = null;
             nameSpace.SafelyReleaseComObject();
         }
 
@@ -139,7 +141,8 @@ namespace TELTANOR.OutlookClickToDial.OutlookAddIn {
                 contactItem.SafelyReleaseComObject();
                 contactItem = null;
             }
-            // The card was already released in LoadPhoneNumbers if PhoneNumbers was read.
+            // The card was already released, and the field cleared, in LoadPhoneNumbers if
+            // PhoneNumbers was read.
             contactCard.SafelyReleaseComObject();
             contactCard = null;
             // Forces collection so RCWs dropped without an explicit release let go of their
