@@ -324,7 +324,6 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels {
         // This run's own source, as in LoadMessagesWorker.
         var cancellationTokenSource = this.cancellationTokenSource = new CancellationTokenSource();
         try {
-
           // Connect to the POP3 Server.
           using (Pop3Connection conn = new Pop3Connection(
               selectedMailbox.Name,
