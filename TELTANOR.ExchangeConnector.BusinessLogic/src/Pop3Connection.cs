@@ -1194,16 +1194,24 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                 Stopwatch timer = new Stopwatch();
                 timer.Start();
                 Encoding encoding = Encoding.UTF8;
+                // The first bytes of a character that a read cut off; they are decoded with the rest of it after the next read.
+                byte[] cutCharacter = new byte[0];
                 while (!cancellationToken.IsCancellationRequested && (client.Available > 0 || (!responseBuffer.IsEndOfExtendedResponse
                         && (timeout == 0 || timer.ElapsedMilliseconds <= timeout))))
                 {
                     byte[] buffer = new byte[ReadBufferSize];
-                    int bytesRead = networkStream.Read(buffer, 0, buffer.Length);
+                    cutCharacter.CopyTo(buffer, 0);
+                    int bytesRead = networkStream.Read(buffer, cutCharacter.Length, buffer.Length - cutCharacter.Length);
                     if (bytesRead > 0)
                     {
                         timer.Reset();
                         timer.Start();
-                        responseBuffer.Write(buffer, 0, bytesRead);
+                        responseBuffer.Write(buffer, cutCharacter.Length, bytesRead);
+
+                        bytesRead += cutCharacter.Length;
+                        cutCharacter = new byte[GetCutCharacterLength(buffer, bytesRead, encoding)];
+                        bytesRead -= cutCharacter.Length;
+                        Array.Copy(buffer, bytesRead, cutCharacter, 0, cutCharacter.Length);
 
                         string res = encoding.GetString(buffer, 0, bytesRead);
 
@@ -1298,6 +1306,28 @@ namespace TELTANOR.ExchangeConnector.BusinessLogic
                     Logger.LogVerbose("Temporary file " + messageStreamWriter.FileName + " successfully flushed and closed.");
                 }
             }
+        }
+
+        /// <summary>
+        ///  Gets the number of bytes at the end of the data that begin a UTF-8 character whose other bytes are not read yet.
+        /// </summary>
+        private static int GetCutCharacterLength(byte[] buffer, int count, Encoding encoding)
+        {
+            if (!(encoding is UTF8Encoding))
+                return 0;
+
+            for (int length = 1; length <= 3 && length <= count; length++)
+            {
+                byte value = buffer[count - length];
+                // A lead byte: 110xxxxx begins a character of two bytes, 1110xxxx one of three and 11110xxx one of four.
+                if (value >= 0xC0)
+                    return length < (value >= 0xF0 ? 4 : value >= 0xE0 ? 3 : 2) ? length : 0;
+                // An ASCII byte ends the data with a whole character.
+                if (value < 0x80)
+                    return 0;
+            }
+
+            return 0;
         }
 
         /// <summary>

@@ -35,7 +35,9 @@ namespace TELTANOR.Tests.ExchangeConnector
             servers.Deliver(alice, alice + " one");
             servers.Deliver(alice, alice + " two");
             servers.Deliver(bob, bob + " one");
-            servers.Deliver(bob, bob + " two");
+            // Three-byte characters after the headers, so some fall across the boundary of two reads.
+            var text = string.Concat(Enumerable.Repeat(new string('-', 98) + "\r\n", 20)) + string.Concat(Enumerable.Repeat(new string('€', 98) + "\r\n", 30));
+            servers.Deliver(bob, bob + " two", "To: bob@example.com\r\n\r\n" + text);
             servers.Configure(ConnectorServers.Mailbox(alice, "alice@example.com")
                 + ConnectorServers.Mailbox(bob, "bob@example.com,carol@example.com", "leaveMessagesOnServer=\"true\""));
 
@@ -55,6 +57,7 @@ namespace TELTANOR.Tests.ExchangeConnector
             Assert.Equal(2, bobMessages.Count);
             Assert.All(aliceMessages, m => Assert.StartsWith("X-Envelope-From: sender@outside.example\r\nX-Envelope-To: alice@example.com\r\n", m));
             Assert.All(bobMessages, m => Assert.Contains("X-Envelope-To: bob@example.com, carol@example.com\r\n", m));
+            Assert.Contains(text, bobMessages[0] + bobMessages[1]);
             Assert.Contains("\r\n\r\nBody of " + alice + " one\r\n", aliceMessages[0] + aliceMessages[1]);
 
             Assert.Equal(0, servers.MessagesOnServer(alice));
