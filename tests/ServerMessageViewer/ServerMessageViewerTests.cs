@@ -105,6 +105,12 @@ namespace TELTANOR.Tests.ServerMessageViewer
             servers.Deliver(user, "Remove");
             var viewer = Connect(user);
             viewer.SelectedMessage = viewer.Messages.Single(m => m.Subject == "Remove");
+            viewer.PropertyChanged += (s, e) =>
+            {
+                // The user clears the list's selection while the worker logs in.
+                if (e.PropertyName == "StatusText" && viewer.StatusText == "Logging into mailbox...")
+                    viewer.SelectedMessage = null;
+            };
 
             RunWorker(viewer, () => viewer.IsDownloading, viewer.DeleteSelectedMessage);
 

@@ -318,8 +318,10 @@ namespace TELTANOR.ExchangeConnector.ServerMessageViewer.ViewModels {
       }
     }
     public void DeleteSelectedMessageWorker() {
-      // Reads the shared selectedMessage and selectedMailbox, which the UI thread may change while
-      // this runs.
+      // The message and mailbox are read once, so a selection the UI thread changes while this runs
+      // does not reach it.
+      var selectedMessage = this.selectedMessage;
+      var selectedMailbox = this.selectedMailbox;
       if (selectedMessage != null) {
         // This run's own source, as in LoadMessagesWorker.
         var cancellationTokenSource = this.cancellationTokenSource = new CancellationTokenSource();
