@@ -235,13 +235,13 @@ namespace TELTANOR.Components.Windows.Forms
             }
             set
             {
-                // With extended items, the match is by reference equality of Tag; a boxed value
-                // type or an equal but distinct object never matches and leaves the selection
-                // unchanged. An empty extended collection falls back to the base binding lookup.
+                // With extended items, the first item whose Tag equals the value is selected; no
+                // match leaves the selection unchanged. An empty extended collection falls back to
+                // the base binding lookup.
                 if (extendedComboBoxItems.Count > 0)
                     foreach (ExtendedComboBoxItem item in extendedComboBoxItems)
                     {
-                        if (item.Tag == value)
+                        if (Equals(item.Tag, value))
                         {
                             SelectedItem = item;
                             return;
@@ -400,13 +400,12 @@ namespace TELTANOR.Components.Windows.Forms
                 string text;
 
                 object item = Items[e.Index];
-                // For DataRowView items the text always comes from column 1, whatever
-                // DisplayMember says; column 0 is not shown. ImageIndex is used only if that
-                // column exists and holds an int.
+                // For DataRowView items the text comes from the DisplayMember column. ImageIndex
+                // is used only if that column exists and holds an int.
                 if (item is DataRowView)
                 {
                     var drv = (DataRowView) Items[e.Index];
-                    text = drv[1].ToString();
+                    text = GetItemText(drv);
                     if (drv.DataView.Table.Columns.Contains("ImageIndex"))
                         if (drv["ImageIndex"] is int)
                             imageIndex = (int) drv["ImageIndex"];

@@ -286,12 +286,12 @@ namespace TELTANOR.Components.Windows.Forms
         private void radioButton_CheckedChanged(object sender, EventArgs e)
         {
             // CheckedChanged fires twice per switch, once for the button unchecked and once for
-            // the button checked, so both events fire twice.
+            // the button checked, so both events fire twice, with or without a data source.
+            OnSelectedRadioButtonChanged(EventArgs.Empty);
+            OnSelectedValueChanged(EventArgs.Empty);
             if (dataSource != null)
             {
                 var button = sender as RadioButton;
-                OnSelectedRadioButtonChanged(EventArgs.Empty);
-                OnSelectedValueChanged(EventArgs.Empty);
 
                 var bindingManager = BindingContext[dataSource];
                 if (button.Checked)

@@ -161,6 +161,11 @@ namespace TELTANOR.Tests.WindowsForms
                 panel.DataSource = people;
                 panel.DataSource = null;
                 form.BindingContext[people].Position = 1;
+
+                int changes = 0;
+                panel.SelectionChanged += (s, e) => changes++;
+                two.Checked = true;
+                Assert.Equal(2, changes);
             });
         }
 

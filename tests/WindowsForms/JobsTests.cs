@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Data;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -356,9 +357,21 @@ namespace TELTANOR.Tests.WindowsForms
                 combo.ReadOnly = true;
                 Assert.False(combo.Enabled);
 
+                var names = new DataTable();
+                names.Columns.Add("Name");
+                names.Rows.Add("Only");
+                var bound = new ExtendedComboBox { DrawMode = DrawMode.OwnerDrawFixed, DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Name", DataSource = names };
+                form.Controls.Add(bound);
+                bound.DroppedDown = true;
+                Application.DoEvents();
+                bound.DroppedDown = false;
+
                 var plain = new ExtendedComboBox { ImageList = new ImageList() };
                 plain.ExtendedComboBoxItems.Add(new ExtendedComboBoxItem("One", null));
+                plain.ExtendedComboBoxItems.Add(new ExtendedComboBoxItem("Two", 2));
                 form.Controls.Add(plain);
+                plain.SelectedValue = 2;
+                Assert.Equal("Two", plain.Text);
                 plain.ImageList = null;
                 Assert.Equal(DrawMode.Normal, plain.DrawMode);
             });
